@@ -265,7 +265,7 @@ namespace com.hp.btb.cee.manager
 					// The outputs are required by the call and not used.
 					int dummyBytesToXfer = 0;
 					string outDummyJobUrl = null;
-					bool cOC = mLaunchManager.cancelOnConnect(ON_CONNECT_LAUNCH_ID,out outDummyJobUrl,out dummyBytesToXfer);
+					bool cOC = mLaunchManager.cancelOnConnect(ON_CONNECT_LAUNCH_ID,ref outDummyJobUrl,ref dummyBytesToXfer);
 					
 					// doCon stays false so a run started by the connect job never registers that
 					// job again.
@@ -289,7 +289,7 @@ namespace com.hp.btb.cee.manager
 						serverAccessState = SERVER_ACCESS_STATE.NO_ACCESS;
 						
 						// stop existing 'launch on connect' task
-						if( mLaunchManager.cancelOnConnect(ON_CONNECT_LAUNCH_ID,out outDummyJobUrl,out dummyBytesToXfer) )
+						if( mLaunchManager.cancelOnConnect(ON_CONNECT_LAUNCH_ID,ref outDummyJobUrl,ref dummyBytesToXfer) )
 						{
 							// launch 'on connect' task since trying to send data to the server was not successful.
 							doCon = true;
@@ -427,7 +427,7 @@ namespace com.hp.btb.cee.manager
 						LoggingUtil.writeLineInfo("Sending a request to get latest configuration parameters");
 						// This send carries today's date in ticks. Later sends carry the config
 						// timestamp.
-						sendStatus = mTransporter.SendData(reqFromFile,out retNode,mCompress,getCurrentTimeStamp());
+						sendStatus = mTransporter.SendData(reqFromFile,ref retNode,mCompress,getCurrentTimeStamp());
 						switch(sendStatus)
 						{
 							case Transporter.SendStatus.eOK:
@@ -516,7 +516,7 @@ namespace com.hp.btb.cee.manager
 					while( reqFromFile!=null )
 					{
 						// Send the request and wait until finishing it.
-						sendStatus = mTransporter.SendData(reqFromFile,out retNode,mCompress,mConfigTimestamp.ToShortDateString());
+						sendStatus = mTransporter.SendData(reqFromFile,ref retNode,mCompress,mConfigTimestamp.ToShortDateString());
 						switch(sendStatus)
 						{
 							case Transporter.SendStatus.eOK:
