@@ -1,0 +1,43 @@
+using System;
+using System.Diagnostics;
+using Microsoft.Win32;
+
+namespace IXVEVO.SupportFramework.Common.AppProperties
+{
+    /// <summary>
+    /// What the installed Support Assistant tells about itself, read where its parts read it:
+    /// the install folder from HKLM ...\MellaDor\HPActiveSupport "Path", the language from
+    /// ...\HPActiveSupport\HPHC "Lang", the version from the file version of HPSF.exe in that folder.
+    /// </summary>
+    public static partial class SupportAssistantCommon
+    {
+        /// <summary>"WOW6432Node\" on a 64-bit system, where the 32-bit product keeps its keys; else "".</summary>
+        internal static string Wow6432Path
+        {
+            get { return Environment.Is64BitOperatingSystem ? @"WOW6432Node\" : ""; }
+        }
+
+        static string HPActiveSupportKey
+        {
+            get { return @"HKEY_LOCAL_MACHINE\Software\" + Wow6432Path + @"MellaDor\HPActiveSupport"; }
+        }
+
+        /// <summary>The install folder as registered, ending with a backslash; "" when not registered.</summary>
+        public static string MainAppPath
+        {
+            get { return (string)Registry.GetValue(HPActiveSupportKey, "Path", "") ?? ""; }
+        }
+
+        /// <summary>The UI language, e.g. "en-US"; "" when not registered.</summary>
+        public static string UILanguage
+        {
+            get { return (string)Registry.GetValue(HPActiveSupportKey + @"\HPHC", "Lang", "") ?? ""; }
+        }
+
+        /// <summary>The file version of HPSF.exe; throws when the program is not there.</summary>
+        public static string ApplicationVersion
+        {
+            get { return FileVersionInfo.GetVersionInfo(MainAppPath + "HPSF.exe").FileVersion; }
+        }
+    }
+}
