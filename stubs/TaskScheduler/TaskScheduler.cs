@@ -1,0 +1,273 @@
+// Stand-in for the Windows Task Scheduler 2.0 COM objects (TaskSchedulerClass and its interfaces).
+// Folders are directories under the folder named by STANDIN_TASKS_DIR; each registered task is a
+// file "<name>.xml" there holding its definition. Tasks are kept, not run.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
+{
+    public enum TaskActionType { Execute = 0 }
+
+    public enum TaskLogonType { None = 0, Password = 1, S4U = 2, InteractiveToken = 3, Group = 4, ServiceAccount = 5 }
+
+    public interface IAction
+    {
+        string Id { get; set; }
+    }
+
+    public interface IExecAction : IAction
+    {
+        string Path { get; set; }
+        string Arguments { get; set; }
+        string WorkingDirectory { get; set; }
+    }
+
+    public interface IActionCollection : IEnumerable
+    {
+        int Count { get; }
+        IAction this[int index] { get; }
+        IAction Create(TaskActionType type);
+        void Clear();
+    }
+
+    public interface IRegistrationInfo
+    {
+        string Description { get; set; }
+    }
+
+    public interface ITaskSettings
+    {
+        bool Hidden { get; set; }
+    }
+
+    public interface ITaskDefinition
+    {
+        IRegistrationInfo RegistrationInfo { get; }
+        ITaskSettings Settings { get; }
+        IActionCollection Actions { get; }
+    }
+
+    public interface IRegisteredTask
+    {
+        string Name { get; }
+        string Path { get; }
+        ITaskDefinition Definition { get; }
+        void Stop(int flags);
+    }
+
+    public interface IRegisteredTaskCollection : IEnumerable
+    {
+        int Count { get; }
+    }
+
+    public interface ITaskFolder
+    {
+        string Path { get; }
+        ITaskFolder CreateFolder(string subFolderName, object sddl);
+        IRegisteredTaskCollection GetTasks(int flags);
+        void DeleteTask(string name, int flags);
+        IRegisteredTask RegisterTaskDefinition(string path, ITaskDefinition definition, int flags, object userId, object password,
+            TaskLogonType logonType, object sddl);
+    }
+
+    public class TaskSchedulerClass
+    {
+        public bool Connected { get; private set; }
+
+        public void Connect(object serverName, object user, object domain, object password)
+        {
+            Connected = true;
+        }
+
+        /// <summary>A folder that does not exist throws, as the service does.</summary>
+        public ITaskFolder GetFolder(string path)
+        {
+            var folder = new TaskFolder(path);
+            if (!Directory.Exists(folder.Directory))
+                throw new FileNotFoundException("The system cannot find the file specified.", path);
+            return folder;
+        }
+
+        public ITaskDefinition NewTask(uint flags)
+        {
+            return new TaskDefinition();
+        }
+    }
+
+    class TaskFolder : ITaskFolder
+    {
+        const int TASK_ENUM_HIDDEN = 1;
+        const int TASK_CREATE = 2;
+        const int TASK_UPDATE = 4;
+
+        public TaskFolder(string path)
+        {
+            Path = "\\" + path.Trim('\\');
+            Directory = Path.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries)
+                .Aggregate(Environment.GetEnvironmentVariable("STANDIN_TASKS_DIR"), System.IO.Path.Combine);
+            System.IO.Directory.CreateDirectory(Environment.GetEnvironmentVariable("STANDIN_TASKS_DIR"));
+        }
+
+        public string Path { get; private set; }
+        public string Directory { get; private set; }
+
+        public ITaskFolder CreateFolder(string subFolderName, object sddl)
+        {
+            var folder = new TaskFolder(Path + "\\" + subFolderName);
+            if (System.IO.Directory.Exists(folder.Directory))
+                throw new IOException("Cannot create a file when that file already exists.");
+            System.IO.Directory.CreateDirectory(folder.Directory);
+            return folder;
+        }
+
+        public IRegisteredTaskCollection GetTasks(int flags)
+        {
+            var tasks = System.IO.Directory.GetFiles(Directory, "*.xml").OrderBy(f => f)
+                .Select(f => new RegisteredTask(this, System.IO.Path.GetFileNameWithoutExtension(f)))
+                .Where(t => (flags & TASK_ENUM_HIDDEN) != 0 || !t.Definition.Settings.Hidden);
+            return new RegisteredTaskCollection(tasks.ToList<IRegisteredTask>());
+        }
+
+        public void DeleteTask(string name, int flags)
+        {
+            string file = TaskFile(name);
+            if (!File.Exists(file))
+                throw new FileNotFoundException("The system cannot find the file specified.", name);
+            File.Delete(file);
+        }
+
+        public IRegisteredTask RegisterTaskDefinition(string path, ITaskDefinition definition, int flags, object userId, object password,
+            TaskLogonType logonType, object sddl)
+        {
+            string file = TaskFile(path);
+            bool exists = File.Exists(file);
+            if (exists && (flags & TASK_UPDATE) == 0)
+                throw new IOException("Cannot create a file when that file already exists.");
+            if (!exists && (flags & TASK_CREATE) == 0)
+                throw new FileNotFoundException("The system cannot find the file specified.", path);
+            var task = new XElement("task",
+                new XAttribute("description", definition.RegistrationInfo.Description ?? ""),
+                new XAttribute("hidden", definition.Settings.Hidden),
+                new XAttribute("user", userId ?? ""),
+                new XAttribute("logonType", logonType),
+                definition.Actions.Cast<IExecAction>().Select(a => new XElement("exec",
+                    new XAttribute("id", a.Id ?? ""), new XAttribute("path", a.Path ?? ""),
+                    new XAttribute("arguments", a.Arguments ?? ""), new XAttribute("workingDirectory", a.WorkingDirectory ?? ""))));
+            task.Save(file);
+            return new RegisteredTask(this, path);
+        }
+
+        internal string TaskFile(string name)
+        {
+            return System.IO.Path.Combine(Directory, name + ".xml");
+        }
+    }
+
+    class RegisteredTask : IRegisteredTask
+    {
+        readonly TaskFolder folder;
+
+        public RegisteredTask(TaskFolder folder, string name)
+        {
+            this.folder = folder;
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+
+        public string Path { get { return folder.Path.TrimEnd('\\') + "\\" + Name; } }
+
+        /// <summary>A fresh copy of the stored definition, as the service hands out.</summary>
+        public ITaskDefinition Definition
+        {
+            get
+            {
+                XElement task = XElement.Load(folder.TaskFile(Name));
+                var definition = new TaskDefinition();
+                definition.RegistrationInfo.Description = (string)task.Attribute("description");
+                definition.Settings.Hidden = (bool)task.Attribute("hidden");
+                foreach (XElement e in task.Elements("exec"))
+                {
+                    var action = (IExecAction)definition.Actions.Create(TaskActionType.Execute);
+                    action.Id = (string)e.Attribute("id");
+                    action.Path = (string)e.Attribute("path");
+                    action.Arguments = (string)e.Attribute("arguments");
+                    action.WorkingDirectory = (string)e.Attribute("workingDirectory");
+                }
+                return definition;
+            }
+        }
+
+        /// <summary>The stand-in runs no task, so there is no running instance to end.</summary>
+        public void Stop(int flags)
+        {
+        }
+    }
+
+    class RegisteredTaskCollection : IRegisteredTaskCollection
+    {
+        readonly List<IRegisteredTask> tasks;
+
+        public RegisteredTaskCollection(List<IRegisteredTask> tasks)
+        {
+            this.tasks = tasks;
+        }
+
+        public int Count { get { return tasks.Count; } }
+
+        public IEnumerator GetEnumerator()
+        {
+            return tasks.GetEnumerator();
+        }
+    }
+
+    class TaskDefinition : ITaskDefinition, IRegistrationInfo, ITaskSettings
+    {
+        readonly ActionCollection actions = new ActionCollection();
+
+        public IRegistrationInfo RegistrationInfo { get { return this; } }
+        public ITaskSettings Settings { get { return this; } }
+        public IActionCollection Actions { get { return actions; } }
+        public string Description { get; set; }
+        public bool Hidden { get; set; }
+    }
+
+    class ActionCollection : IActionCollection
+    {
+        readonly List<IAction> actions = new List<IAction>();
+
+        public int Count { get { return actions.Count; } }
+
+        /// <summary>1-based, as the service's collections are.</summary>
+        public IAction this[int index] { get { return actions[index - 1]; } }
+
+        public IAction Create(TaskActionType type)
+        {
+            var action = new ExecAction();
+            actions.Add(action);
+            return action;
+        }
+
+        public void Clear()
+        {
+            actions.Clear();
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return actions.GetEnumerator();
+        }
+    }
+
+    class ExecAction : IExecAction
+    {
+        public string Id { get; set; }
+        public string Path { get; set; }
+        public string Arguments { get; set; }
+        public string WorkingDirectory { get; set; }
+    }
+}
