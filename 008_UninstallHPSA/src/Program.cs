@@ -13,9 +13,9 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using System.Windows.Forms;
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 using Microsoft.Win32;
-using HP.SupportFramework.ServiceManager.Scheduler;
+using IXVEVO.SupportFramework.ServiceManager.Scheduler;
 using InstallHPSA;
 using static UninstallHPSA.MessageBoxIndirect;
 
@@ -729,7 +729,7 @@ namespace UninstallHPSA
                 string appVersion = UninstallTasks.GetUninstallReportValueFromRegistry("HPSAVersion");
                 // The country is read now, before files and keys are removed, because the survey
                 // needs it at the end. A null result throws and is caught by Main's handler.
-                string frameworkCountryCode = InstallHPSA.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "HPSFCountry", null, null, true, true).ToString();
+                string frameworkCountryCode = DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "HPSFCountry", null, null, true, true).ToString();
 
                 if (!isUpgrade && !legacyUninstall)
                 {
@@ -1300,7 +1300,7 @@ namespace UninstallHPSA
                 try
                 {
                     
-                    if ((bool)InstallHPSA.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "IsHPMachine", null, null, true, false))
+                    if ((bool)DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "IsHPMachine", null, null, true, false))
                     {
                         // The product line is cut to its first 11 characters and reduced to the
                         // last two of those. Example: "ABCDEFGHIJKLMN" gives "ABCDEFGHIJK", then

@@ -34,6 +34,12 @@ namespace IXVEVO.SupportFramework.Common.AppProperties
             get { return (string)Registry.GetValue(HPActiveSupportKey + @"\HPHC", "Lang", "") ?? ""; }
         }
 
+        /// <summary>The country the user chose, e.g. "US"; "" when not registered.</summary>
+        public static string HPSFCountry
+        {
+            get { return (string)Registry.GetValue(HPActiveSupportKey + @"\HPSF", "Country", "") ?? ""; }
+        }
+
         /// <summary>The file version of HPSF.exe; throws when the program is not there.</summary>
         public static string ApplicationVersion
         {
