@@ -6,7 +6,7 @@ application/gzip, with a Handshake header computed from the CRC32 of the posted 
 transport/Transporter.cs computes it. A request whose Handshake doesn't match, or that holds
 no ceement-request with a payload, is refused (403/400). An accepted request is kept as
 <store>/<n>.xml and answered <ceement-response status_code="ok"/>; with --config FILE, the
-answer also carries <payload> holding that file's <ceement-config> element.
+answer also carries <payload> holding that file's <ceement-config> element (read at each answer).
 GET (HeartBitURL): the heartbeat, answered 200.
 
   python3 ceement_upload.py --store DIR [--port N] [--config FILE]
@@ -58,9 +58,11 @@ class Handler(BaseHTTPRequestHandler):
         store = self.server.store
         with open(os.path.join(store, "%d.xml" % (len(os.listdir(store)) + 1)), "w", encoding="utf-8") as f:
             f.write(text[len("message="):])
-        config = self.server.config
-        self.answer(200, '<ceement-response status_code="ok">%s</ceement-response>'
-                    % ("<payload>%s</payload>" % config if config else ""))
+        config = ""
+        if self.server.config:
+            with open(self.server.config, encoding="utf-8") as f:
+                config = "<payload>%s</payload>" % ET.tostring(ET.fromstring(f.read()), encoding="unicode")
+        self.answer(200, '<ceement-response status_code="ok">%s</ceement-response>' % config)
 
     def log_message(self, fmt, *args):
         sys.stdout.write("%s %s\n" % (self.command, fmt % args))
@@ -76,10 +78,7 @@ def main():
     os.makedirs(a.store, exist_ok=True)
     server = HTTPServer(("127.0.0.1", a.port), Handler)
     server.store = a.store
-    server.config = None
-    if a.config:
-        with open(a.config, encoding="utf-8") as f:
-            server.config = ET.tostring(ET.fromstring(f.read()), encoding="unicode")
+    server.config = a.config
     print("listening on http://127.0.0.1:%d/" % server.server_port, flush=True)
     server.serve_forever()
 
