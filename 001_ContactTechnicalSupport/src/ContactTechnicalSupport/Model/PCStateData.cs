@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 using System.Management;
 using Microsoft.Win32;
 using System.IO;
 using System.Xml;
 using System.Net.NetworkInformation;
-using HP.SupportFramework.Common;
+using IXVEVO.SupportFramework.Common;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Globalization;
@@ -27,7 +27,7 @@ namespace ContactTechnicalSupport.Model
         /// Computed once, when the type is first used. Set64BitPath below is evaluated again on
         /// every call.
         /// </summary>
-        public static string Wow6432Node = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath").ToString();
+        public static string Wow6432Node = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath").ToString();
 
         #endregion
 
@@ -123,7 +123,7 @@ namespace ContactTechnicalSupport.Model
             {
                 if (string.IsNullOrEmpty(serialNumber) || GetLocalPCSn() == serialNumber)
                 {
-                    UUID = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "UUID").ToString();
+                    UUID = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "UUID").ToString();
                 }
                 else
                 {
@@ -168,7 +168,7 @@ namespace ContactTechnicalSupport.Model
 
                 // The version comes from the file version of HPSF.exe in the main app folder. A
                 // null FileVersion throws on Split, and the catch then returns false.
-                string version = FileVersionInfo.GetVersionInfo(HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath").ToString() + "HPSF.exe").FileVersion;
+                string version = FileVersionInfo.GetVersionInfo(IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath").ToString() + "HPSF.exe").FileVersion;
                 if (DebugLog.IsDebug)
                     DebugLog.LogDebugMessage("In PCStateData, The HPSA version is " + version, DebugLog.IndentType.IndentOne);
                 string[] array = version.Split('.');
@@ -347,15 +347,15 @@ namespace ContactTechnicalSupport.Model
             string diags = String.Empty;
             try
             {
-                string AssemblyFile = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath").ToString() + @"\HP.SupportAssistant.Engine.dll";
-                string ClassName = "HP.SupportAssistant.Engine.Resources.ResourceMgr";
+                string AssemblyFile = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath").ToString() + @"\IXVEVO.SupportAssistant.Engine.dll";
+                string ClassName = "IXVEVO.SupportAssistant.Engine.Resources.ResourceMgr";
                 // The ResourceMgr singleton is reached by reflection so that this assembly takes
                 // no compile-time dependency on the engine DLL.
-                object resourceMgrInstance = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke(AssemblyFile, ClassName, "Instance", null, null, false, false);
+                object resourceMgrInstance = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke(AssemblyFile, ClassName, "Instance", null, null, false, false);
                 int major = 0;
                 int minor = 0;
 
-                string version = FileVersionInfo.GetVersionInfo(HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath").ToString() +  "HPSF.exe").FileVersion;
+                string version = FileVersionInfo.GetVersionInfo(IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "MainAppPath").ToString() +  "HPSF.exe").FileVersion;
                 if (DebugLog.IsDebug)
                     DebugLog.LogDebugMessage("In PCStateData, The HPSA version is " + version);
                 string[] array = version.Split('.');
@@ -383,7 +383,7 @@ namespace ContactTechnicalSupport.Model
                     {
                         DebugLog.LogDebugMessage("In PCStateData Getdiags,The ProductType is " + productType + ", the IsRemote is " + isRemote.ToString(), DebugLog.IndentType.IndentOne);
                     }
-                    diagnosticTools = (IList)HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke(AssemblyFile, ClassName, "LoadDiagnosticTools", new object[] { SerialNumber, productType, isRemote }, resourceMgrInstance, true, false);
+                    diagnosticTools = (IList)IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke(AssemblyFile, ClassName, "LoadDiagnosticTools", new object[] { SerialNumber, productType, isRemote }, resourceMgrInstance, true, false);
                     if (DebugLog.IsDebug)
                     {
                         // This logging reads Count before the null check below. A null result with
@@ -400,8 +400,8 @@ namespace ContactTechnicalSupport.Model
                     }
                     // On older engines CurrentDeviceSN must be set before LoadDiagnosticTools,
                     // because that call reads it from the shared instance.
-                    HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke(AssemblyFile, ClassName, "set_CurrentDeviceSN", new object[]{ SerialNumber }, resourceMgrInstance, true, false);
-                    diagnosticTools = (IList)HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke(AssemblyFile, ClassName, "LoadDiagnosticTools", new object[] { IsLocalPC }, resourceMgrInstance, true, false);
+                    IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke(AssemblyFile, ClassName, "set_CurrentDeviceSN", new object[]{ SerialNumber }, resourceMgrInstance, true, false);
+                    diagnosticTools = (IList)IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke(AssemblyFile, ClassName, "LoadDiagnosticTools", new object[] { IsLocalPC }, resourceMgrInstance, true, false);
                     if (DebugLog.IsDebug)
                     {
                         DebugLog.LogDebugMessage("In PCStateData Getdiags 8.3-, diags count is " + diagnosticTools.Count, DebugLog.IndentType.IndentOne);
@@ -411,7 +411,7 @@ namespace ContactTechnicalSupport.Model
                 if (diagnosticTools != null)
                 {
                     StringBuilder sb = new StringBuilder();
-                    string result = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "IsHPMachine").ToString();
+                    string result = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "IsHPMachine").ToString();
                     foreach (object diagnostictool in diagnosticTools)
                     {
                         string resultName = "";
@@ -597,7 +597,7 @@ namespace ContactTechnicalSupport.Model
         {
             get
             {
-                return HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "ApplicationVersion").ToString();
+                return IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "ApplicationVersion").ToString();
             }
         }
         #endregion
@@ -966,7 +966,7 @@ namespace ContactTechnicalSupport.Model
             {
                 // ProductLine must be at least 11 characters long. The code used is the two
                 // characters at positions 9 and 10.
-                string text = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "ProductLine").ToString();
+                string text = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "ProductLine").ToString();
 
                 if (!string.IsNullOrEmpty(text) && text.Length >= 11)
                 {
@@ -983,7 +983,7 @@ namespace ContactTechnicalSupport.Model
             {
                 if (string.IsNullOrEmpty(serialNumber) || GetLocalPCSn() == serialNumber)
                 {
-                    string text = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "ProductLine").ToString();
+                    string text = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "ProductLine").ToString();
                     if (!string.IsNullOrEmpty(text) && text.Length >= 11)
                     {
                         productLineCode = text.Substring(9, 2);
@@ -1302,7 +1302,7 @@ namespace ContactTechnicalSupport.Model
             string localPCSn = string.Empty;
             try
             {
-                string sixtyfourbitpath = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath").ToString();
+                string sixtyfourbitpath = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath").ToString();
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + sixtyfourbitpath + "Velvito-Calmelix\\HPActiveSupport\\Devices\\");
                 if (key != null)
                 {
@@ -1381,7 +1381,7 @@ namespace ContactTechnicalSupport.Model
         {
             get
             {
-                return HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "UserLocation").ToString();
+                return IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SharedCommon", "UserLocation").ToString();
             }
         }
         #endregion
@@ -1858,7 +1858,7 @@ namespace ContactTechnicalSupport.Model
             int pcount = 0;
             try
             {
-                string hpsafolderpath = HP.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "CommonLogPath").ToString();
+                string hpsafolderpath = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("IXVEVO.SupportFramework.Common", "IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon", "CommonLogPath").ToString();
                 string productUsageDynFile = string.Empty;
                 if ( string.IsNullOrEmpty(SerialNumber) || GetLocalPCSn() == SerialNumber)
                 {
