@@ -7,7 +7,7 @@ using System.Management;
 
 using HelpPane;
 using AldeRo.Properties;
-using HP.SupportFramework.Common;
+using IXVEVO.SupportFramework.Common;
 
 namespace AldeRo
 {

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using IXVEVO.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common.Devices;
+using Microsoft.Win32;
+
+namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
+{
+    /// <summary>
+    /// The framework's service, done in-process: the device records are read from the registry,
+    /// this PC's from HKLM ...\HPActiveSupport\Devices, the local printers' from its subkeys and the
+    /// remote printers' from HKCU Software\MellaDor\HPSF\Devices.
+    /// </summary>
+    public partial class ServiceInterface
+    {
+        public static ServiceInterface Instance { get; } = new ServiceInterface();
+
+        static string LocalDevicesKey
+        {
+            get { return @"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\Devices"; }
+        }
+
+        public PCInfo GetCurrentPCInfoFromRegistry()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(LocalDevicesKey))
+            {
+                return key == null ? new PCInfo() : Read(key, new PCInfo { SerialNumber = (string)key.GetValue("SerialNumber", "") });
+            }
+        }
+
+        public List<PrinterInfo> GetDevicesInfoFromRegistry()
+        {
+            return ReadPrinters(Registry.LocalMachine, LocalDevicesKey);
+        }
+
+        public List<PrinterInfo> GetRemoteDevicesInfoFromRegistry()
+        {
+            return ReadPrinters(Registry.CurrentUser, @"Software\MellaDor\HPSF\Devices");
+        }
+
+        /// <summary>Devices\&lt;serial&gt; records whose ProductType is "1" (the printer type, and the default).</summary>
+        static List<PrinterInfo> ReadPrinters(RegistryKey hive, string path)
+        {
+            var printers = new List<PrinterInfo>();
+            using (RegistryKey devices = hive.OpenSubKey(path))
+            {
+                foreach (string serial in devices == null ? new string[0] : devices.GetSubKeyNames())
+                {
+                    using (RegistryKey key = devices.OpenSubKey(serial))
+                    {
+                        if ((string)key.GetValue("ProductType", "1") == "1")
+                            printers.Add(Read(key, new PrinterInfo { SerialNumber = serial }));
+                    }
+                }
+            }
+            return printers;
+        }
+
+        static T Read<T>(RegistryKey key, T device) where T : DeviceInfo
+        {
+            device.ProductNameOid = (string)key.GetValue("ProductNameOid", "");
+            device.ProductSeriesOid = (string)key.GetValue("ProductSeriesOid", "");
+            return device;
+        }
+    }
+}
