@@ -16,6 +16,7 @@ using Microsoft.CSharp;
 using System.CodeDom.Compiler;
 using ProductConfig;
 using ProductConfig.Properties;
+using IXVEVO.SupportFramework.Common.Utilities;
 using System.Web.Script.Serialization;
 
 namespace ProdConfig
@@ -629,7 +630,7 @@ static class Program
 
             // The SKU assembly is loaded only when it exists and its signature verifies. Otherwise
             // no SKU keys are applied at all.
-            if (File.Exists(skudll_filepath) && ProductConfig.Security.WinTrust.VerifyHPSignature(skudll_filepath))
+            if (File.Exists(skudll_filepath) && IXVEVO.SupportFramework.Common.Security.WinTrust.VerifyHPSignature(skudll_filepath))
             {
                 Assembly skuAssembly = Assembly.LoadFile(skudll_filepath);
                 if (skuAssembly != null)

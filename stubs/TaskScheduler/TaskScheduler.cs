@@ -28,7 +28,6 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
 
     public interface IActionCollection : IEnumerable
     {
-        int Count { get; }
         IAction this[int index] { get; }
         IAction Create(TaskActionType type);
         void Clear();
@@ -39,22 +38,15 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
         string Description { get; set; }
     }
 
-    public interface ITaskSettings
-    {
-        bool Hidden { get; set; }
-    }
-
     public interface ITaskDefinition
     {
         IRegistrationInfo RegistrationInfo { get; }
-        ITaskSettings Settings { get; }
         IActionCollection Actions { get; }
     }
 
     public interface IRegisteredTask
     {
         string Name { get; }
-        string Path { get; }
         ITaskDefinition Definition { get; }
         void Stop(int flags);
     }
@@ -66,7 +58,6 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
 
     public interface ITaskFolder
     {
-        string Path { get; }
         ITaskFolder CreateFolder(string subFolderName, object sddl);
         IRegisteredTaskCollection GetTasks(int flags);
         void DeleteTask(string name, int flags);
@@ -100,7 +91,6 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
 
     class TaskFolder : ITaskFolder
     {
-        const int TASK_ENUM_HIDDEN = 1;
         const int TASK_CREATE = 2;
         const int TASK_UPDATE = 4;
 
@@ -126,10 +116,8 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
 
         public IRegisteredTaskCollection GetTasks(int flags)
         {
-            var tasks = System.IO.Directory.GetFiles(Directory, "*.xml").OrderBy(f => f)
-                .Select(f => new RegisteredTask(this, System.IO.Path.GetFileNameWithoutExtension(f)))
-                .Where(t => (flags & TASK_ENUM_HIDDEN) != 0 || !t.Definition.Settings.Hidden);
-            return new RegisteredTaskCollection(tasks.ToList<IRegisteredTask>());
+            return new RegisteredTaskCollection(System.IO.Directory.GetFiles(Directory, "*.xml").OrderBy(f => f)
+                .Select(f => (IRegisteredTask)new RegisteredTask(this, System.IO.Path.GetFileNameWithoutExtension(f))).ToList());
         }
 
         public void DeleteTask(string name, int flags)
@@ -151,7 +139,6 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
                 throw new FileNotFoundException("The system cannot find the file specified.", path);
             var task = new XElement("task",
                 new XAttribute("description", definition.RegistrationInfo.Description ?? ""),
-                new XAttribute("hidden", definition.Settings.Hidden),
                 new XAttribute("user", userId ?? ""),
                 new XAttribute("logonType", logonType),
                 definition.Actions.Cast<IExecAction>().Select(a => new XElement("exec",
@@ -179,8 +166,6 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
 
         public string Name { get; private set; }
 
-        public string Path { get { return folder.Path.TrimEnd('\\') + "\\" + Name; } }
-
         /// <summary>A fresh copy of the stored definition, as the service hands out.</summary>
         public ITaskDefinition Definition
         {
@@ -189,7 +174,6 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
                 XElement task = XElement.Load(folder.TaskFile(Name));
                 var definition = new TaskDefinition();
                 definition.RegistrationInfo.Description = (string)task.Attribute("description");
-                definition.Settings.Hidden = (bool)task.Attribute("hidden");
                 foreach (XElement e in task.Elements("exec"))
                 {
                     var action = (IExecAction)definition.Actions.Create(TaskActionType.Execute);
@@ -225,22 +209,18 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
         }
     }
 
-    class TaskDefinition : ITaskDefinition, IRegistrationInfo, ITaskSettings
+    class TaskDefinition : ITaskDefinition, IRegistrationInfo
     {
         readonly ActionCollection actions = new ActionCollection();
 
         public IRegistrationInfo RegistrationInfo { get { return this; } }
-        public ITaskSettings Settings { get { return this; } }
         public IActionCollection Actions { get { return actions; } }
         public string Description { get; set; }
-        public bool Hidden { get; set; }
     }
 
     class ActionCollection : IActionCollection
     {
         readonly List<IAction> actions = new List<IAction>();
-
-        public int Count { get { return actions.Count; } }
 
         /// <summary>1-based, as the service's collections are.</summary>
         public IAction this[int index] { get { return actions[index - 1]; } }
