@@ -29,21 +29,21 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 if (member == null)
                     return Activator.CreateInstance(type, args);
 
-                BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | (instance == null ? BindingFlags.Static : BindingFlags.Instance)
+                BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance
                     | (ignoreCase ? BindingFlags.IgnoreCase : 0);
-                PropertyInfo property = type.GetProperties(flags).FirstOrDefault(p => p.GetIndexParameters().Length == 0
-                    && string.Equals(p.Name, member, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal));
-                if (property != null)
-                {
-                    if (parameters == null)
-                        return property.GetValue(instance, null);
-                    property.SetValue(instance, parameters, null);
-                    return null;
-                }
-
-                MethodInfo method = type.GetMethods(flags).First(m => m.GetParameters().Length == args.Length
-                    && string.Equals(m.Name, member, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal));
-                return method.Invoke(instance, args);
+                StringComparison comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+                PropertyInfo property = type.GetProperties(flags).FirstOrDefault(p => p.GetIndexParameters().Length == 0 && string.Equals(p.Name, member, comparison));
+                MethodInfo method = property != null ? null
+                    : type.GetMethods(flags).First(m => m.GetParameters().Length == args.Length && string.Equals(m.Name, member, comparison));
+                // An instance member called without an instance is called on a new one.
+                if (instance == null && !(property != null ? property.GetAccessors(true)[0] : method).IsStatic)
+                    instance = Activator.CreateInstance(type);
+                if (method != null)
+                    return method.Invoke(instance, args);
+                if (parameters == null)
+                    return property.GetValue(instance, null);
+                property.SetValue(instance, parameters, null);
+                return null;
             }
             catch (Exception)
             {
