@@ -30,6 +30,7 @@ public sealed class TestEnv : IDisposable
         Vars["STANDIN_BROWSER_LOG"] = Dir("browser.log");
         Vars["STANDIN_MACHINE"] = Path.Combine(RepoRoot, "stubs", "machine.xml");
         Vars["MONO_IOMAP"] = "all";
+        Vars["LD_PRELOAD"] = Path.Combine(RepoRoot, "stubs", "bin", "libshellexec.so");
         Vars["PATH"] = Path.Combine(RepoRoot, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
     }
 
