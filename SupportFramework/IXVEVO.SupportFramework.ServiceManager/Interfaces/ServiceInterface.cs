@@ -23,7 +23,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(LocalDevicesKey))
             {
-                return key == null ? new PCInfo() : Read(key, new PCInfo { SerialNumber = (string)key.GetValue("SerialNumber", "") });
+                return key == null ? new PCInfo() : Read(key, new PCInfo());
             }
         }
 
@@ -37,7 +37,10 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
             return ReadPrinters(Registry.CurrentUser, @"Software\MellaDor\HPSF\Devices");
         }
 
-        /// <summary>Devices\&lt;serial&gt; records whose ProductType is "1" (the printer type, and the default).</summary>
+        /// <summary>
+        /// Devices\&lt;serial&gt; records whose ProductType is "1" (the printer type, and the default).
+        /// The serial is the record's SerialNumber value, else its key name (which Mono keeps in lower case).
+        /// </summary>
         static List<PrinterInfo> ReadPrinters(RegistryKey hive, string path)
         {
             var printers = new List<PrinterInfo>();
@@ -48,7 +51,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
                     using (RegistryKey key = devices.OpenSubKey(serial))
                     {
                         if ((string)key.GetValue("ProductType", "1") == "1")
-                            printers.Add(Read(key, new PrinterInfo { SerialNumber = serial }));
+                            printers.Add(Read(key, new PrinterInfo { SerialNumber = (string)key.GetValue("SerialNumber", serial) }));
                     }
                 }
             }
