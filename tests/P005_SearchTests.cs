@@ -10,10 +10,8 @@ using Xunit;
 /// <summary>
 /// AldeRo.exe run under Mono: the installed program (HPSF.exe of a given version, registered with
 /// its UI language), this PC's and the printers' device records, and the machine file's Windows
-/// version. This Mono does not hand a URL to xdg-open (it finds it, then fails); it does run an
-/// executable found on PATH under the URL's own name, so each test puts the browser stand-in there
-/// for the URL it expects, and the browser log then shows what the program opened.
-/// SearchTerms.xml lies under Mono's common application data (/usr/share); tests keep what was there.
+/// version; the browser log shows what it opened. SearchTerms.xml lies under Mono's common
+/// application data (/usr/share); tests keep what was there.
 /// </summary>
 public class P005_SearchTests
 {
@@ -43,16 +41,7 @@ public class P005_SearchTests
         env.Vars["STANDIN_MACHINE"] = env.Dir("machine.xml");
         File.WriteAllText(env.Dir("machine.xml"), "<machine><wmi namespace=\"root\\cimv2\"><object class=\"Win32_OperatingSystem\"><p name=\"Version\">"
             + windows + "</p></object></wmi></machine>");
-        env.Vars["PATH"] = env.Dir("urls") + ":" + env.Vars["PATH"];
         return env;
-    }
-
-    static void ExpectBrowser(TestEnv env, string url)
-    {
-        var file = env.Dir("urls") + "/" + url;
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        File.WriteAllText(file, "#!/bin/sh\nprintf '%s\\n' \"${0#" + env.Dir("urls") + "/}\" >> \"$STANDIN_BROWSER_LOG\"\n");
-        System.Diagnostics.Process.Start("chmod", "+x \"" + file + "\"").WaitForExit();
     }
 
     static int Run(TestEnv env, params string[] args)
@@ -89,7 +78,6 @@ public class P005_SearchTests
         {
             // Region before language, the term URL-encoded, the series OID as the name OID isn't numeric.
             var url = "http://search.example/gb-en/q?k=paper+jam+%26+more&client=HPSA&product=5401";
-            ExpectBrowser(env, url);
             Assert.Equal(0, Run(env, "paper jam & more"));
             Assert.Equal(new[] { url }, env.BrowserUrls());
         }
@@ -103,7 +91,6 @@ public class P005_SearchTests
             var local = "http://support.example/gb-en/search?q=ink&filter=-1&client=HPSA&product=7001";
             var remote = "http://support.example/gb-en/search?q=wifi&filter=-1&client=HPSA&product=8002";
             var unknown = "http://support.example/gb-en/search?q=scan&filter=-1&client=HPSA";
-            foreach (var url in new[] { local, remote, unknown }) ExpectBrowser(env, url);
             Run(env, "/device:PRN1", "ink");
             Run(env, "/device:PRN2", "wifi");
             Run(env, "/device:NOSUCH", "scan");
@@ -132,7 +119,6 @@ public class P005_SearchTests
             WithFreshTerms(() =>
             {
                 var url = "http://search.example/gb-en/q?k=battery&client=HPSA&product=7001";
-                ExpectBrowser(env, url);
                 Assert.Equal(0, Run(env, "/device:PRN1", "battery"));
                 Assert.Equal(new[] { url }, env.BrowserUrls());
                 File.WriteAllText(env.Dir("machine.xml"), File.ReadAllText(env.Dir("machine.xml")).Replace("10.0.19045", "6.1.7601"));
