@@ -5,6 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
+// The programs share Mono's fixed common application data folder (/usr/share) and in-process tests set
+// the process's environment: one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// One run's own machine: a fresh folder with Mono's registry (HKLM, HKCR, HKU under "registry",
 /// HKCU under "home"), TEMP, ProgramData, LOCALAPPDATA, APPDATA, the browser stand-in's log,
