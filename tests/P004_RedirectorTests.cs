@@ -1,10 +1,8 @@
 using System;
-using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using IXVEVO.SupportFramework.Common.AppProperties;
-using IXVEVO.SupportFramework.Common.Utilities;
 using LordaRix.Utilities;
 using Microsoft.Win32;
 using Xunit;
@@ -12,8 +10,8 @@ using Xunit;
 /// <summary>
 /// LordaRix's Parser, called in this process, opening the redirector page. Mono keeps this
 /// process's registry where the first access found it, so each test clears and seeds the keys
-/// through the registry itself; machine file and logs are its own. This Mono's Process.Start(url)
-/// fails before it runs xdg-open, so the page is read from the line the Parser logs as it opens it.
+/// through the registry itself; machine file and browser log are its own. The test host runs with the
+/// shellexec preload, so Process.Start(url) reaches the browser stand-in (stubs/bin/xdg-open).
 /// </summary>
 public class P004_RedirectorTests
 {
@@ -31,6 +29,8 @@ public class P004_RedirectorTests
     {
         var env = new TestEnv();
         Environment.SetEnvironmentVariable("STANDIN_MACHINE", env.Dir("machine.xml"));
+        Environment.SetEnvironmentVariable("STANDIN_BROWSER_LOG", env.Vars["STANDIN_BROWSER_LOG"]);
+        Environment.SetEnvironmentVariable("PATH", env.Vars["PATH"]);
         File.WriteAllText(env.Dir("machine.xml"), "<machine><wmi namespace=\"root\\cimv2\"><object class=\"Win32_ComputerSystemProduct\">"
             + "<p name=\"Name\">Pavilion 15+</p><p name=\"SKUNumber\">1AB23EA#ABU</p><p name=\"IdentifyingNumber\">WMI0001</p></object></wmi></machine>");
         foreach (var key in new[] { @"Software\Velvito-Calmelix", @"Software\" + Wow + "Velvito-Calmelix", @"Software\" + Wow + "MellaDor" })
@@ -39,9 +39,6 @@ public class P004_RedirectorTests
         Set(@"Software\" + Wow + @"MellaDor\HPActiveSupport\HPHC", "Lang", "fr-FR");
         if (serial != null)
             Set(@"Software\Velvito-Calmelix\HPActiveSupport\Devices", "SerialNumber", serial);
-        Set(DebugLog.DebugFlagRegKeyPath, "Debug", "true");
-        DebugLog.DebugFlagRegKeyPath = DebugLog.DebugFlagRegKeyPath;
-        DebugLog.LogFolder = env.Dir("log");
         return env;
     }
 
@@ -53,16 +50,11 @@ public class P004_RedirectorTests
 
     static string[] Open(TestEnv env, params string[] args)
     {
-        try { new Parser().ParseArguments(args); } catch (Win32Exception) { }
-        return Opened(env);
-    }
-
-    static string[] Opened(TestEnv env)
-    {
-        DebugLog.Flush(true);
-        const string opening = "In The Parser of LordaRix, opening ";
-        return Directory.Exists(env.Dir("log")) ? Directory.GetFiles(env.Dir("log")).SelectMany(File.ReadAllLines)
-            .Where(l => l.Contains(opening)).Select(l => l.Substring(l.IndexOf(opening) + opening.Length)).ToArray() : new string[0];
+        int before = env.BrowserUrls().Length;
+        new Parser().ParseArguments(args);
+        for (int i = 0; i < 100 && env.BrowserUrls().Length == before; i++)
+            System.Threading.Thread.Sleep(50);
+        return env.BrowserUrls();
     }
 
     static string PageFor(string context, string serial)
@@ -125,7 +117,7 @@ public class P004_RedirectorTests
             // The error window is WPF, which Mono lacks: reaching it fails on loading its assembly.
             var error = Assert.ThrowsAny<Exception>(() => new Parser().ParseArguments(args));
             Assert.Contains("PresentationFramework", error.ToString());
-            Assert.Empty(Opened(env));
+            Assert.Empty(env.BrowserUrls());
         }
     }
 }

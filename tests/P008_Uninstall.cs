@@ -132,14 +132,11 @@ public sealed class P008 : IDisposable
         return string.Concat(Directory.GetFiles(Env.Dir("temp"), "HPSA_Uninstall_*.txt").Select(File.ReadAllText));
     }
 
-    /// <summary>
-    /// The survey page the run opened. This Mono's Process.Start(url) fails before it runs xdg-open,
-    /// so the page is read from the line the uninstaller logs as it opens it.
-    /// </summary>
+    /// <summary>The survey page the run opened in the browser stand-in (which may write just after the run ends).</summary>
     public string Survey()
     {
-        var line = Log().Split('\n').FirstOrDefault(l => l.Contains("OpenSurveyPage: url: "));
-        return line == null ? null : line.Substring(line.IndexOf("url: ") + 5).Trim();
+        for (int i = 0; i < 40 && Env.BrowserUrls().Length == 0; i++) Thread.Sleep(50);
+        return Env.BrowserUrls().FirstOrDefault();
     }
 
     public string Service(string name)
