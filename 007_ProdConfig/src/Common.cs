@@ -32,27 +32,9 @@ namespace ProductConfig
             return SharedCommon.Set64BitPath();
         }
 
-        /// <summary>
-        /// True when the manufacturer WMI reports is the vendor; the test key value IsHPPC "false"
-        /// says otherwise (the rule 006 applies).
-        /// </summary>
         public static bool IsHPMachine
         {
-            get
-            {
-                try
-                {
-                    if ((string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + ConstantPaths.HP_HKLM + @"\HPSATest", "IsHPPC", "") == "false")
-                        return false;
-                    string manufacturer = WmiValue("Win32_ComputerSystem", "Manufacturer").ToLowerInvariant();
-                    return manufacturer.IndexOf(" hp ") > 0 || manufacturer.Contains("velvito-calmelix") || manufacturer.Contains("velvito calmelix")
-                        || manufacturer.StartsWith("hp") || manufacturer.Contains("solvorix");
-                }
-                catch (Exception)
-                {
-                    return false;
-                }
-            }
+            get { return SupportAssistantCommon.IsHPMachine; }
         }
 
         /// <summary>The file version of the installed Support Assistant (HPSF.exe).</summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
+using System.Management;
 using Microsoft.Win32;
 
 namespace IXVEVO.SupportFramework.Common.AppProperties
@@ -38,6 +40,31 @@ namespace IXVEVO.SupportFramework.Common.AppProperties
         public static string HPSFCountry
         {
             get { return (string)Registry.GetValue(HPActiveSupportKey + @"\HPSF", "Country", "") ?? ""; }
+        }
+
+        /// <summary>
+        /// True when the manufacturer WMI reports is the vendor; HKLM ...\MellaDor\HPSATest "IsHPPC" = "false"
+        /// says otherwise (006's rule; 001 and 008 ask it by reflection).
+        /// </summary>
+        public static bool IsHPMachine
+        {
+            get
+            {
+                try
+                {
+                    if ((string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\" + Wow6432Path + @"MellaDor\HPSATest", "IsHPPC", "") == "false")
+                        return false;
+                    string manufacturer;
+                    using (var searcher = new ManagementObjectSearcher("SELECT Manufacturer FROM Win32_ComputerSystem"))
+                        manufacturer = (searcher.Get().Cast<ManagementBaseObject>().Select(o => o["Manufacturer"]).FirstOrDefault() ?? "").ToString().ToLowerInvariant();
+                    return manufacturer.IndexOf(" hp ") > 0 || manufacturer.Contains("velvito-calmelix") || manufacturer.Contains("velvito calmelix")
+                        || manufacturer.StartsWith("hp") || manufacturer.Contains("solvorix");
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
         }
 
         /// <summary>The file version of HPSF.exe; throws when the program is not there.</summary>
