@@ -90,14 +90,18 @@ public class P008_UninstallTests
         }
     }
 
-    static void Answer(P008 m, string keys)
+    // Clicks the dialog's Yes or No button (centred side by side at its foot) until the dialog is gone:
+    // a click that comes before the dialog can take it is simply repeated.
+    static void Answer(P008 m, bool yes)
     {
         using (var p = m.Start("/KeepPreferences"))
         {
-            var xdo = new ProcessStartInfo("sh", "-c \"xdotool windowfocus --sync $(xdotool search --sync --name ^Uninstall$) && xdotool key " + keys + "\"") { UseShellExecute = false };
+            string click = "w=$(xdotool search --sync --name ^Uninstall$ | head -1); eval $(xdotool getwindowgeometry --shell $w); "
+                + "xdotool mousemove --window $w $((WIDTH / 2 " + (yes ? "- 43" : "+ 49") + ")) $((HEIGHT - 22)) click 1";
+            var xdo = new ProcessStartInfo("sh", "-c \"for i in 1 2 3 4 5 6 7 8 9 10; do " + click + "; sleep 2; xdotool search --name ^Uninstall$ >/dev/null || break; done\"") { UseShellExecute = false };
             xdo.EnvironmentVariables["DISPLAY"] = m.Env.Vars["DISPLAY"];
-            Assert.True(Process.Start(xdo).WaitForExit(30000));
-            Assert.True(p.WaitForExit(30000));
+            Assert.True(Process.Start(xdo).WaitForExit(90000));
+            Assert.True(p.WaitForExit(60000));
         }
     }
 
@@ -107,11 +111,11 @@ public class P008_UninstallTests
         using (var m = new P008(display))
         {
             m.Seed();
-            Answer(m, "Tab Return");
+            Answer(m, false);
             Assert.False(m.Env.KeyExists(P008.M + @"\HPActiveSupportSave"));
             Assert.True(m.Env.KeyExists(@"HKU\S-1-5-21-1001\Software\MellaDor\HPSF"));
 
-            Answer(m, "Return");
+            Answer(m, true);
 
             Assert.Equal("1", m.Env.GetValue(P008.M + @"\HPSAUninstallReport", "KeepPreferences"));
             Assert.Equal("FR", m.Env.GetValue(P008.M + @"\HPActiveSupportSave\HPSF", "Country"));
