@@ -23,10 +23,13 @@ public class P003_UninstallTests
     {
         using (var env = P003.Env())
         {
-            // As the CeeUtil stand-in keeps them: one file per BITS job / scheduled task.
-            File.WriteAllText(P003.Job(env, "HPCeeConnect.bits"), "url=http://127.0.0.1:1/\n");
-            File.WriteAllText(P003.Job(env, "HPCeeScheduleFortester.task"), "time=2030-01-01 10:00\n");
-            File.WriteAllText(P003.Job(env, "HPCeeScheduleForother.task"), "time=2030-01-01 10:00\n");
+            // A run that can't reach the server registers both relaunches through the CeeUtil stand-in.
+            var down = "http://127.0.0.1:" + P003.ClosedPort();
+            P003.Cee(env.Dir("repo"), "1", 1);
+            P003.Settings(env, env.Dir("repo"), new[] { "advisor=on" }, "ServiceURL=" + down + "/request.do", "HeartBitURL=" + down + "/index.jsp");
+            P003.Run(env, "advisor");
+            Assert.True(File.Exists(P003.Job(env, "HPCeeConnect.bits")) && File.Exists(P003.Job(env, "HPCeeScheduleFortester.task")));
+            File.WriteAllText(P003.Job(env, "HPCeeScheduleForother.task"), "");   // another user's
 
             Assert.Equal(0, P003.Run(env, "uninstall"));
 

@@ -94,7 +94,7 @@ public class P005_SearchTests
             Run(env, "/device:PRN1", "ink");
             Run(env, "/device:PRN2", "wifi");
             Run(env, "/device:NOSUCH", "scan");
-                        Assert.Equal(new[] { local, remote, unknown }, env.BrowserUrls());
+            Assert.Equal(new[] { local, remote, unknown }, env.BrowserUrls());
         }
     }
 
