@@ -18,7 +18,7 @@ namespace System.Management
             Path = Regex.Replace(path, @"^\\\\[^\\]+\\", "");
         }
 
-        public string Path { get; private set; }
+        internal string Path { get; private set; }
     }
 
     public class ObjectQuery
@@ -28,7 +28,7 @@ namespace System.Management
             QueryString = queryString;
         }
 
-        public string QueryString { get; private set; }
+        internal string QueryString { get; private set; }
     }
 
     public class SelectQuery : ObjectQuery

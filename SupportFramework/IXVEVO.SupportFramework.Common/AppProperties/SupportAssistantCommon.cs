@@ -11,7 +11,7 @@ namespace IXVEVO.SupportFramework.Common.AppProperties
     /// the install folder from HKLM ...\MellaDor\HPActiveSupport "Path", the language from
     /// ...\HPActiveSupport\HPHC "Lang", the version from the file version of HPSF.exe in that folder.
     /// </summary>
-    public static partial class SupportAssistantCommon
+    public static class SupportAssistantCommon
     {
         /// <summary>"WOW6432Node\" on a 64-bit system, where the 32-bit product keeps its keys; else "".</summary>
         internal static string Wow6432Path

@@ -9,7 +9,8 @@ namespace IXVEVO.SupportFramework.Common.Utilities
     /// <summary>
     /// The framework's debug log. It is on when the value "Debug" under the HKLM key
     /// DebugFlagRegKeyPath is "true"; messages are kept in memory and written to
-    /// LogFolder\&lt;application&gt;.log when the buffer grows, on Flush(true) and at process exit.
+    /// LogFolder\&lt;application&gt;.log when the buffer grows and on Flush(true); a program
+    /// flushes before it ends (007, 001), what is still buffered at exit is lost.
     /// </summary>
     public static class DebugLog
     {
@@ -31,11 +32,6 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         static bool initialized;
         static bool? isDebug;
         static int indentLevel;
-
-        static DebugLog()
-        {
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => Flush(true);
-        }
 
         /// <summary>HKLM key (without the hive) holding the "Debug" flag; setting it reads the flag again.</summary>
         public static string DebugFlagRegKeyPath

@@ -10,7 +10,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
     /// this PC's from HKLM ...\HPActiveSupport\Devices, the local printers' from its subkeys and the
     /// remote printers' from HKCU Software\MellaDor\HPSF\Devices.
     /// </summary>
-    public partial class ServiceInterface
+    public class ServiceInterface
     {
         public static ServiceInterface Instance { get; } = new ServiceInterface();
 
@@ -23,7 +23,11 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(LocalDevicesKey))
             {
-                return key == null ? new PCInfo() : Read(key, new PCInfo());
+                return key == null ? new PCInfo() : new PCInfo
+                {
+                    ProductNameOid = (string)key.GetValue("ProductNameOid", ""),
+                    ProductSeriesOid = (string)key.GetValue("ProductSeriesOid", "")
+                };
             }
         }
 
@@ -51,18 +55,21 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
                     using (RegistryKey key = devices.OpenSubKey(serial))
                     {
                         if ((string)key.GetValue("ProductType", "1") == "1")
-                            printers.Add(Read(key, new PrinterInfo { SerialNumber = (string)key.GetValue("SerialNumber", serial) }));
+                            printers.Add(new PrinterInfo
+                            {
+                                SerialNumber = (string)key.GetValue("SerialNumber", serial),
+                                ProductNameOid = (string)key.GetValue("ProductNameOid", ""),
+                                ProductSeriesOid = (string)key.GetValue("ProductSeriesOid", "")
+                            });
                     }
                 }
             }
             return printers;
         }
 
-        static T Read<T>(RegistryKey key, T device) where T : DeviceInfo
+        /// <summary>Ends the caller's use of the service. The service runs in-process, so no channel stays open to end.</summary>
+        public void Close()
         {
-            device.ProductNameOid = (string)key.GetValue("ProductNameOid", "");
-            device.ProductSeriesOid = (string)key.GetValue("ProductSeriesOid", "");
-            return device;
         }
     }
 }
