@@ -15,10 +15,11 @@ using Xunit;
 /// </summary>
 static class P007
 {
-    public static readonly string Hklm = @"HKLM\Software\" + (Environment.Is64BitOperatingSystem ? @"WOW6432Node\" : "") + "MellaDor";
+    static readonly string Software = @"HKLM\Software\" + (Environment.Is64BitOperatingSystem ? @"WOW6432Node\" : "");
+    public static readonly string Hklm = Software + "MellaDor";
     public static readonly string Hpsa = Hklm + @"\HPActiveSupport";
     public static readonly string Devices = Hpsa + @"\Devices";
-    public static readonly string Warranty = Hpsa + @"\HPSF\Warranty";
+    public static readonly string Warranty = Software + @"Velvito-Calmelix\HPActiveSupport\HPSF\Warranty";
     static readonly Lazy<string> versioned = new Lazy<string>(BuildVersionedFiles);
 
     public static string Day(int days) { return DateTime.Today.AddDays(days).ToString("yyyyMMdd"); }
@@ -46,7 +47,7 @@ static class P007
             + "<object class=\"Win32_ComputerSystem\"><p name=\"Manufacturer\">HP</p></object></wmi>"
             + (notebook ? "<batteries><battery slot=\"0\" designCapacity=\"50000\" lastFullChargeCapacity=\"42000\" ctLabel=\"CT00001\" serialNumber=\"B1\" />"
                 + "<battery slot=\"1\" designCapacity=\"40000\" lastFullChargeCapacity=\"38000\" ctLabel=\"CT00002\" serialNumber=\"B2\" /></batteries>" : "")
-            + "<printers><printer serialNumber=\"PRN01\" ipAddress=\"10.1.2.3\" connection=\"network\"><ledm path=\"/DevMgmt/ConsumableConfigDyn.xml\">"
+            + "<printers><printer serialNumber=\"PRN01\" ipAddress=\"127.0.0.2\" connection=\"network\"><ledm path=\"/DevMgmt/ConsumableConfigDyn.xml\">"
             + "<c:ConsumableConfigDyn xmlns:c=\"http://www.hp.com/schemas/imaging/con/ledm/consumableconfigdyn/2007/11/19\" xmlns:dd=\"http://www.hp.com/schemas/imaging/con/dictionaries/1.0/\">"
             + "<c:ConsumableInfo><dd:ConsumableTypeEnum>ink</dd:ConsumableTypeEnum><dd:ConsumableLabelCode>K</dd:ConsumableLabelCode>"
             + "<dd:ConsumablePercentageLevelRemaining>40</dd:ConsumablePercentageLevelRemaining><dd:ConsumableLifeState><dd:IsSubscription>true</dd:IsSubscription>"
@@ -196,7 +197,7 @@ public class P007_PrinterTests
             env.SetValue(P007.Device("PRN01"), "NickName", "Office");
             env.SetValue(P007.Device("PRN01"), "ProductLineCode", "2N");
             P007.Run(env, "/noreport");
-            Assert.Equal("10.1.2.3", env.GetValue(P007.Device("PRN01"), "Location"));
+            Assert.Equal("127.0.0.2", env.GetValue(P007.Device("PRN01"), "Location"));
             Assert.Equal("1", env.GetValue(P007.Device("PRN01"), "Masl"));
             Assert.Equal("40", env.GetValue(P007.Device("PRN01"), "ink_K"));
             Assert.Equal("True", env.GetValue(P007.Device("PRN01"), "LEDMCompliant"));
@@ -216,11 +217,14 @@ public class P007_WarrantyTests
             foreach (var d in dates)
             {
                 env.SetValue(P007.Device(d[0]), "NickName", d[0]);
-                env.SetValue(P007.Device(d[0]), "Location", "10.0.0.9");
+                env.SetValue(P007.Device(d[0]), "Location", "127.0.0.3");
                 env.SetValue(P007.Warranty + @"\" + d[0], "WSD", P007.Day(int.Parse(d[1])));
                 env.SetValue(P007.Warranty + @"\" + d[0], "WED", P007.Day(int.Parse(d[2])));
             }
             env.SetValue(P007.Warranty + @"\RETAIL", "MsgCodes", "452");
+            // a notebook sold in the user's region (#ABA, US) passes the region check of the in-warranty offer
+            env.SetValue(P007.Device("INW"), "ProductType", "2");
+            env.SetValue(P007.Device("INW"), "ProductNumber", "A1B2#ABA");
             P007.Run(env, "/noreport");
             Func<string, string, object> flag = (serial, name) => env.GetValue(P007.Device(serial), name);
 
@@ -268,7 +272,7 @@ public class P007_ReportTests
                     P007.Run(env);
                     var requests = File.ReadAllLines(log);
                     Assert.Single(requests);
-                    Assert.Matches("^GET http://[^/]+/helpandsupport/HPSFProdConfig.html\\?LocUpd=[01]&Bc1=84&Bc2=95&HPSAVer=8.2.0.0&OS=10.0.19045&end$", requests[0]);
+                    Assert.Matches("^GET http://[^/]+/helpandsupport/HPSFProdConfig.html\\?LocUpd=[01]&Bc1=84&Bc2=95&end$", requests[0]);
                 }
                 finally
                 {

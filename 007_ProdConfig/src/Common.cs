@@ -24,7 +24,7 @@ namespace ProductConfig
         /// <summary>Consumer printer product lines (the list 006 keeps in ProductLines).</summary>
         public static List<string> ValidPNForMobilePrinting = new List<string> { "T4", "2N", "5M", "7T", "DU", "83", "K5", "4H", "2Q", "DL", "1N", "2A", "GC", "KN", "MB", "2B", "SB" };
 
-        static List<string> CommercialPrinterPLs = new List<string> { "30", "4L", "1D", "8A", "MA", "AK", "PQ" };
+        // 006's warrantyInfo.IsCommercialPC list
         static List<string> CommercialPCPLs = new List<string> { "AN", "7F", "6U", "5U", "TA", "8J" };
 
         public static string Set64BitPath()
@@ -72,7 +72,8 @@ namespace ProductConfig
         /// <summary>The host PC's product number, e.g. "X1Y2#ABA", from its Devices key.</summary>
         public static string GetProductNumber()
         {
-            return GetDeviceRegValue(Registry.LocalMachine.OpenSubKey(ConstantPaths.Devices_HKLM), "ProductNumber");
+            using (RegistryKey devicesKey = Registry.LocalMachine.OpenSubKey(ConstantPaths.Devices_HKLM))
+                return GetDeviceRegValue(devicesKey, "ProductNumber");
         }
 
         /// <summary>Characters 9-10 of the registered product line, as 001 reads them; "" when shorter.</summary>
@@ -85,7 +86,8 @@ namespace ProductConfig
         /// <summary>The product type the Support Assistant registered, e.g. "Notebook"; "" when none.</summary>
         public static string GetProductTypeFromRegistry()
         {
-            return GetDeviceRegValue(Registry.LocalMachine.OpenSubKey(ConstantPaths.HPSA_HKLM), "ProductType");
+            using (RegistryKey hpsaKey = Registry.LocalMachine.OpenSubKey(ConstantPaths.HPSA_HKLM))
+                return GetDeviceRegValue(hpsaKey, "ProductType");
         }
 
         /// <summary>The registered product type, else "Notebook" for a mobile PC (WMI PCSystemType 2), else "Desktop".</summary>
@@ -107,13 +109,14 @@ namespace ProductConfig
         /// <summary>"comm" for commercial printers (type "1") and PCs of the commercial product lines, else "cons".</summary>
         public static string GetProductAudience(string productLineCode, string productType)
         {
-            return (productType == "1" ? CommercialPrinterPLs : CommercialPCPLs).Contains(productLineCode) ? "comm" : "cons";
+            return (productType == "1" ? SydaRo.ProductLines.IsCommercialPrinter(productLineCode) : CommercialPCPLs.Contains(productLineCode)) ? "comm" : "cons";
         }
 
         /// <summary>How the devices were scanned ("M" for manual), HPSF key value "ScanType".</summary>
         public static string GetScantype()
         {
-            return GetDeviceRegValue(Registry.LocalMachine.OpenSubKey(ConstantPaths.HPSF_HKLM), "ScanType");
+            using (RegistryKey hpsfKey = Registry.LocalMachine.OpenSubKey(ConstantPaths.HPSF_HKLM))
+                return GetDeviceRegValue(hpsfKey, "ScanType");
         }
 
         public static string GetProgramFilesPath()
@@ -131,11 +134,13 @@ namespace ProductConfig
             return @"Software\Velvito-Calmelix\CPSS";
         }
 
-        /// <summary>A value of a device key as text; "" when the key or the value is missing.</summary>
+        /// <summary>
+        /// A value of a device key as text; "" when the key or the value is missing. The key stays
+        /// open: under Mono, closing a writable key closes every other handle of that key too.
+        /// </summary>
         public static string GetDeviceRegValue(RegistryKey deviceKey, string valueName)
         {
-            using (deviceKey)
-                return deviceKey == null ? "" : (deviceKey.GetValue(valueName) ?? "").ToString();
+            return deviceKey == null ? "" : (deviceKey.GetValue(valueName) ?? "").ToString();
         }
 
         /// <summary>Disk1, Disk2, ... with the status WMI reports for each disk drive, e.g. "OK" or "Pred Fail".</summary>

@@ -14,7 +14,6 @@ namespace ProductConfig
         public static readonly string HPSF_HKLM = HPSA_HKLM + @"\HPSF";
         public static readonly string Devices_HKLM = HPSA_HKLM + @"\Devices";
         public static readonly string Targeting_HKLM = HPSA_HKLM + @"\Targeting";
-        public static readonly string Warranty_HKLM = HPSF_HKLM + @"\Warranty";
         public static readonly string Devices_HKCU = @"Software\MellaDor\HPSF\Devices";
 
         public static readonly string Fwork_PrgramData = Common.ProgramDataPath() + @"\MellaDor\HP Support Framework";

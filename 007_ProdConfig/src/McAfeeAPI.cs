@@ -22,7 +22,8 @@ namespace ProductConfig
 
         /// <summary>
         /// Each product with its state: the scanner is on when bits 12-15 of productState are 1.
-        /// Days left and days since expiry are not reported there and stay 0.
+        /// The subscription's days are not reported there: DaysLeft is -1 (unknown), so no expiry
+        /// date is derived from them.
         /// </summary>
         public AVProduct[] GetAVProducts()
         {
@@ -33,7 +34,7 @@ namespace ProductConfig
                 products.Add(new AVProduct
                 {
                     Name = (string)av["displayName"] ?? "",
-                    McAfeeStatus = new McAfeeStatusInfo { IsActive = ((state >> 12) & 0xF) == 1 }
+                    McAfeeStatus = new McAfeeStatusInfo { IsActive = ((state >> 12) & 0xF) == 1, DaysLeft = -1 }
                 });
             }
             return products.ToArray();

@@ -15,9 +15,9 @@ namespace ProductConfig
         const string ReportUrl = "http://support.example/helpandsupport/HPSFProdConfig.html";
 
         /// <summary>
-        /// Sends whether a printer location was updated, the battery capacities (Bc1, Bc2), the
-        /// Support Assistant and OS versions and any further values; then, with closeChannel, closes
-        /// the framework's service channel and tells so through isChannelClosed.
+        /// Sends whether a printer location was updated, the battery capacities (Bc1, Bc2) and any
+        /// further values; then, with closeChannel, closes the framework's service channel and
+        /// tells so through isChannelClosed.
         /// </summary>
         public static void Ping(bool locationUpdated, ref bool isChannelClosed, IDictionary<string, string> values,
             Dictionary<string, CapacityInfo> batteryCapacity, bool closeChannel)
@@ -25,16 +25,6 @@ namespace ProductConfig
             var query = new List<string> { "LocUpd=" + (locationUpdated ? "1" : "0") };
             if (batteryCapacity != null)
                 query.AddRange(batteryCapacity.Values.Select((b, i) => "Bc" + (i + 1) + "=" + Uri.EscapeDataString(b.Capacity)));
-            try
-            {
-                query.Add("HPSAVer=" + Uri.EscapeDataString(Common.GetHPSAVersion));
-                query.Add("OS=" + Uri.EscapeDataString(Common.GetOSVersion()));
-            }
-            catch (Exception e)
-            {
-                if (DebugLog.IsDebug)
-                    DebugLog.LogDebugMessage("PingHP: version not known: " + e.Message, DebugLog.IndentType.None);
-            }
             if (values != null)
                 query.AddRange(values.Select(v => v.Key + "=" + Uri.EscapeDataString(v.Value)));
             string url = ReportUrl + "?" + string.Join("&", query) + "&end";

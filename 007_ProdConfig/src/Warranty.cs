@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using IXVEVO.SupportFramework.Common.AppProperties;
 using Microsoft.Win32;
 
 namespace ProductConfig
@@ -12,6 +13,9 @@ namespace ProductConfig
     /// </summary>
     class Warranty
     {
+        // where 001 and 006 read the same values
+        static readonly string WarrantyKey = @"Software\" + SharedCommon.Set64BitPath() + @"Velvito-Calmelix\HPActiveSupport\HPSF\Warranty";
+
         UserDevice userDevice = new UserDevice();
         bool loaded;
         DateTime wsd, wed, ced, eos;
@@ -63,7 +67,7 @@ namespace ProductConfig
                 return;
             loaded = true;
             bool isHost = string.IsNullOrEmpty(UserDevice.SerialNumber);
-            using (RegistryKey warrantyKey = Registry.LocalMachine.OpenSubKey(ConstantPaths.Warranty_HKLM
+            using (RegistryKey warrantyKey = Registry.LocalMachine.OpenSubKey(WarrantyKey
                 + (isHost ? "" : @"\" + (UserDevice.FullSerialNumber ?? UserDevice.SerialNumber))))
             using (RegistryKey hostKey = isHost && UserDevice.DeviceKey == null ? Registry.LocalMachine.OpenSubKey(ConstantPaths.Devices_HKLM) : null)
             {

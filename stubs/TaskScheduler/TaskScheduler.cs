@@ -12,7 +12,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
 {
     public enum TaskActionType { Execute = 0 }
 
-    public enum TaskLogonType { None = 0, Password = 1, S4U = 2, InteractiveToken = 3, Group = 4, ServiceAccount = 5 }
+    public enum TaskLogonType { InteractiveToken = 3, Group = 4, ServiceAccount = 5 }
 
     public interface IAction
     {
