@@ -2,27 +2,21 @@
 """Stand-in for the vendor's report pages (the online report / ping URLs the programs call).
 
 Usage: report_server.py PORT LOGFILE
-Listens on 127.0.0.1:PORT and appends one line per request, "METHOD path?query", to LOGFILE
-(a POST's body follows on the same line after a tab); answers 200 with an empty page.
+Listens on 127.0.0.1:PORT and appends one line per request, "GET path?query", to LOGFILE;
+answers 200 with an empty page.
 """
 import sys
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 
 class Handler(BaseHTTPRequestHandler):
-    def record(self, body=b""):
+    def do_GET(self):
         with open(sys.argv[2], "a", encoding="utf-8") as log:
-            log.write(self.command + " " + self.path + ("\t" + body.decode("utf-8", "replace") if body else "") + "\n")
+            log.write(self.command + " " + self.path + "\n")
         self.send_response(200)
         self.send_header("Content-Type", "text/html")
         self.send_header("Content-Length", "0")
         self.end_headers()
-
-    def do_GET(self):
-        self.record()
-
-    def do_POST(self):
-        self.record(self.rfile.read(int(self.headers.get("Content-Length") or 0)))
 
     def log_message(self, *args):
         pass
