@@ -80,7 +80,7 @@ public sealed class P008 : IDisposable
             Task("HP Support Assistant", task);
         Task("HP Active Health", "HP Active Health Scan (HPSA)");
         foreach (var f in new[] { "UninstallHPSA.exe", "LaunchUninstaller.exe", @"Resources\HPHelpUpdater.exe",
-            @"Resources\HPHelpUpdater.exe.config", @"Resources\HPSFMessenger\HPSFMsgr.exe", @"..\HP Health Check\tools\HPHASUtil.exe",
+            @"Resources\HPHelpUpdater.exe.config", @"Resources\HPSFMessenger\HPSFMsgr.exe", @"Resources\HPNetworkCheck\HPNetworkCheckPlugin.dll", @"..\HP Health Check\tools\HPHASUtil.exe",
             @"..\HP Active Support\asl.dll", @"..\HP System Information\si.xml", @"..\Other\keep.txt" })
             Write(Path.Combine(Pf, "HP Support Framework", f.Replace('\\', '/')), f);
         File.Copy(TestEnv.Program("008_UninstallHPSA", "UninstallHPSA.exe"), Path.Combine(Pf, "HP Support Framework", "HPSF.exe"), true);

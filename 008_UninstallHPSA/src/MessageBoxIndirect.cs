@@ -11,8 +11,7 @@ namespace UninstallHPSA
         internal enum MessageBoxExModality
         {
             AppModal,
-            SystemModal,
-            TaskModal
+            SystemModal
         }
 
         private readonly IWin32Window owner;

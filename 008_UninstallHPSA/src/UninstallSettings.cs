@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.NetworkInformation;
 using System.Xml.Linq;
+using IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.Common.Utilities;
 using Microsoft.Win32;
 
@@ -57,12 +58,12 @@ namespace InstallHPSA
         }
 
         /// <summary>
-        /// Looks the key up in the installed translation file of the user's language, then of en-US;
-        /// "" when neither has it.
+        /// Looks the key up in the installed translation file of the product's UI language, then of
+        /// en-US; "" when neither has it.
         /// </summary>
         internal static string getResourceTranslation(string key)
         {
-            foreach (string language in new[] { UninstallTasks.getAslLanguage(), "en-US" })
+            foreach (string language in new[] { SupportAssistantCommon.UILanguage, "en-US" })
             {
                 try
                 {

@@ -213,11 +213,19 @@ namespace InstallHPSA
             }
         }
 
+        /// <summary>Has regsvr32 unregister the DLL when it is there; a failure is only logged.</summary>
         internal static void UnRegisterDll(string dllPath)
         {
             if (!File.Exists(dllPath))
                 return;
-            RunAndWait(Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\regsvr32.exe", "/u /s \"" + dllPath + "\"");
+            try
+            {
+                RunAndWait(Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\regsvr32.exe", "/u /s \"" + dllPath + "\"");
+            }
+            catch (Exception ex)
+            {
+                Program.LogMessage("UnRegisterDll " + dllPath + ": " + ex.Message);
+            }
         }
 
         /// <summary>Runs a program hidden and returns its exit code.</summary>
