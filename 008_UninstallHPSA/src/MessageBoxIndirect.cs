@@ -3,18 +3,16 @@ using System.Windows.Forms;
 namespace UninstallHPSA
 {
     /// <summary>
-    /// A message box whose modality can be chosen; system modal shows it on the desktop above
-    /// every other window rather than above its owner.
+    /// A message box whose modality can be chosen; system modal (the one the uninstaller uses)
+    /// shows it on the desktop above every other window rather than above its owner.
     /// </summary>
     internal class MessageBoxIndirect
     {
         internal enum MessageBoxExModality
         {
-            AppModal,
             SystemModal
         }
 
-        private readonly IWin32Window owner;
         private readonly string text;
         private readonly string caption;
         private readonly MessageBoxButtons buttons;
@@ -24,7 +22,6 @@ namespace UninstallHPSA
 
         internal MessageBoxIndirect(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
-            this.owner = owner;
             this.text = text;
             this.caption = caption;
             this.buttons = buttons;
@@ -33,11 +30,7 @@ namespace UninstallHPSA
 
         internal DialogResult Show()
         {
-            if (Modality == MessageBoxExModality.SystemModal)
-            {
-                return MessageBox.Show(text, caption, buttons, icon, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
-            }
-            return MessageBox.Show(owner, text, caption, buttons, icon);
+            return MessageBox.Show(text, caption, buttons, icon, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
         }
     }
 }
