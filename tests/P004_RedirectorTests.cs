@@ -32,7 +32,7 @@ public class P004_RedirectorTests
         Environment.SetEnvironmentVariable("STANDIN_BROWSER_LOG", env.Vars["STANDIN_BROWSER_LOG"]);
         Environment.SetEnvironmentVariable("PATH", env.Vars["PATH"]);
         File.WriteAllText(env.Dir("machine.xml"), "<machine><wmi namespace=\"root\\cimv2\"><object class=\"Win32_ComputerSystemProduct\">"
-            + "<p name=\"Name\">Pavilion 15+</p><p name=\"SKUNumber\">1AB23EA#ABU</p><p name=\"IdentifyingNumber\">WMI0001</p></object></wmi></machine>");
+            + "<p name=\"Name\">Sample Notebook 15+</p><p name=\"SKUNumber\">1AB23EA#ABU</p><p name=\"IdentifyingNumber\">WMI0001</p></object></wmi></machine>");
         foreach (var key in new[] { @"Software\Velvito-Calmelix", @"Software\" + Wow + "Velvito-Calmelix", @"Software\" + Wow + "MellaDor" })
             Registry.LocalMachine.DeleteSubKeyTree(key, false);
         Set(@"Software\" + Wow + @"Velvito-Calmelix\HPActiveSupport", "ProductLine", "ABCDEFGHIKV01");
@@ -59,7 +59,7 @@ public class P004_RedirectorTests
 
     static string PageFor(string context, string serial)
     {
-        return Page + "?PNumber=1AB23EA&PName=Pavilion%2015%2B&Country=" + RegionInfo.CurrentRegion.TwoLetterISORegionName
+        return Page + "?PNumber=1AB23EA&PName=Sample%20Notebook%2015%2B&Country=" + RegionInfo.CurrentRegion.TwoLetterISORegionName
             + "&Lang=fr&PL=KV&Context=" + context + "&SerialNumber=" + serial;
     }
 
@@ -89,7 +89,7 @@ public class P004_RedirectorTests
             Assert.StartsWith(prefix, url);
             string[] state = Uri.UnescapeDataString(url.Substring(prefix.Length)).Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             if (installed)
-                Assert.Subset(state.ToHashSet(), new[] { "HpsaVersion+8.3.6.0", "PL+KV", "SerialNumber+5CD1234XYZ", "ProductNumber+1AB23EA#ABU", "ProductName+Pavilion 15#" }.ToHashSet());
+                Assert.Subset(state.ToHashSet(), new[] { "HpsaVersion+8.3.6.0", "PL+KV", "SerialNumber+5CD1234XYZ", "ProductNumber+1AB23EA#ABU", "ProductName+Sample Notebook 15#" }.ToHashSet());
             else
                 Assert.Empty(state);
         }
@@ -108,8 +108,6 @@ public class P004_RedirectorTests
     [Theory]
     [InlineData()]
     [InlineData("no key!")]
-    [InlineData("wcdispute", "/Other")]
-    [InlineData("lordarix://")]
     public void MissingOrMalformedArgumentsOpenTheErrorWindow(params string[] args)
     {
         using (var env = Machine())

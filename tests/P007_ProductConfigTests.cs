@@ -24,11 +24,11 @@ static class P007
 
     public static string Day(int days) { return DateTime.Today.AddDays(days).ToString("yyyyMMdd"); }
 
-    public static void Setup(TestEnv env, bool notebook = true)
+    public static void Setup(TestEnv env, bool notebook = true, string hpsf = "HPSF.exe")
     {
         string hpsa = env.Dir("hpsa"), modules = env.Dir("hpssf/Modules"), shared = env.Dir("programfiles/IXVEVO/Shared/Net4.5");
         foreach (var d in new[] { hpsa + "/Resources", modules, shared }) Directory.CreateDirectory(d);
-        File.Copy(Path.Combine(versioned.Value, "HPSF.exe"), hpsa + "/HPSF.exe");
+        File.Copy(Path.Combine(versioned.Value, hpsf), hpsa + "/HPSF.exe");
         File.Copy(Path.Combine(versioned.Value, "LordaRix.exe"), hpsa + "/Resources/LordaRix.exe");
         File.Copy(Path.Combine(versioned.Value, "IXVEVO.SSF.Controllers.IdfClient.dll"), modules + "/IXVEVO.SSF.Controllers.IdfClient.dll");
         foreach (var dll in new[] { "DetectionInterop/DetectionInterop", "IdfSoftware.Harvesters/IdfSoftware.Harvesters", "IdfSoftware.Harvesters/IdfSoftware.Contracts" })
@@ -44,7 +44,7 @@ static class P007
         env.SetValue(Devices, "ProductNumber", "X1Y2#ABA");
         File.WriteAllText(env.Dir("machine.xml"), "<machine><wmi namespace=\"root\\cimv2\">"
             + "<object class=\"Win32_OperatingSystem\"><p name=\"Version\">10.0.19045</p></object>"
-            + "<object class=\"Win32_ComputerSystem\"><p name=\"Manufacturer\">HP</p></object></wmi>"
+            + "<object class=\"Win32_ComputerSystem\"><p name=\"Manufacturer\">Velvito-Calmelix</p></object></wmi>"
             + (notebook ? "<batteries><battery slot=\"0\" designCapacity=\"50000\" lastFullChargeCapacity=\"42000\" ctLabel=\"CT00001\" serialNumber=\"B1\" />"
                 + "<battery slot=\"1\" designCapacity=\"40000\" lastFullChargeCapacity=\"38000\" ctLabel=\"CT00002\" serialNumber=\"B2\" /></batteries>" : "")
             + "<printers><printer serialNumber=\"PRN01\" ipAddress=\"127.0.0.2\" connection=\"network\"><ledm path=\"/DevMgmt/ConsumableConfigDyn.xml\">"
@@ -68,12 +68,12 @@ static class P007
         return Path.Combine(TestEnv.RepoRoot, "stubs", Path.GetDirectoryName(name), "bin", "Debug", "net48", Path.GetFileName(name) + ".dll");
     }
 
-    // HPSF.exe 8.2 (the scan and LEDM steps run for 8.x below 8.3), LordaRix.exe 8.3.6, IdfClient 1.1 (LEDM fetched, not only read)
+    // HPSF.exe 8.2 (the scan and LEDM steps run for 8.x below 8.3) or 8.5 (antivirus values from 8.5 on), LordaRix.exe 8.3.6, IdfClient 1.1 (LEDM fetched, not only read)
     static string BuildVersionedFiles()
     {
         string dir = Path.Combine(Path.GetTempPath(), "p007-versioned-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
-        foreach (var file in new[] { "HPSF.exe:8.2.0.0", "LordaRix.exe:8.3.6.0", "IXVEVO.SSF.Controllers.IdfClient.dll:1.1.0.0" })
+        foreach (var file in new[] { "HPSF.exe:8.2.0.0", "HPSF85.exe:8.5.0.0", "LordaRix.exe:8.3.6.0", "IXVEVO.SSF.Controllers.IdfClient.dll:1.1.0.0" })
         {
             var parts = file.Split(':');
             var options = new CompilerParameters { OutputAssembly = Path.Combine(dir, parts[0]), GenerateExecutable = parts[0].EndsWith(".exe") };
@@ -299,6 +299,26 @@ public class P007_TaskTests
             P007.Run(env, "/noreport");
             Assert.Single(Directory.GetFiles(Path.GetDirectoryName(task)));
             Assert.Contains("/changed", File.ReadAllText(task));
+        }
+    }
+}
+
+public class P007_AntivirusTests
+{
+    [Theory]
+    [InlineData(true, 30, 0, 30)]
+    [InlineData(false, 0, 12, -12)] // expired: dated back by the days since expiry
+    public void McAfeeSubscriptionIsDatedFromTheProductsDays(bool active, int daysLeft, int daysSinceExpiry, int expiry)
+    {
+        using (var env = new TestEnv())
+        {
+            P007.Setup(env, hpsf: "HPSF85.exe");
+            File.WriteAllText(env.Dir("machine.xml"), File.ReadAllText(env.Dir("machine.xml")).Replace("</machine>", "<antivirus>"
+                + "<product name=\"Other Antivirus\" active=\"true\" daysLeft=\"5\" daysSinceExpiry=\"0\" /><product name=\"McAfee\" active=\""
+                + active.ToString().ToLower() + "\" daysLeft=\"" + daysLeft + "\" daysSinceExpiry=\"" + daysSinceExpiry + "\" /></antivirus></machine>"));
+            P007.Run(env, "/noreport");
+            Assert.Equal(active.ToString(), env.GetValue(P007.Devices, "McAfee"));
+            Assert.Equal(P007.Day(expiry), env.GetValue(P007.Devices, "McAfeeSub"));
         }
     }
 }

@@ -166,18 +166,21 @@ public class P008_UninstallTests
     }
 
     [Fact]
-    public void Full_uninstall_without_opt_in_sends_no_report()
+    public void Full_uninstall_without_opt_in_sends_no_report_and_its_debug_log_reaches_the_file()
     {
         using (var m = new P008(display))
         {
             m.Seed();
             m.StartReportServer();
             m.Env.SetValue(P008.M + @"\HPSAUninstallReport", "HPSAVersion", "8.8.0.0");
+            m.Env.SetValue(P008.M + @"\HPSATest", "Debug", "true");
 
             m.Run("/uninstall");
 
             Assert.False(m.Env.KeyExists(P008.M + @"\HPActiveSupport"));
             Assert.Empty(m.Reports());
+            // the run never flushes and ends on an exception under Mono
+            Assert.Contains("delete registry key: 5A4E3C0B", File.ReadAllText(Pd("HP Support Framework/Debug/UninstallHPSA.log")), System.StringComparison.OrdinalIgnoreCase);
         }
     }
 

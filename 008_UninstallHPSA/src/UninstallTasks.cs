@@ -308,7 +308,7 @@ namespace InstallHPSA
         /// <summary>Removes the products installed beside the framework.</summary>
         internal static void remOtherMSI()
         {
-            foreach (string name in new[] { "HP Active Support Library", "HP Health Check" })
+            foreach (string name in new[] { "HP Active Support", "HP Health Check" })
             {
                 string code = FindProductCode(name);
                 if (code.Length > 0)

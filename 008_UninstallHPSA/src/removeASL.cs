@@ -3,7 +3,7 @@ using InstallHPSA;
 namespace UninstallHPSA
 {
     /// <summary>
-    /// Clears what the former HP Active Support Library left: start-up entries and shortcuts.
+    /// Clears what HP Active Support left: start-up entries and shortcuts.
     /// </summary>
     internal static class removeASL
     {
@@ -14,7 +14,7 @@ namespace UninstallHPSA
 
         internal static void deleteShortCuts()
         {
-            UninstallTasks.DeleteShortcuts("HP Active Support Library");
+            UninstallTasks.DeleteShortcuts("HP Active Support");
         }
     }
 }

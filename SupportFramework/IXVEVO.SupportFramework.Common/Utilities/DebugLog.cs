@@ -8,9 +8,8 @@ namespace IXVEVO.SupportFramework.Common.Utilities
 {
     /// <summary>
     /// The framework's debug log. It is on when the value "Debug" under the HKLM key
-    /// DebugFlagRegKeyPath is "true"; messages are kept in memory and written to
-    /// LogFolder\&lt;application&gt;.log when the buffer grows and on Flush(true); a program
-    /// flushes before it ends (007, 001), what is still buffered at exit is lost.
+    /// DebugFlagRegKeyPath is "true"; each message is then written to LogFolder\&lt;application&gt;.log
+    /// as it is logged, so the file is complete whether or not the program calls Flush.
     /// </summary>
     public static class DebugLog
     {
@@ -22,7 +21,6 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             Outdent
         }
 
-        const int BufferLimit = 4096;
         static readonly object sync = new object();
         static readonly StringBuilder buffer = new StringBuilder();
         static string debugFlagRegKeyPath = @"Software\" + AppProperties.SupportAssistantCommon.Wow6432Path + @"MellaDor\HPSATest";
@@ -96,6 +94,8 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         /// </summary>
         public static void LogDebugMessage(string message, IndentType indentType = IndentType.None)
         {
+            if (!IsDebug)
+                return;
             lock (sync)
             {
                 if (indentType == IndentType.Outdent && indentLevel > 0)
@@ -106,16 +106,16 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 buffer.Append(new string('\t', level)).Append(message).Append(Environment.NewLine);
                 if (indentType == IndentType.Indent)
                     indentLevel++;
-                Flush(false);
+                Flush(true);
             }
         }
 
-        /// <summary>Writes the buffered messages; without force only once the buffer is full.</summary>
+        /// <summary>Writes what is not written yet (LogDebugMessage leaves nothing behind).</summary>
         public static void Flush(bool force)
         {
             lock (sync)
             {
-                if (buffer.Length == 0 || (!force && buffer.Length < BufferLimit))
+                if (buffer.Length == 0)
                     return;
                 try
                 {
