@@ -1,4 +1,4 @@
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 
 namespace TelteVel.Models
 {

@@ -1,8 +1,7 @@
-using HP.SupportFramework.Common.AppProperties;
-using HP.SupportFramework.Common.SystemInformation;
-using HP.SupportFramework.Common.Utilities;
-using HP.SupportFramework.Localization;
-using HP.SupportFramework.UI.Controls;
+using IXVEVO.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Localization;
+using IXVEVO.SupportFramework.UI.Controls;
 using TelteVel.ViewModels;
 using Microsoft.Win32;
 using System;

@@ -1,6 +1,6 @@
-using HP.SupportFramework.Common.SystemInformation;
-using HP.SupportFramework.Common.Utilities;
-using HP.SupportFramework.UI.Controls;
+using IXVEVO.SupportFramework.Common.SystemInformation;
+using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.UI.Controls;
 using Microsoft.Win32;
 using System;
 using System.Threading.Tasks;
