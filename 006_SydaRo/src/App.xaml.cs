@@ -45,9 +45,9 @@ namespace SydaRo
 			if (this.CurrentWindow == null)
 			{
 				Common.SetRegKeyPaths(false, "", false);
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + Common.AppProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + Common.AppProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 				this.ComputerProductInst = simulatedPC;
 				this.CurrentProduct = simulatedProduct;
@@ -87,10 +87,10 @@ namespace SydaRo
 
 			try
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + System.Windows.Forms.Application.ProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(Environment.CommandLine, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + System.Windows.Forms.Application.ProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(Environment.CommandLine, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				Microsoft.Win32.SystemEvents.SessionEnding += new Microsoft.Win32.SessionEndingEventHandler(SessionEndingEventHandler);
@@ -100,9 +100,9 @@ namespace SydaRo
 				// running.
 				if (this.PreInstanceCheck())
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Running instance detected, quitting", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Running instance detected, quitting", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 					this.Shutdown();
 					return;
@@ -131,23 +131,23 @@ namespace SydaRo
 				{
 					case CommandLineOptions.ExecutionModeType.PreInstall:
 					case CommandLineOptions.ExecutionModeType.InstallActivate:
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("install mode - initializing " + Common.AppProductName, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("install mode - initializing " + Common.AppProductName, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 						bool isEligible = true;
 						if (CommandLineOptions.ExecutionMode == CommandLineOptions.ExecutionModeType.PreInstall)
 						{
 							string mCurrentProductLine = SydaRo.Models.SystemInfo.GetPCProductLine();
-							if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("product line=" + mCurrentProductLine, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("product line=" + mCurrentProductLine, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
-							if ((!SydaRo.Models.warrantyInfo.IsProductLineEligible(mCurrentProductLine, 0, false)) || (!SydaRo.Models.warrantyInfo.IsValidCountryForOffers("")))
+							if ((!SydaRo.Models.warrantyInfo.IsProductLineEligible(mCurrentProductLine, 0)) || (!SydaRo.Models.warrantyInfo.IsValidCountryForOffers("")))
 							{
-								if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+								if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 								{
-									HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Invalid product line or country for pre-install activation", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+									IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Invalid product line or country for pre-install activation", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 								}
 								isEligible = false;
 							}
@@ -196,9 +196,9 @@ namespace SydaRo
 						break;
 					case CommandLineOptions.ExecutionModeType.DeviceScanForHPSA:
 					case CommandLineOptions.ExecutionModeType.WeeklyScanForR6:
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Calling SetRegKeyPaths with forcing to create key", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Calling SetRegKeyPaths with forcing to create key", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 						Common.SetRegKeyPaths(true, "", false);
 						// A leftover device scan backup task is cleared before the scan, so only
@@ -222,9 +222,9 @@ namespace SydaRo
 							}
 							else
 							{
-								if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+								if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 								{
-									HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User had globally opted out of warranty offers. Quitting", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+									IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User had globally opted out of warranty offers. Quitting", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 								}
 								exitOut = true;
 							}
@@ -255,9 +255,9 @@ namespace SydaRo
 							this.ComputerProductInst = new SydaRo.Models.ComputerProduct(CommandLineOptions.DeviceSerial);
 							if (CommandLineOptions.DeviceSerial != null)
 							{
-								if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+								if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 								{
-									HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Attempting to create device from serial: " + CommandLineOptions.DeviceSerial, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+									IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Attempting to create device from serial: " + CommandLineOptions.DeviceSerial, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 								}
 								if (this.ComputerProductInst.AttachedProducts.Contains(CommandLineOptions.DeviceSerial))
 								{
@@ -291,9 +291,9 @@ namespace SydaRo
 
 						if (this.CurrentProduct == null)
 						{
-							if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("CurrentProduct is null, serial number could not be converted to a device", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("CurrentProduct is null, serial number could not be converted to a device", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
 							exitOut = true;
 						}
@@ -305,27 +305,27 @@ namespace SydaRo
 
 							if (this.CurrentProduct.IsTerminated)
 							{
-								if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+								if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 								{
-									HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Warranty checker has been terminated for current product. Quitting", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+									IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Warranty checker has been terminated for current product. Quitting", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 								}
 								exitOut = true;
 							}
 
 							if (!Common.ShowWarrantyOffers)
 							{
-								if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+								if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 								{
-									HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User had globally opted out of warranty offers. Quitting", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+									IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User had globally opted out of warranty offers. Quitting", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 								}
 								exitOut = true;
 							}
 
 							if (Common.KillR6Offers)
 							{
-								if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+								if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 								{
-									HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("KillR6Offers is set. Quitting", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+									IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("KillR6Offers is set. Quitting", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 								}
 								Common.RemoveR6Tasks();
 								// KillR6Offers stops attached devices only. The PC itself
@@ -342,9 +342,9 @@ namespace SydaRo
 							}
 						}
 
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exitOut=" + exitOut.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("exitOut=" + exitOut.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 
 						if (!exitOut)
@@ -369,9 +369,9 @@ namespace SydaRo
 			}
 			catch (Exception exF)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in startup : " + exF.Message + "\r\n" + exF.StackTrace, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in startup : " + exF.Message + "\r\n" + exF.StackTrace, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				try
@@ -392,9 +392,9 @@ namespace SydaRo
 		{
 			if (!Common.NotifyServiceOffers)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User opted out of service offers in HPSA. Quitting", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User opted out of service offers in HPSA. Quitting", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 				if (this.CurrentProduct != null)
 				{
@@ -418,9 +418,9 @@ namespace SydaRo
 				return;
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Application_Exit", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Application_Exit", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			// After logoff, or when no status window exists, the reminder count and backup task
@@ -430,9 +430,9 @@ namespace SydaRo
 				if (this.ReminderTobeIncremented)
 				{
 					this.CurrentProduct.ReminderCount = this.CurrentProduct.ReminderCount + 1;
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Setting reminder count to " + this.CurrentProduct.ReminderCount.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Setting reminder count to " + this.CurrentProduct.ReminderCount.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 				}
 
@@ -446,9 +446,9 @@ namespace SydaRo
 
 			Microsoft.Win32.SystemEvents.SessionEnding -= SessionEndingEventHandler;
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============End session============\r\n", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============End session============\r\n", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 		}
 
@@ -458,9 +458,9 @@ namespace SydaRo
 		/// </summary>
 		private void SessionEndingEventHandler(object sender, Microsoft.Win32.SessionEndingEventArgs e)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("windows logoff/shutdown\r\n", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);					
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("windows logoff/shutdown\r\n", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);					
 			}
 			this.WindowsEnding = true;
 		}
@@ -484,9 +484,9 @@ namespace SydaRo
 		/// </summary>
 		void MainLogic()
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered mainLogic", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered mainLogic", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			this.AddRegMonHandler();
@@ -498,7 +498,7 @@ namespace SydaRo
 			{
 				ExitReson = "Country: " + SydaRo.Models.SystemInfo.CountryCode;
 			}
-			else if (!string.IsNullOrEmpty(this.CurrentProduct.ProductLineCode) && !SydaRo.Models.warrantyInfo.IsProductLineEligible(this.CurrentProduct.ProductLineCode, this.CurrentProduct.HardwareFamilyCode, false))
+			else if (!string.IsNullOrEmpty(this.CurrentProduct.ProductLineCode) && !SydaRo.Models.warrantyInfo.IsProductLineEligible(this.CurrentProduct.ProductLineCode, this.CurrentProduct.HardwareFamilyCode))
 			{
 				ExitReson = "Product line not eligible: " + this.CurrentProduct.ProductLineCode;
 			}
@@ -528,9 +528,9 @@ namespace SydaRo
 					// returns without terminating the device and without scheduling a task for it.
 					if (!SydaRo.Models.warrantyInfo.IsCountryForR6())
 					{
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Not an R6 country, so its not applicable: " + SydaRo.Models.SystemInfo.CountryCode, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Not an R6 country, so its not applicable: " + SydaRo.Models.SystemInfo.CountryCode, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 						return;
 					}
@@ -542,9 +542,9 @@ namespace SydaRo
 						SetFutureCampaignTask(this.CurrentProduct, "Region code mismatch");
 						ExitReson = "postpone"; ;
 					}
-					else if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					else if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Valid region code in product number", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Valid region code in product number", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 				}
 			}
@@ -629,9 +629,9 @@ namespace SydaRo
 			{
 				if (ExitReson != "postpone")
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(ExitReson + ", terminating checker", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(ExitReson + ", terminating checker", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 
 					TerminateWarrantyForProduct(ExitReson, this.CurrentProduct);
@@ -640,9 +640,9 @@ namespace SydaRo
 			}
 			else if (this.CurrentProduct.Warranty.IsPastEligibilityPeriod())
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Past expiry + " + this.CurrentProduct.Warranty.EligibilityPeriodDaysAfterExpiryForPW.ToString() + "days", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Past expiry + " + this.CurrentProduct.Warranty.EligibilityPeriodDaysAfterExpiryForPW.ToString() + "days", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 				SetFutureCampaignTask(this.CurrentProduct, "Past grace period");
 				return;
@@ -657,9 +657,9 @@ namespace SydaRo
 					// Attached devices need both the general and the R6 opt-in.
 					alOptedIn = Common.R6OptedIn && Common.OptedIn;
 				}
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug & alOptedIn)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug & alOptedIn)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Already opted in", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Already opted in", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				// On or after the end-of-service date the opt-in dialog is skipped. The
@@ -683,9 +683,9 @@ namespace SydaRo
 							return;
 						}
 
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("internet connected", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("internet connected", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 
 						ExitReson = this.CheckGatingConditions(true);
@@ -703,17 +703,17 @@ namespace SydaRo
 				}
 				else
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Not opted in so far", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Not opted in so far", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 
 					// The fractional day is truncated, so 44.9 days after the warranty start
 					// counts as 44.
 					int daysAfterBOD = (int)(DateTime.Now - this.CurrentProduct.Warranty.WarrantyStartDate).TotalDays;
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("currentProduct.WarrantyInformation.warrantyStartDate = " + this.CurrentProduct.Warranty.WarrantyStartDate + "; daysAfterBOD=" + daysAfterBOD.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("currentProduct.WarrantyInformation.warrantyStartDate = " + this.CurrentProduct.Warranty.WarrantyStartDate + "; daysAfterBOD=" + daysAfterBOD.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 					// Before the first reminder day, no dialog is shown. A task is scheduled for
 					// that day instead.
@@ -758,17 +758,17 @@ namespace SydaRo
 								//is internet there?
 								if (ConnectivityCheck.isInternetConnected(Common.WarrantyCheckerRegKey))
 								{
-									if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+									if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 									{
-										HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("internet connected", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+										IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("internet connected", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 									}
 									ExitReson = this.QueryAndProcessTimingLogic(true);
 								}
 								else if (this.WaitForInternetAvailability())
 								{
-									if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+									if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 									{
-										HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("internet connected", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+										IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("internet connected", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 									}
 									ExitReson = this.QueryAndProcessTimingLogic(true);
 								}
@@ -794,9 +794,9 @@ namespace SydaRo
 									//show error message
 									this.CurrentProduct.Warranty.CurrentUIType = WarrantyWindow.StatusType.ErrorMessage;
 									this.UpdateStatusWindow(true);
-									if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+									if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 									{
-										HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("no internet", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+										IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("no internet", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 									}
 								}
 
@@ -819,9 +819,9 @@ namespace SydaRo
 			}
 			catch (Exception exF)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in main loop: " + exF.Message + exF.StackTrace, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in main loop: " + exF.Message + exF.StackTrace, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 
@@ -847,9 +847,9 @@ namespace SydaRo
 				}
 				if (ExitReson == "postpone")
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Check has been postponed, exiting", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Check has been postponed, exiting", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 					return;
 				}
@@ -872,9 +872,9 @@ namespace SydaRo
 
 			if (this.ComputerProductInst.AttachedProducts == null)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("PerformDeviceScanAndScheduleTasks: No devices detected or error in detection", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("PerformDeviceScanAndScheduleTasks: No devices detected or error in detection", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 
@@ -895,9 +895,9 @@ namespace SydaRo
 				{
 					try
 					{
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Checking attached products and scheduling task where appropriate", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Checking attached products and scheduling task where appropriate", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
 						}
 
 						Microsoft.VisualBasic.Collection legitimateProductsForOffer = new Microsoft.VisualBasic.Collection();
@@ -911,9 +911,9 @@ namespace SydaRo
 						foreach (SydaRo.Models.AttachedDevice device in legitimateProductsForOffer)
 						{
 							DateTime ntdt1 = this.GetNextLegitimateDateTimeForProduct(device);
-							if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Next legitimate task date : " + ntdt1, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Next legitimate task date : " + ntdt1, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
 
 							if (TaskCreator.RegisterTask(Common.WarrantyTaskName(device), Common.AppProductName + ": Initial task", Common.WarrantyTaskSwitch(device), new TimeSpan(0), ntdt1, false, false))
@@ -922,24 +922,24 @@ namespace SydaRo
 							}
 						}
 
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("End of legitimate products loop", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("End of legitimate products loop", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
 						}
 					}
 					catch (Exception e)
 					{
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in PerformDeviceScanAndScheduleTasks: " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in PerformDeviceScanAndScheduleTasks: " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
 						}
 					}
 				}
 				else
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("No eligible products found for scheduling tasks", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("No eligible products found for scheduling tasks", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 				}
 			}
@@ -953,9 +953,9 @@ namespace SydaRo
 				{
 					if (product.ProductLineGroup == group)
 					{
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(product.ProductType + "(" + product.ProductName + ":" + product.SerialNumber + "): IsObsolete = " + product.IsObsolete.ToString() + "; IsTerminated = " + product.ToString() + "; CarepackLink = " + product.CarepackLink + "; CurrentScheduledTask = " + product.CurrentScheduledTask + "; warrantyInfo.IsCountryForR6() = " + SydaRo.Models.warrantyInfo.IsCountryForR6().ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(product.ProductType + "(" + product.ProductName + ":" + product.SerialNumber + "): IsObsolete = " + product.IsObsolete.ToString() + "; IsTerminated = " + product.ToString() + "; CarepackLink = " + product.CarepackLink + "; CurrentScheduledTask = " + product.CurrentScheduledTask + "; warrantyInfo.IsCountryForR6() = " + SydaRo.Models.warrantyInfo.IsCountryForR6().ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 
 						// Terminations for product line reasons are undone when the product is now
@@ -979,9 +979,9 @@ namespace SydaRo
 			}
 			catch (Exception e)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in AddGroupMatchingProductsToList: " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in AddGroupMatchingProductsToList: " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 		}
@@ -1037,9 +1037,9 @@ namespace SydaRo
 			SortedList sl = new SortedList();
 			int bufferDays = this.GetBufferDaysFor(product);
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("GetNextLegitimateDateTimeForProduct: getting nearest next scheduled date for any product", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("GetNextLegitimateDateTimeForProduct: getting nearest next scheduled date for any product", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			// The PC's own schedule is checked first, then each attached device, so every known
@@ -1139,9 +1139,9 @@ namespace SydaRo
 		private bool WaitForInternetAvailability()
 		{
 			bool isInternetAvailable = true;
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("In waitForInternetAvailability", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("In waitForInternetAvailability", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
@@ -1161,9 +1161,9 @@ namespace SydaRo
 				}
 				if (sw.Elapsed.TotalMinutes >= 60)
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Timed out after " + sw.Elapsed.TotalSeconds.ToString() + " seconds", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Timed out after " + sw.Elapsed.TotalSeconds.ToString() + " seconds", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 					isInternetAvailable = false;
 					break;
@@ -1178,9 +1178,9 @@ namespace SydaRo
 			sw.Stop();
 			sw = null;
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Returning flag isInternetAvailable=" + isInternetAvailable.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Returning flag isInternetAvailable=" + isInternetAvailable.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 			return isInternetAvailable;
 		}
@@ -1205,9 +1205,9 @@ namespace SydaRo
 
 				if (isTimeForClosingHPSA)
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("CurrentProduct.HPSAPostponeCount = " + this.CurrentProduct.HPSAPostponeCount.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("CurrentProduct.HPSAPostponeCount = " + this.CurrentProduct.HPSAPostponeCount.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 					// A running HPSF process postpones the check five times in a row, 30 minutes
 					// apart. On the sixth try the counter resets to 0 and the check continues as
@@ -1219,9 +1219,9 @@ namespace SydaRo
 					else
 					{
 						this.CurrentProduct.HPSAPostponeCount = this.CurrentProduct.HPSAPostponeCount + 1;
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("CurrentProduct.HPSAPostponeCount after incrementing = " + this.CurrentProduct.HPSAPostponeCount.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("CurrentProduct.HPSAPostponeCount after incrementing = " + this.CurrentProduct.HPSAPostponeCount.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 
 						this.SetupHPSARunningTask();
@@ -1248,9 +1248,9 @@ namespace SydaRo
 		/// </summary>
 		private string ExpireOnOptIn()
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("In expireOnOptIn", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("In expireOnOptIn", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			string ExitReson = this.CheckGatingConditions();
@@ -1258,14 +1258,14 @@ namespace SydaRo
 			{
 				if (ConnectivityCheck.isInternetConnected(null))
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("internet connected", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("internet connected", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Showing optin dialog now", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Showing optin dialog now", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 					this.OptInDialog = new Optin();
 					this.SetLastDialog(1);
@@ -1307,9 +1307,9 @@ namespace SydaRo
 				}
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("returning " + ExitReson + " from expireOnOptIn", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("returning " + ExitReson + " from expireOnOptIn", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 			return ExitReson;
 		}
@@ -1361,9 +1361,9 @@ namespace SydaRo
 		/// </summary>
 		private string QueryAndProcessTimingLogic(bool followingOptin)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entetred QueryAndProcessTimingLogic", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entetred QueryAndProcessTimingLogic", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
 			}
 
 			string ExitReason = string.Empty;
@@ -1440,9 +1440,9 @@ namespace SydaRo
 					this.CurrentProduct.ESCount = this.CurrentProduct.ESCount + 1;
 					if (this.CurrentProduct.Warranty.RunESQuery(serialNumberValues))
 					{
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("ES query success", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("ES query success", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 
 						//for R6 products run a query for the entitlement values
@@ -1469,14 +1469,14 @@ namespace SydaRo
 
 						if (this.CurrentProduct.Warranty.parseEntitlement())
 						{
-							if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("xml parsed successfully", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("xml parsed successfully", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
 
-							if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("warrantyInfo:\r\n" + this.CurrentProduct.Warranty.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("warrantyInfo:\r\n" + this.CurrentProduct.Warranty.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
 
 							ExitReason = this.PostponeOnWarrantyErrors(followingOptin);
@@ -1513,9 +1513,9 @@ namespace SydaRo
 				ExitReason = this.ExpireOnTimingLogic(followingOptin, ref showStatusNow);
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("currentUIType=" + this.CurrentProduct.Warranty.CurrentUIType.ToString() + "; currentInWarrantyStatus=" + this.CurrentProduct.Warranty.CurrentInWarrantyStatus.ToString() + "; currentPostWarrantyStatus=" + this.CurrentProduct.Warranty.CurrentPostWarrantyStatus.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("currentUIType=" + this.CurrentProduct.Warranty.CurrentUIType.ToString() + "; currentInWarrantyStatus=" + this.CurrentProduct.Warranty.CurrentInWarrantyStatus.ToString() + "; currentPostWarrantyStatus=" + this.CurrentProduct.Warranty.CurrentPostWarrantyStatus.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			// A care pack on an in-warranty product is not shown when the run came from a task.
@@ -1570,9 +1570,9 @@ namespace SydaRo
 					if (showStatusNow)
 					{
 						showStatusNow = this.UpdateStatusWindow(followingOptin);
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("QueryAndProcessTimingLogic showStatusNow value: " + showStatusNow.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("QueryAndProcessTimingLogic showStatusNow value: " + showStatusNow.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 					}
 
@@ -1580,9 +1580,9 @@ namespace SydaRo
 					{
 						this.StatusWindow.Show();
 						System.Windows.Forms.Application.DoEvents();
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("QueryAndProcessTimingLogic show status now", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("QueryAndProcessTimingLogic show status now", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 
 						try
@@ -1630,9 +1630,9 @@ namespace SydaRo
 						}
 						catch (Exception e)
 						{
-							if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in queryAndProcessTimingLogic posting metrics : " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in queryAndProcessTimingLogic posting metrics : " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
 						}
 					}
@@ -1646,9 +1646,9 @@ namespace SydaRo
 				ExitReason = "Care pack detected";
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting QueryAndProcessTimingLogic returning:" + ExitReason, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting QueryAndProcessTimingLogic returning:" + ExitReason, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
 			}
 
 			return ExitReason;
@@ -1688,7 +1688,7 @@ namespace SydaRo
 					{
 						// The first in-warranty reminder after the warranty start is shown only
 						// right after opt-in. From a task it is rescheduled instead.
-						if (this.CurrentProduct.Warranty.CurrentUIType == WarrantyWindow.StatusType.InWarranty && this.CurrentProduct.Warranty.CurrentInWarrantyStatus == SydaRo.Models.warrantyInfo.InWarrantyStatus.Day45AfterBOD)
+						if (this.CurrentProduct.Warranty.CurrentUIType == WarrantyWindow.StatusType.InWarranty && this.CurrentProduct.Warranty.CurrentInWarrantyStatus == SydaRo.Models.warrantyInfo.InWarrantyStatus.Day2AfterBOD)
 						{
 							if (!followingOptin)
 							{
@@ -1805,9 +1805,9 @@ namespace SydaRo
 			}
 			catch (Exception e)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in ExpireOnTimingLogic: " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in ExpireOnTimingLogic: " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 			return ExitReson;
@@ -1819,9 +1819,9 @@ namespace SydaRo
 		/// </summary>
 		private void RegisterWeeklyDeviceScan()
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered RegisterWeeklyDeviceScan", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered RegisterWeeklyDeviceScan", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
 			}
 
 			if (Common.IsWeeklyScanEnabled)
@@ -1831,9 +1831,9 @@ namespace SydaRo
 			else
 			{
 
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Scheduling weekly scan", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Scheduling weekly scan", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				if (TaskCreator.RegisterTask("WarrantyChecker_DeviceScan", Common.AppProductName + ": Weekly device scan", "/DeviceScanR6", new TimeSpan(7, 0, 0, 0), DateTime.MinValue, true, false))
@@ -1843,9 +1843,9 @@ namespace SydaRo
 				}
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting RegisterWeeklyDeviceScan", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting RegisterWeeklyDeviceScan", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
 			}
 		}
 
@@ -1876,17 +1876,17 @@ namespace SydaRo
 
 			DateTime firstTriggerdateAfterBOD = productToSchedule.Warranty.WarrantyStartDate.AddDays(daysFromBOD);
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("SetReminderAfterBOD: firstTriggerdateAfterBOD after adding " + daysFromBOD.ToString() + " to BOD of " + productToSchedule.Warranty.WarrantyStartDate.ToString() + " is " + firstTriggerdateAfterBOD.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("SetReminderAfterBOD: firstTriggerdateAfterBOD after adding " + daysFromBOD.ToString() + " to BOD of " + productToSchedule.Warranty.WarrantyStartDate.ToString() + " is " + firstTriggerdateAfterBOD.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			//add the user architected time of day
 			firstTriggerdateAfterBOD = firstTriggerdateAfterBOD.Add(DateTime.Now.TimeOfDay);
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("SetReminderAfterBOD: firstTriggerdateAfterBOD after adding time fraction of " + DateTime.Now.TimeOfDay.ToString() + " is " + firstTriggerdateAfterBOD.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("SetReminderAfterBOD: firstTriggerdateAfterBOD after adding time fraction of " + DateTime.Now.TimeOfDay.ToString() + " is " + firstTriggerdateAfterBOD.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (productToSchedule.IsAttachedProduct)
@@ -1894,9 +1894,9 @@ namespace SydaRo
 				firstTriggerdateAfterBOD = this.GetNextLegitimateDateTimeForProduct(productToSchedule, firstTriggerdateAfterBOD);
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Setting up reminder task " + productToSchedule.Warranty.DaysAfterBODFor1stReminder.ToString() + " days from WSD to trigger on " + firstTriggerdateAfterBOD, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Setting up reminder task " + productToSchedule.Warranty.DaysAfterBODFor1stReminder.ToString() + " days from WSD to trigger on " + firstTriggerdateAfterBOD, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (taskName == string.Empty)
@@ -1912,9 +1912,9 @@ namespace SydaRo
 
 		private void SetNextReminder(int daysFromToday, SydaRo.Models.GenericProductBase productToSchedule)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(SydaRo.Models.SystemInfo.CountryCode + " - scheduling checker for today+" + daysFromToday.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(SydaRo.Models.SystemInfo.CountryCode + " - scheduling checker for today+" + daysFromToday.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			DateTime next1Date = DateTime.Now.AddDays(daysFromToday);
@@ -1935,9 +1935,9 @@ namespace SydaRo
 
 		private void SetReminderBeforeExpiry(int daysBeforeExpiry, SydaRo.Models.GenericProductBase productToSchedule)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(SydaRo.Models.SystemInfo.CountryCode + " - scheduling checker for ED-" + daysBeforeExpiry.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(SydaRo.Models.SystemInfo.CountryCode + " - scheduling checker for ED-" + daysBeforeExpiry.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			DateTime next1Date = productToSchedule.Warranty.overallWarrantyEndDate.AddDays(daysBeforeExpiry * -1);
@@ -1960,9 +1960,9 @@ namespace SydaRo
 
 		private void SetReminderOnExpiry(SydaRo.Models.GenericProductBase productToSchedule, bool isUserInitiated)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(SydaRo.Models.SystemInfo.CountryCode + " - scheduling checker for ED", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(SydaRo.Models.SystemInfo.CountryCode + " - scheduling checker for ED", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			DateTime next1Date = productToSchedule.Warranty.overallWarrantyEndDate;
@@ -1985,9 +1985,9 @@ namespace SydaRo
 
 		internal void SetFutureCampaignTask(SydaRo.Models.GenericProductBase productToSchedule, string postponeReason)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Scheduling checker for future campaign", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Scheduling checker for future campaign", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			DateTime nextScheduleDate;
@@ -1995,9 +1995,9 @@ namespace SydaRo
 			//default 30 Days minimum and the guarrenteed to be called after new warranty iteration
 			nextScheduleDate = DateTime.Now.Add(new TimeSpan(30, 0, 0, 0));
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("nextScheduleDate after adding 30 days to now is " + nextScheduleDate, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("nextScheduleDate after adding 30 days to now is " + nextScheduleDate, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			WarrantyWindow.StatusType warrantyTypeToScheduleBasedOn = productToSchedule.Warranty.CurrentUIType;
@@ -2019,9 +2019,9 @@ namespace SydaRo
 					if (productToSchedule.Warranty.overallWarrantyEndDate > nextScheduleDate)
 					{
 						nextScheduleDate = productToSchedule.Warranty.overallWarrantyEndDate.Add(new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second));
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is IW, so scheduling future task to trigger on ED : " + nextScheduleDate, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is IW, so scheduling future task to trigger on ED : " + nextScheduleDate, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 					}
 					break;
@@ -2037,14 +2037,14 @@ namespace SydaRo
 					else if (productToSchedule.Warranty.overallWarrantyEndDate > nextScheduleDate)
 					{
 						nextScheduleDate = productToSchedule.Warranty.overallWarrantyEndDate.Add(new TimeSpan(DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second));
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is PW, but still wihin ED, so scheduling future task to trigger on ED : " + nextScheduleDate, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is PW, but still wihin ED, so scheduling future task to trigger on ED : " + nextScheduleDate, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 					}
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is PW, so scheduling future task to trigger after pw period of " + productToSchedule.Warranty.EligibilityPeriodDaysAfterExpiryForPW.ToString() + " days: " + nextScheduleDate, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is PW, so scheduling future task to trigger after pw period of " + productToSchedule.Warranty.EligibilityPeriodDaysAfterExpiryForPW.ToString() + " days: " + nextScheduleDate, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 					break;
 				case WarrantyWindow.StatusType.SecondCP:
@@ -2059,9 +2059,9 @@ namespace SydaRo
 							nextScheduleDate = tempDate;
 						}
 
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is SecondCP, so scheduling future task to EOS date or 30d from today: " + nextScheduleDate, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is SecondCP, so scheduling future task to EOS date or 30d from today: " + nextScheduleDate, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 					}
 					break;
@@ -2078,9 +2078,9 @@ namespace SydaRo
 						{
 							nextScheduleDate = tempDate;
 						}
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is OOW, so scheduling future task to trigger after Eligibility period of " + productToSchedule.Warranty.EligibilityPeriodDaysAfterExpiryForOOW.ToString() + " days: " + nextScheduleDate, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("current state is OOW, so scheduling future task to trigger after Eligibility period of " + productToSchedule.Warranty.EligibilityPeriodDaysAfterExpiryForOOW.ToString() + " days: " + nextScheduleDate, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 					}
 					break;
@@ -2210,18 +2210,18 @@ namespace SydaRo
 					userChoice = SydaRo.Models.warrantyInfo.UserOptions.NoThanksDontRemindMe;
 				}
 
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User choice after click remind me later: " + userChoice.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User choice after click remind me later: " + userChoice.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				this.SetUserReminder(userChoice, this.CurrentProduct);
 			}
 			catch (Exception e)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in HandleClose: " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in HandleClose: " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 		}
@@ -2287,18 +2287,18 @@ namespace SydaRo
 					userChoice = SydaRo.Models.warrantyInfo.UserOptions.NoThanksDontRemindMe;
 				}
 
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User choice after click exit button: " + userChoice.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User choice after click exit button: " + userChoice.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				this.SetUserReminder(userChoice, this.CurrentProduct);
 			}
 			catch (Exception e)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in HandleClose: " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in HandleClose: " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 		}
@@ -2355,9 +2355,9 @@ namespace SydaRo
 
 		public void HandleUserOptions(SydaRo.Models.warrantyInfo.UserOptions userChoice)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User chose: " + userChoice.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User chose: " + userChoice.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (Common.IsSimulatedForSampleUI)
@@ -2430,14 +2430,14 @@ namespace SydaRo
 		
 		private void SetupRDCSessionTask()
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("RDC session detected, setting up a postpone task", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("RDC session detected, setting up a postpone task", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger after 1 hour", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger after 1 hour", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			// The RDC postpone reuses the device scan backup name, so it replaces any existing
@@ -2460,14 +2460,14 @@ namespace SydaRo
 
 		private void SetupInternetUnavailableTask(System.TimeSpan delay)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("no internet, setting up a postpone task", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("no internet, setting up a postpone task", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger after 1 hour", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger after 1 hour", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": Internet unavailable task", Common.WarrantyTaskSwitch(this.CurrentProduct), delay, DateTime.MinValue, false, false))
@@ -2484,9 +2484,9 @@ namespace SydaRo
 			DateTime cpPostponeDate = this.CurrentProduct.CarepackPostponeDate;
 			if (cpPostponeDate.Year > 1)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Carepack postpone date requested, setting up a postpone task", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Carepack postpone date requested, setting up a postpone task", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				DateTime nextValidDate = this.CurrentProduct.CarepackPostponeDate;
@@ -2495,9 +2495,9 @@ namespace SydaRo
 					nextValidDate = this.GetNextLegitimateDateTimeForProduct(this.CurrentProduct, this.CurrentProduct.CarepackPostponeDate);
 				}
 
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger on " + nextValidDate.ToShortDateString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger on " + nextValidDate.ToShortDateString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				if (TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": Care pack postpone task", Common.WarrantyTaskSwitch(this.CurrentProduct), new TimeSpan(0), nextValidDate, false, false))
@@ -2516,14 +2516,14 @@ namespace SydaRo
 			}
 			else
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("no CP link obtained, setting up a postpone task", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("no CP link obtained, setting up a postpone task", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger after 1 day", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger after 1 day", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				if (TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": Care pack link unavailable task", Common.WarrantyTaskSwitch(this.CurrentProduct), new TimeSpan(1, 0, 0, 0), DateTime.MinValue, false, false))
@@ -2544,14 +2544,14 @@ namespace SydaRo
 
 		private void SetupCLMFailTask()
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Call CLM web service fail, setting up a postpone task", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Call CLM web service fail, setting up a postpone task", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger after 1 day", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("setting checker to trigger after 1 day", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": CLM failure task", Common.WarrantyTaskSwitch(this.CurrentProduct), new TimeSpan(1, 0, 0, 0), DateTime.MinValue, false, false))
@@ -2573,9 +2573,9 @@ namespace SydaRo
 				freqByDays = 1;
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Throttle enabled. Postponing by " + freqByDays.ToString() + " day(s)", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Throttle enabled. Postponing by " + freqByDays.ToString() + " day(s)", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": Popup throttled task", Common.WarrantyTaskSwitch(this.CurrentProduct), new TimeSpan(freqByDays, 0, 0, 0), DateTime.MinValue, false, false))
@@ -2588,9 +2588,9 @@ namespace SydaRo
 
 		private void SetupHPSARunningTask()
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("HPSF is running, setting checker to trigger after 30 mins", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("HPSF is running, setting checker to trigger after 30 mins", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": HPSA running check task", Common.WarrantyTaskSwitch(this.CurrentProduct), new TimeSpan(0, 30, 0), DateTime.MinValue, false, false))
@@ -2602,9 +2602,9 @@ namespace SydaRo
 
 		private void SetupUserInFullScreenModeTask()
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User is in full screen mode on currently active application, setting checker to trigger after 60 mins", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User is in full screen mode on currently active application, setting checker to trigger after 60 mins", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": Fullscreen check task", Common.WarrantyTaskSwitch(this.CurrentProduct), new TimeSpan(1, 0, 0), DateTime.MinValue, false, false))
@@ -2711,9 +2711,9 @@ namespace SydaRo
 			}
 			else
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("updating status window with ES info", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("updating status window with ES info", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				this.StatusWindow.productWarranty.Visibility = Visibility.Visible;
@@ -2858,9 +2858,9 @@ namespace SydaRo
 			}
 			catch (Exception e)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in InitUserOptions: " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in InitUserOptions: " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 		}
@@ -2932,9 +2932,9 @@ namespace SydaRo
 			}
 			else if (forcePostpone || this.CurrentProduct.Warranty.ESReplyState == SydaRo.Models.warrantyInfo.ESErrorType.Recheck) //recheck errors
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Error Ids: " + this.CurrentProduct.Warranty.ErrorIds, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Error Ids: " + this.CurrentProduct.Warranty.ErrorIds, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				// A run that follows the opt-in dialog allows 3 rechecks; a run started by a task
@@ -2952,9 +2952,9 @@ namespace SydaRo
 				}
 				else
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("scheduling recheck", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("scheduling recheck", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 
 					//show status window along with retry later link description - set a variable to do so
@@ -2980,9 +2980,9 @@ namespace SydaRo
 
 		public void OnCountryLocationChanged(object sender, EventArgs e)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("OnCountryLocationChanged", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("OnCountryLocationChanged", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 			// ComputerProductInst is null when no product has been loaded, so nothing is updated.
 			if (this.ComputerProductInst != null) //handle null ref when running as normal desktop user
@@ -3070,9 +3070,9 @@ namespace SydaRo
 
 		private void TerminateWarrantyForProduct(string reasonText, SydaRo.Models.GenericProductBase productToTerminate)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered TerminateWarrantyForProduct " + productToTerminate.ToString() + ": Reason: " + reasonText, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered TerminateWarrantyForProduct " + productToTerminate.ToString() + ": Reason: " + reasonText, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
 			}
 
 			//stop Task
@@ -3186,9 +3186,9 @@ namespace SydaRo
 				productToTerminate.TerminationDate = DateTime.Now.ToString();
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting TerminateWarrantyForProduct", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exiting TerminateWarrantyForProduct", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
 			}
 		}
 
@@ -3274,9 +3274,9 @@ namespace SydaRo
 				+ "&Source=" + SourceTag
 				+ (nextURL == string.Empty ? string.Empty : "&NextURL=" + this.EncodeURL(nextURL));
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Launching url: " + URLline, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Launching url: " + URLline, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			if (this.StatusWindow != null)
@@ -3323,9 +3323,9 @@ namespace SydaRo
 			}
 			catch (Exception exW)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Error launching url: " + exW.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Error launching url: " + exW.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 		}
@@ -3415,9 +3415,9 @@ namespace SydaRo
 		{
 			bool showDashboard = false;
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("IsDashboardApplicable: entered", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("IsDashboardApplicable: entered", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Indent);
 			}
 
 			int dashboardProductsCount = 0;
@@ -3443,9 +3443,9 @@ namespace SydaRo
 					dashboardProductsCount++;
 				}
 
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Dashboard products count: " + dashboardProductsCount.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Dashboard products count: " + dashboardProductsCount.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
 				//only once
@@ -3465,15 +3465,15 @@ namespace SydaRo
 
 			else
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Dashboard is not applicable since no additional valid products to be displayed", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Dashboard is not applicable since no additional valid products to be displayed", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("IsDashboardApplicable: returning " + showDashboard.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("IsDashboardApplicable: returning " + showDashboard.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.Outdent);
 			}
 			return showDashboard;
 		}
@@ -3517,9 +3517,9 @@ namespace SydaRo
 			{
 				if (this.MetricsObj == null)
 				{
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("PostMetrics: MetricsObj is not initialized, not sending any data", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("PostMetrics: MetricsObj is not initialized, not sending any data", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 				}
 				else
@@ -3556,18 +3556,18 @@ namespace SydaRo
 						}
 					}
 
-					if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+					if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 					{
-						HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Sending metrics", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+						IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Sending metrics", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					}
 					this.MetricsObj.SendData(Common.AppProductName);
 				}
 			}
 			catch (Exception e)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in postMetrics: " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in postMetrics: " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 		}
@@ -3576,9 +3576,9 @@ namespace SydaRo
 		#region IIS Logging
 		private void PostESFailureInfoToIISLog(SydaRo.Models.GenericProductBase productToReport, bool show)
 		{
-			if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+			if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 			{
-				HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered PostESFailureInfoToIISLog for " + productToReport.ToString(), HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+				IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Entered PostESFailureInfoToIISLog for " + productToReport.ToString(), IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 			}
 
 			int errorTextMaxchars = 120;
@@ -3611,9 +3611,9 @@ namespace SydaRo
 			}
 			catch (Exception e)
 			{
-				if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in PostESFailureInfoToIISLog: " + e.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in PostESFailureInfoToIISLog: " + e.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 			}
 		}
@@ -3634,7 +3634,7 @@ namespace SydaRo
 							if (Common.IsUpdatesOptedIn)
 							{
 								SydaRo.Models.AutoUpdater au = new SydaRo.Models.AutoUpdater();
-								if (au.CheckOrStartUpdateIfAvailable())
+								if (au.CheckOrStartUpdateIfAvailable(false))
 								{
 									au.WaitForDownloadAndUpdate();
 								}
@@ -3642,25 +3642,25 @@ namespace SydaRo
 							}
 							else
 							{
-								if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+								if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 								{
-									HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User is not opted in for udpates, not performing updates check", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+									IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("User is not opted in for udpates, not performing updates check", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 								}
 							}
 						}
 						else
 						{
-							if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("No internet, not performing updates check", HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("No internet, not performing updates check", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
 						}
 					}
 					catch (Exception ex)
 					{
-						if (HP.SupportFramework.Common.Utilities.DebugLog.IsDebug)
+						if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 						{
-							HP.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in Startup checking auto updates: " + ex.Message, HP.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+							IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Exception in Startup checking auto updates: " + ex.Message, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 						}
 					}
 				}

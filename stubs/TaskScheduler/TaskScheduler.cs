@@ -1,11 +1,13 @@
 // Stand-in for the Windows Task Scheduler 2.0 COM objects (TaskSchedulerClass and its interfaces).
 // Folders are directories under the folder named by STANDIN_TASKS_DIR; each registered task is a
-// file "<name>.xml" there holding its definition. Tasks are kept, not run.
+// file "<name>.xml" there holding its definition. Tasks are kept, not run; a task's next run time
+// is the start of its time trigger, moved on by the trigger's repetition interval once passed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
@@ -13,6 +15,31 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
     public enum TaskActionType { Execute = 0 }
 
     public enum TaskLogonType { InteractiveToken = 3, Group = 4, ServiceAccount = 5 }
+
+    public enum TaskTriggerType { Time = 1 }
+
+    public interface IRepetitionPattern
+    {
+        /// <summary>ISO 8601 duration, e.g. "P7D"; empty when the trigger does not repeat.</summary>
+        string Interval { get; set; }
+    }
+
+    public interface ITrigger
+    {
+        /// <summary>Local time, "yyyy-MM-ddTHH:mm:ss".</summary>
+        string StartBoundary { get; set; }
+        IRepetitionPattern Repetition { get; }
+    }
+
+    public interface ITriggerCollection : IEnumerable
+    {
+        ITrigger Create(TaskTriggerType type);
+    }
+
+    public interface ITaskSettings
+    {
+        bool StartWhenAvailable { get; set; }
+    }
 
     public interface IAction
     {
@@ -42,12 +69,15 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
     {
         IRegistrationInfo RegistrationInfo { get; }
         IActionCollection Actions { get; }
+        ITriggerCollection Triggers { get; }
+        ITaskSettings Settings { get; }
     }
 
     public interface IRegisteredTask
     {
         string Name { get; }
         ITaskDefinition Definition { get; }
+        DateTime NextRunTime { get; }
         void Stop(int flags);
     }
 
@@ -141,6 +171,9 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
                 new XAttribute("description", definition.RegistrationInfo.Description ?? ""),
                 new XAttribute("user", userId ?? ""),
                 new XAttribute("logonType", logonType),
+                new XAttribute("startWhenAvailable", definition.Settings.StartWhenAvailable),
+                definition.Triggers.Cast<ITrigger>().Select(t => new XElement("trigger",
+                    new XAttribute("start", t.StartBoundary ?? ""), new XAttribute("interval", t.Repetition.Interval ?? ""))),
                 definition.Actions.Cast<IExecAction>().Select(a => new XElement("exec",
                     new XAttribute("id", a.Id ?? ""), new XAttribute("path", a.Path ?? ""),
                     new XAttribute("arguments", a.Arguments ?? ""), new XAttribute("workingDirectory", a.WorkingDirectory ?? ""))));
@@ -182,7 +215,38 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
                     action.Arguments = (string)e.Attribute("arguments");
                     action.WorkingDirectory = (string)e.Attribute("workingDirectory");
                 }
+                definition.Settings.StartWhenAvailable = (bool?)task.Attribute("startWhenAvailable") ?? false;
+                foreach (XElement e in task.Elements("trigger"))
+                {
+                    ITrigger trigger = definition.Triggers.Create(TaskTriggerType.Time);
+                    trigger.StartBoundary = (string)e.Attribute("start");
+                    trigger.Repetition.Interval = (string)e.Attribute("interval");
+                }
                 return definition;
+            }
+        }
+
+        /// <summary>The earliest next start of the task's triggers; DateTime.MinValue (as the service's 0) when none.</summary>
+        public DateTime NextRunTime
+        {
+            get
+            {
+                DateTime next = DateTime.MinValue;
+                foreach (ITrigger trigger in Definition.Triggers)
+                {
+                    DateTime start;
+                    if (!DateTime.TryParse(trigger.StartBoundary, out start))
+                        continue;
+                    if (!string.IsNullOrEmpty(trigger.Repetition.Interval))
+                    {
+                        TimeSpan interval = XmlConvert.ToTimeSpan(trigger.Repetition.Interval);
+                        while (start < DateTime.Now && interval > TimeSpan.Zero)
+                            start = start.Add(interval);
+                    }
+                    if (next == DateTime.MinValue || start < next)
+                        next = start;
+                }
+                return next;
             }
         }
 
@@ -209,13 +273,41 @@ namespace IXVEVO.SupportFramework.ServiceManager.Scheduler
         }
     }
 
-    class TaskDefinition : ITaskDefinition, IRegistrationInfo
+    class TaskDefinition : ITaskDefinition, IRegistrationInfo, ITaskSettings
     {
         readonly ActionCollection actions = new ActionCollection();
+        readonly TriggerCollection triggers = new TriggerCollection();
 
         public IRegistrationInfo RegistrationInfo { get { return this; } }
         public IActionCollection Actions { get { return actions; } }
+        public ITriggerCollection Triggers { get { return triggers; } }
+        public ITaskSettings Settings { get { return this; } }
         public string Description { get; set; }
+        public bool StartWhenAvailable { get; set; }
+    }
+
+    class TriggerCollection : ITriggerCollection
+    {
+        readonly List<ITrigger> triggers = new List<ITrigger>();
+
+        public ITrigger Create(TaskTriggerType type)
+        {
+            var trigger = new TimeTrigger();
+            triggers.Add(trigger);
+            return trigger;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return triggers.GetEnumerator();
+        }
+    }
+
+    class TimeTrigger : ITrigger, IRepetitionPattern
+    {
+        public string StartBoundary { get; set; }
+        public IRepetitionPattern Repetition { get { return this; } }
+        public string Interval { get; set; }
     }
 
     class ActionCollection : IActionCollection

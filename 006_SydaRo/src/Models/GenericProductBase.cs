@@ -9,13 +9,9 @@ using System.Collections.Generic;
 using System.Net;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;
-using HP.SupportFramework.Common.Containers;
-using HP.SupportFramework.Common.Entitlement;
-using HP.SupportFramework.Common.Utilities;
-using HP.SupportFramework.Interfaces.API.Framework;
+using IXVEVO.SupportFramework.Common.Utilities;
 using SydaRo.Resources.Controls;
 using SydaRo.Utils;
-using SydaRo.Resources.Display.Properties;
 
 namespace SydaRo.Models
 {

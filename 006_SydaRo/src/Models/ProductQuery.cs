@@ -4,8 +4,7 @@ using System.Text;
 using System.Net;
 using System.Xml;
 using System.Runtime.Serialization.Json;
-using HP.SupportFramework.Common.Objects;
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 namespace SydaRo.Models
 {
     public class ProductQuery
@@ -240,7 +239,7 @@ namespace SydaRo.Models
 
         public static HttpWebResponse GetWebResponse(string url, string requestMethod = "GET", string jsonString = "", string userAgent = "")
         {
-            using (new HP.SupportFramework.ServiceManager.Utilities.ServerCertificateValidationScope(null))
+            using (new IXVEVO.SupportFramework.ServiceManager.Utilities.ServerCertificateValidationScope(null))
             {
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
             httpWebRequest.Proxy = WebRequest.DefaultWebProxy;

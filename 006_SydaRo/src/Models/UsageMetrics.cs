@@ -1,5 +1,5 @@
 using System;
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 using System.Reflection;
 using System.Threading;
 using System.IO;
@@ -43,21 +43,21 @@ namespace SydaRo.Models
                         DebugLog.LogDebugMessage("reportingAssembly is not loaded", DebugLog.IndentType.None);
                     return;
                 }
-                Type reportingType = assembly.GetType("HP.SupportFramework.HPSFReporting.Reporting", false);
+                Type reportingType = assembly.GetType("IXVEVO.SupportFramework.HPSFReporting.Reporting", false);
                 if (reportingType == null)
                 {
                     if (DebugLog.IsDebug)
                         DebugLog.LogDebugMessage("ReportingType is not present", DebugLog.IndentType.None);
                     return;
                 }
-                Type applicationDataType = assembly.GetType("HP.SupportFramework.HPSFReporting.ApplicationData", false);
+                Type applicationDataType = assembly.GetType("IXVEVO.SupportFramework.HPSFReporting.ApplicationData", false);
                 if (applicationDataType == null)
                 {
                     if (DebugLog.IsDebug)
                         DebugLog.LogDebugMessage("ApplicationDataType is not present", DebugLog.IndentType.None);
                     return;
                 }
-                propertyType = assembly.GetType("HP.SupportFramework.HPSFReporting._Property", false);
+                propertyType = assembly.GetType("IXVEVO.SupportFramework.HPSFReporting._Property", false);
                 if (propertyType == null)
                 {
                     if (DebugLog.IsDebug)
@@ -275,7 +275,7 @@ namespace SydaRo.Models
                 if (SydaRo.Utils.Common.IsHPSA9OrHigher)
                 {
                     string searchFolder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\..\\";
-                    String path = Path.Combine(searchFolder, "HP.SupportFramework.dll");
+                    String path = Path.Combine(searchFolder, "IXVEVO.SupportFramework.dll");
                     if (File.Exists(path))
                     {
                         return path;
@@ -294,7 +294,7 @@ namespace SydaRo.Models
                         string[] dlls = Directory.GetFiles(file, "*.dll");
                         foreach (string path in dlls)
                         {
-                            if (path.Contains("HP.SupportFramework"))
+                            if (path.Contains("IXVEVO.SupportFramework"))
                                 return path;
                         }
                     }

@@ -1,5 +1,5 @@
-using HP.SupportFramework.Common.Utilities;
-using SydaRo.Resources.Controls.WarrantyWindow;
+using IXVEVO.SupportFramework.Common.Utilities;
+using static SydaRo.Resources.Controls.WarrantyWindow;
 using SydaRo.Utils;
 using Microsoft.Win32;
 using System;

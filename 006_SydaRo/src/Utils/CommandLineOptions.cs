@@ -21,7 +21,8 @@ namespace SydaRo.Utils
             QueryDashboard = 6,
             GetWarrantyForHPSA = 7,
             GetPCOIDForHPSA = 8,
-            OnScheduleForDevice = 9
+            OnScheduleForDevice = 9,
+            default_InstallFix = OnScheduleForPC // the install task's run: no switch, the default mode
 
         }
         public static ExecutionModeType ExecutionMode = ExecutionModeType.OnScheduleForPC;

@@ -7,7 +7,7 @@ using System.Windows.Documents;
 using System.Xml;
 using IXVEVO.SupportFramework.Common.Utilities;
 using SydaRo.Models;
-using SydaRo.Models.warrantyInfo;
+using static SydaRo.Models.warrantyInfo;
 using SydaRo.Resources.UserControls;
 using SydaRo.ViewModel;
 using SydaRo.Views;

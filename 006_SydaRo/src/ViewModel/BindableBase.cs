@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace SydaRo.ViewModel
 {
@@ -20,7 +21,7 @@ namespace SydaRo.ViewModel
         /// <param name="value">new value of field</param>
         /// <param name="propertyName">name of property</param>
         /// <returns>true if value changed and notification is done, otherwise false</returns>
-        protected bool SetProperty<T>(ref T field, T value, string propertyName)
+        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             // object.Equals handles null on either side, so setting null over null raises no
             // event.

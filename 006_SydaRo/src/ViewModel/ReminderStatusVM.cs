@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SydaRo.Utils;
 using SydaRo.Models;
-using SydaRo.Models.warrantyInfo;
+using static SydaRo.Models.warrantyInfo;
 
 namespace SydaRo.ViewModel
 {

@@ -7,10 +7,10 @@ using System.Windows.Media;
 using System.Windows.Forms;
 using System.Windows.Interop;
 
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 using SydaRo.Utils;
 using SydaRo.Models;
-using SydaRo.Models.warrantyInfo;
+using static SydaRo.Models.warrantyInfo;
 using Win32 = SydaRo.Utils.Win32;
 
 namespace SydaRo.Views
@@ -383,10 +383,10 @@ namespace SydaRo.Views
                 Common.AppInstance.MetricsObj.AddTracking(90);
             // Version 8 opens the external feedback dialog through reflection; version 9 or higher
             // uses the in-window popup; other versions do nothing.
-            if (Common.IsDORDALIO8)
-                DynamicInvoke.Invoke("HP.SupportFramework", "HP.SupportFramework.CustomerFeedback", "LaunchCustomerFeedback",
+            if (Common.IsHPSA8)
+                DynamicInvoke.Invoke("IXVEVO.SupportFramework", "IXVEVO.SupportFramework.CustomerFeedback", "LaunchCustomerFeedback",
                                                                                                                 new object[] { 1 }, null, true, false);
-            else if (Common.IsDORDALIO9OrHigher)
+            else if (Common.IsHPSA9OrHigher)
             {
                 feedbackPopup.Visibility = Visibility.Visible;
                 additionalInfoPopup.Visibility = Visibility.Hidden;

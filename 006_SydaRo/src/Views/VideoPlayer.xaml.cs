@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using Microsoft.Win32;
 
-using HP.SupportFramework.Common.Utilities;
 using SydaRo.Utils;
 using Win32 = SydaRo.Utils.Win32;
 

@@ -87,7 +87,7 @@ namespace SydaRo.Views
 
             // Runs even when reading the document failed, so the window always gets a title.
             if (string.IsNullOrEmpty(_owner.WindowTitle))
-                _owner.WindowTitle = Localization.GetLocalizedEntry("txtVideoWindowTitle", "", "");
+                _owner.WindowTitle = SydaRo.Utils.Localization.GetLocalizedEntry("txtVideoWindowTitle", "", "");
             
             OnSizeLocationChanged();
         }

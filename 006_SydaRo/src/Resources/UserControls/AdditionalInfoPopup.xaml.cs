@@ -18,7 +18,7 @@ namespace SydaRo.Resources.UserControls
         {
             InitializeComponent();
             //To support UI localization.
-            this.DataContext = Localization.AdditionalInfoData;
+            this.DataContext = SydaRo.Utils.Localization.AdditionalInfoData;
             
             // The dispute link opens through the support launcher, so it is collapsed when that
             // launcher is not available.
@@ -35,7 +35,7 @@ namespace SydaRo.Resources.UserControls
             // Clicks are tracked only outside the simulated sample UI; the same guard sits in
             // front of every tracking call in these overlays.
             if (!Common.IsSimulatedForSampleUI) Common.AppInstance.MetricsObj.AddTracking(Metrics.MetricsKeys.AdditionalInfoExitHelp);
-            Resources.Controls.WarrantyWindow.HideOverlay(this);
+            SydaRo.Resources.Controls.WarrantyWindow.HideOverlay(this);
         }
 
         private void txtUpdateCountryCode_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

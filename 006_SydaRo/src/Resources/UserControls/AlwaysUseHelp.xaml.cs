@@ -20,7 +20,7 @@ namespace SydaRo.Resources.UserControls
         private void btnExit_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // Closing records no metric, unlike the other overlays.
-            Resources.Controls.WarrantyWindow.HideOverlay(this);
+            SydaRo.Resources.Controls.WarrantyWindow.HideOverlay(this);
         }
     }
 }

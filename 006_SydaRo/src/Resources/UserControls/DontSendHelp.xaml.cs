@@ -22,7 +22,7 @@ namespace SydaRo.Resources.UserControls
 
         private void btnExit_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Resources.Controls.WarrantyWindow.HideOverlay(this);
+            SydaRo.Resources.Controls.WarrantyWindow.HideOverlay(this);
         }
         /// <summary>
         /// Public and not wired in this control's XAML, so it is hooked up from elsewhere.
