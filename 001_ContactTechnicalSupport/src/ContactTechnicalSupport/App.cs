@@ -1,13 +1,12 @@
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.Utilities;
 using ContactTechnicalSupport.Model;
 using ContactTechnicalSupport.ViewModel;
 using IXVEVO.SupportAssistant.Engine.Contact;
-using HP.SupportFramework.Common.AppProperties;
-using HP.SupportFramework.Common.SystemInformation;
-using HP.SupportFramework.Common.UICommon;
-using HP.SupportFramework.HPSFReporting;
-using HP.SupportFramework.HPSFReporting.AppExceptionReporting;
-using HP.SupportFramework.ServiceManager.Interfaces;
+using IXVEVO.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common.SystemInformation;
+using IXVEVO.SupportFramework.HPSFReporting;
+using IXVEVO.SupportFramework.HPSFReporting.AppExceptionReporting;
+using IXVEVO.SupportFramework.ServiceManager.Interfaces;
 using System;
 using System.Net;
 using System.Net.Security;
@@ -399,7 +398,7 @@ namespace ContactTechnicalSupport
 
         private void Application_SessionEnding(object sender, SessionEndingCancelEventArgs e)
         {
-            if (RescueClientMgr.RescueLaunchedByCTS && RescueClientMgr.RescueClientIsRunning())
+            if (RescueClientMgr.RescueLaunchedByCTS && RescueClientMgr.RescueClientIsRunning(0))
             {
                 _rebootDuringLMIChat = true;
             }

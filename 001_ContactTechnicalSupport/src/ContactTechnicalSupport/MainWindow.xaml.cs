@@ -1,4 +1,4 @@
-using HP.SupportFramework.UI.Controls;
+using IXVEVO.SupportFramework.UI.Controls;
 using System.Windows;
 using ContactTechnicalSupport.Model;
 

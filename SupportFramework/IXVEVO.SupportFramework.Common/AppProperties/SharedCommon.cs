@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Globalization;
+using System.Net.NetworkInformation;
 using Microsoft.Win32;
 
 namespace IXVEVO.SupportFramework.Common.AppProperties
@@ -27,6 +28,12 @@ namespace IXVEVO.SupportFramework.Common.AppProperties
         public static string UserLocation
         {
             get { return RegionInfo.CurrentRegion.TwoLetterISORegionName; }
+        }
+
+        /// <summary>True when a network connection is up.</summary>
+        public static bool IsNetworkAvailable
+        {
+            get { return NetworkInterface.GetIsNetworkAvailable(); }
         }
 
         /// <summary>

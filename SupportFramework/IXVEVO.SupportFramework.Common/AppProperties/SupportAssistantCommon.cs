@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Management;
 using Microsoft.Win32;
@@ -65,6 +66,40 @@ namespace IXVEVO.SupportFramework.Common.AppProperties
                     return false;
                 }
             }
+        }
+
+        /// <summary>The framework's folder, where its Modules lie: the install folder (MainAppPath).</summary>
+        public static string FrameworkPath
+        {
+            get { return MainAppPath; }
+        }
+
+        /// <summary>True when HKLM ...\MellaDor\HPSATest "TestMode" is "true" (the test switches' key, as "Debug").</summary>
+        public static bool IsTestMode
+        {
+            get { return string.Equals((string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\" + Wow6432Path + @"MellaDor\HPSATest", "TestMode", ""), "true", StringComparison.OrdinalIgnoreCase); }
+        }
+
+        /// <summary>True when the UI language is written right to left (Arabic, Hebrew); false for an unknown language.</summary>
+        public static bool IsBidirectionalLanguage
+        {
+            get
+            {
+                try
+                {
+                    return new CultureInfo(UILanguage).TextInfo.IsRightToLeft;
+                }
+                catch (CultureNotFoundException)
+                {
+                    return false;
+                }
+            }
+        }
+
+        /// <summary>The analysis' automatic install setting, HKLM ...\HPActiveSupport\HPSF "AnalysisAutoInstall"; "" when not set.</summary>
+        public static string AnalysisAutoInstall
+        {
+            get { return (string)Registry.GetValue(HPActiveSupportKey + @"\HPSF", "AnalysisAutoInstall", "") ?? ""; }
         }
 
         /// <summary>The file version of HPSF.exe; throws when the program is not there.</summary>

@@ -7,13 +7,14 @@ using System.Net;
 using System.Net.Cache;
 using System.IO;
 using Microsoft.Win32;
-using HP.SupportFramework.ServiceManager.Interfaces;
-using HP.SupportFramework.Common;
-using HP.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.ServiceManager.Interfaces;
+using IXVEVO.SupportFramework.Common;
+using AppProperties = IXVEVO.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common.Utilities;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
-using HP.SupportFramework.ServiceManager.Utilities;
+using IXVEVO.SupportFramework.ServiceManager.Utilities;
 
 namespace ContactTechnicalSupport.Model
 {

@@ -4,10 +4,10 @@ using System.Text;
 using System.IO;
 using System.Net;
 using System.Reflection;
-using HP.SupportFramework.Common.AppProperties;
-using HP.SupportFramework.Common.Security;
-using HP.SupportFramework.Common.Utilities;
-using HP.SupportFramework.ServiceManager.Interfaces;
+using IXVEVO.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common.Security;
+using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.ServiceManager.Interfaces;
 using IXVEVO.SupportAssistant.Engine.Contact;
 using Microsoft.Win32;
 

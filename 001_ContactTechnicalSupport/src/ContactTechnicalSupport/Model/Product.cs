@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using HP.SupportFramework.Common.SystemInformation;
+using IXVEVO.SupportFramework.Common.SystemInformation;
 using Microsoft.Win32;
-using HP.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportAssistant.Engine.Contact;
 using System.Text.RegularExpressions;
 

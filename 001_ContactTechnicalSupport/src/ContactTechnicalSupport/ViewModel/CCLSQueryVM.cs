@@ -3,8 +3,8 @@ using IXVEVO.SupportAssistant.Engine.Contact;
 using System;
 using System.Threading;
 using System.Windows;
-using HP.SupportFramework.Common.Utilities;
-using HP.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.AppProperties;
 
 namespace ContactTechnicalSupport.ViewModel
 {

@@ -1,16 +1,15 @@
-using HP.SupportFramework.UI.Navigation;
+using IXVEVO.SupportFramework.UI.Navigation;
 using ContactTechnicalSupport.CommonHelp;
 using ContactTechnicalSupport.Model;
-using HP.SupportFramework.Common.Utilities;
-using HP.SupportFramework.UI.Utilities;
-using HP.SupportFramework.ServiceManager.Config;
-using HP.SupportFramework.ServiceManager.Collector;
-using HP.SupportFramework.Common;
+using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.UI.Utilities;
+using IXVEVO.SupportFramework.Common;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using HP.SupportFramework.UI;
+using IXVEVO.SupportFramework.UI;
+using IXVEVO.SupportFramework;
 using System.Runtime.Serialization.Json;//for DataContractJsonSerializer
 using System.Windows.Automation.Peers;
 using IXVEVO.SupportAssistant;
@@ -146,7 +145,7 @@ namespace ContactTechnicalSupport.ViewModel
 
                     // OK runs feedback and then exits; Cancel exits directly. The window exits
                     // either way, and the return below leaves shutdown to these callbacks.
-                    HP.SupportFramework.UI.Utilities.MessageBox.Show(localize.getResourceTranslation(@"CON_Feedback"),
+                    IXVEVO.SupportFramework.UI.Utilities.MessageBox.Show(localize.getResourceTranslation(@"CON_Feedback"),
                         Title,
                         MessageBoxButton.OKCancel,
                         MessageBoxImage.Asterisk,

@@ -65,7 +65,7 @@ namespace ContactTechnicalSupport.ViewModel
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 if (DebugLog.IsDebug)
                 {
@@ -226,7 +226,7 @@ namespace ContactTechnicalSupport.ViewModel
                     IsServiceCenterFilterShow = true;
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 if (DebugLog.IsDebug)
                 {
@@ -379,7 +379,7 @@ namespace ContactTechnicalSupport.ViewModel
                 }
 
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 if (DebugLog.IsDebug)
                 {
@@ -636,7 +636,7 @@ namespace ContactTechnicalSupport.ViewModel
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 if (DebugLog.IsDebug)
                 {

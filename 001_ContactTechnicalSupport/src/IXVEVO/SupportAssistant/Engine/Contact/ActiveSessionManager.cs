@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 using IXVEVO.SupportFramework.Common;
 using IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.Common.Utilities;
-using IXVEVO.SupportFramework.UI.SupportService;
+using ContactTechnicalSupport.Model;
 using IXVEVO.SupportFramework.ServiceManager.Interfaces;
 using System.Diagnostics;
 

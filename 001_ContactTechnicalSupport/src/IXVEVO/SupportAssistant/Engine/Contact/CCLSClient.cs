@@ -9,7 +9,9 @@ using System.Runtime.Serialization.Json;
 using System.Collections.Generic;
 
 using IXVEVO.SupportFramework.Common.Utilities;
+using ContactTechnicalSupport.Model;
 using IXVEVO.SupportFramework.Common;
+using AppProperties = IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.ServiceManager.Utilities;
 using IXVEVO.SupportFramework.HPSFReporting.AppExceptionReporting;
 

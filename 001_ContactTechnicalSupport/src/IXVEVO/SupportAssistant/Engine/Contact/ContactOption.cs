@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 using IXVEVO.SupportFramework.Common;
+using AppProperties = IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.Common.Config;
 using IXVEVO.SupportFramework.Common.Security;
 using IXVEVO.SupportFramework.Common.Utilities;

@@ -1,12 +1,11 @@
 using System;
 using System.Globalization;
-using HP.SupportFramework.Common.AppProperties;
-using HP.SupportFramework.HPSFWarranty;
+using IXVEVO.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.HPSFWarranty;
 using Microsoft.Win32;
 
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
-using IXVEVO.SupportAssistant.Core;
 
 namespace IXVEVO.SupportAssistant.Engine.Contact
 {

@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IXVEVO.SupportAssistant.Core;
-using HP.SupportFramework.ServiceManager.Interfaces;
+using IXVEVO.SupportFramework.ServiceManager.Interfaces;
 using Microsoft.Win32;
 using System.Threading;
 using System.ComponentModel;
-using HP.SupportFramework.Common.AppProperties;
-using HP.SupportFramework.Common.Tasks;
+using IXVEVO.SupportFramework.Common.AppProperties;
 using System.Text.RegularExpressions;
-using HP.SupportFramework.Localization;
+using IXVEVO.SupportFramework.Localization;
 using System.Xml;
 using System.Globalization;
-using HP.SupportFramework.Logger;
 
 namespace IXVEVO.SupportAssistant.Engine.Contact
 {
