@@ -21,16 +21,16 @@ namespace IXVEVO.SupportFramework.ServiceManager.Utilities
             if (request != null)
             {
                 previous = request.ServerCertificateValidationCallback;
-                request.ServerCertificateValidationCallback = Validate;
+                request.ServerCertificateValidationCallback = ValidateSSLCertificate;
             }
             else
             {
                 previous = ServicePointManager.ServerCertificateValidationCallback;
-                ServicePointManager.ServerCertificateValidationCallback = Validate;
+                ServicePointManager.ServerCertificateValidationCallback = ValidateSSLCertificate;
             }
         }
 
-        static bool Validate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        public bool ValidateSSLCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == SslPolicyErrors.None;
         }
