@@ -37,7 +37,8 @@ namespace SydaRo.Utils
 
         public static string WarrantyCheckerRegKeyPath;
         public static RegistryKey WarrantyCheckerRegKey;
-        /// <summary>This PC's values: they stand in the warranty checker key itself.</summary>
+        /// <summary>This PC's values: the support assistant's device key for this PC (MellaDor\HPActiveSupport\Devices,
+        /// where 005 and 007 read them) from support assistant 8 on, the warranty checker key itself before.</summary>
         public static RegistryKey PCRegKey;
         /// <summary>The attached devices, one subkey per serial under the warranty checker key's "Devices".</summary>
         public static RegistryKey DevicesRegKey;
@@ -66,7 +67,7 @@ namespace SydaRo.Utils
             {
                 WarrantyCheckerRegKeyPath = Redirected(string.IsNullOrEmpty(warrantyCheckerPath) ? RegPaths.Local_WarrantyChecker : warrantyCheckerPath);
                 WarrantyCheckerRegKey = OpenKey(WarrantyCheckerRegKeyPath, createKeys, readOnly);
-                PCRegKey = WarrantyCheckerRegKey;
+                PCRegKey = IsHPSA8 || IsHPSA9OrHigher ? OpenKey(Redirected(@"Software\MellaDor\HPActiveSupport\Devices"), createKeys, readOnly) : WarrantyCheckerRegKey;
                 DevicesRegKey = WarrantyCheckerRegKey == null ? null
                     : (createKeys && !readOnly ? WarrantyCheckerRegKey.CreateSubKey("Devices") : WarrantyCheckerRegKey.OpenSubKey("Devices", !readOnly));
                 HPActiveSupportRegKey = OpenKey(Redirected(RegPaths.Local_HPActiveSupport), false, readOnly);
