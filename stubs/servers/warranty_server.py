@@ -43,11 +43,16 @@ def find(tag, **match):
 
 
 def json_date(text):
-    """yyyy-mm-dd as DataContractJsonSerializer reads a DateTime: "/Date(ms)/"."""
+    """yyyy-mm-dd as a DataContractJsonSerializer DateTime, "/Date(ms)/" (dumps escapes the slashes)."""
     if not text:
         return "/Date(-62135596800000)/"
     d = datetime.datetime.strptime(text, "%Y-%m-%d")
     return "/Date(%d)/" % (calendar.timegm(d.timetuple()) * 1000)
+
+
+def dumps(value):
+    """JSON with dates escaped as DataContractJsonSerializer writes and requires them: "\\/Date(ms)\\/"."""
+    return json.dumps(value).replace('"/Date(', '"\\/Date(').replace(')/"', ')\\/"')
 
 
 def png(text):
@@ -109,18 +114,18 @@ class Handler(BaseHTTPRequestHandler):
         if host == "carepacks.example" and "/CrestInfo.svc/GetCrestFamilyInfo" in path:
             p = find("product", number=q.get("ProductNumber", ""))
             if p is None:
-                return self.answer(200, json.dumps({"ProductNumber": q.get("ProductNumber", ""), "Status": "NotFound"}))
+                return self.answer(200, dumps({"ProductNumber": q.get("ProductNumber", ""), "Status": "NotFound"}))
             r = {"ProductNumber": p.get("number"), "HwFamilyCode": int(p.get("familyCode", "0")),
                  "ProductLineCode": p.get("productLine", ""), "Status": "OK"}
             if path.endswith("Ex"):
                 r.update({"LiveDate": json_date(p.get("live")), "ObsoleteDate": json_date(p.get("obsolete")),
                           "EOSDate": json_date(p.get("eos")), "BaseWarrantyPeriod": int(p.get("baseWarranty", "1"))})
-            return self.answer(200, json.dumps(r))
+            return self.answer(200, dumps(r))
         if host == "carepacks.example" and path.endswith("/GetCarePackInfoListForProduct"):
             offers = [c for c in data().iter("carepack")
                       if c.get("product", "").upper() == q.get("ProductNumber", "").upper()
                       and c.get("country", q.get("cc", "")).upper() == q.get("cc", "").upper()]
-            return self.answer(200, json.dumps([{
+            return self.answer(200, dumps([{
                 "CarepackLink": c.get("link", ""), "CoverageYears": int(c.get("coverageYears", "0")),
                 "DiscountText": c.get("discountText", ""), "DiscountExpiry": json_date(c.get("discountExpiry")),
                 "Enabled": c.get("enabled", "true") == "true", "Throttle": int(c.get("throttle", "0")),
@@ -133,7 +138,7 @@ class Handler(BaseHTTPRequestHandler):
             if p is None:
                 return self.answer(404, "[]")
             oid = p.get("nameOid", "0")
-            return self.answer(200, json.dumps([{
+            return self.answer(200, dumps([{
                 "ProductNumber": p.get("number"), "ProductName": p.get("name", ""), "ProductLineCode": p.get("productLine", ""),
                 "ProductNameOid": int(oid), "ProductSeriesOid": int(p.get("seriesOid", "0")),
                 "SupportNameOid": int(p.get("supportOid", "0")), "SerialNumber": pk.get("SerialNumber", ""),
