@@ -41,6 +41,8 @@ sealed class P006Run : IDisposable
     public readonly TestEnv Env = new TestEnv();
     public readonly string Log;
     readonly Process server;
+    readonly IWebProxy proxy;
+    readonly System.Collections.Generic.Dictionary<string, string> saved = new System.Collections.Generic.Dictionary<string, string>();
 
     static P006Run()
     {
@@ -63,6 +65,8 @@ sealed class P006Run : IDisposable
         using (var k = Registry.LocalMachine.CreateSubKey(@"Software\" + Wow + @"MellaDor\HPActiveSupport")) k.SetValue("Path", hpsa);
         ProductLine("SAMPLENB1KV");
         using (var k = Registry.Users.CreateSubKey(@"S-1-5-18\Control Panel\International\Geo")) k.SetValue("Nation", "244");
+        foreach (var v in new[] { "STANDIN_MACHINE", "STANDIN_TASKS_DIR", "LANG" })
+            saved[v] = Environment.GetEnvironmentVariable(v);
         Environment.SetEnvironmentVariable("STANDIN_MACHINE", Env.Vars["STANDIN_MACHINE"]);
         Environment.SetEnvironmentVariable("STANDIN_TASKS_DIR", Env.Dir("tasks"));
         Environment.SetEnvironmentVariable("LANG", lang);
@@ -83,6 +87,7 @@ sealed class P006Run : IDisposable
             try { using (new TcpClient("127.0.0.1", port)) break; } catch (SocketException) { System.Threading.Thread.Sleep(100); }
         }
         // What http_proxy does for a program started here.
+        proxy = WebRequest.DefaultWebProxy;
         WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
     }
 
@@ -116,7 +121,9 @@ sealed class P006Run : IDisposable
     public void Dispose()
     {
         try { server.Kill(); } catch (InvalidOperationException) { }
-        WebRequest.DefaultWebProxy = null;
+        WebRequest.DefaultWebProxy = proxy;
+        foreach (var v in saved)
+            Environment.SetEnvironmentVariable(v.Key, v.Value);
         Common.SetRegKeyPaths(false, "", false);
         Clear();
         Env.Dispose();
