@@ -188,6 +188,8 @@ public class P006_PCOIDTests
             Common.SetRegKeyPaths(true, "", false);
             Assert.EndsWith(@"MellaDor\HPActiveSupport\Devices", Common.PCRegKey.Name, StringComparison.OrdinalIgnoreCase);
 
+            // What GenericProductBase's OID setters write on this key (as "ProductNameOID": one name on
+            // Windows, whose value names are case-insensitive; Mono's aren't, so the test writes 005's).
             var id = ProductQuery.GetProductIDLookup("HPSF", string.Empty, string.Empty, "1A2B3CD");
             Common.PCRegKey.SetValue("ProductNameOid", id.ProductNameOid.ToString());
             Common.PCRegKey.SetValue("ProductSeriesOid", id.ProductSeriesOid.ToString());
