@@ -248,6 +248,8 @@ public class P001_ContactEngineTests : IDisposable
             + "<US region=\"Rg_AMS\">United States</US><CA region=\"Rg_AMS\">Canada</CA><FR region=\"Rg_EU\">France</FR></HPSFCountry></LOCALIZATION>");
         Set(Support + @"\HPHC", "Lang", "fr-FR"); // no French file: the en-US one
         Set(Support + @"\HPSF", "Country", "FR");
+        // the location is read once per process; another test may have read it already
+        Location.CurrentLocation = new Location.Country("FR", "France", "FR");
 
         var culture = Thread.CurrentThread.CurrentCulture;
         try

@@ -79,6 +79,14 @@ namespace ContactTechnicalSupport.ViewModel
                     }));
 
                 }
+                else if (ei.ErrorCode == ErrorCode.OUTSIDE_WORKING_HOURS)
+                {
+                    _mainWindow.ServiceInfo = serviceInfo;
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        _mainWindow.Next(ContactPageID.OUTSIDE_WORKING_HOURS);
+                    }));
+                }
                 else
                 {
                     // When a case is optional, a failed query still moves on to STEP_1 with

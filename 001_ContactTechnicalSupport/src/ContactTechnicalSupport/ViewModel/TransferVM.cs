@@ -82,7 +82,7 @@ namespace ContactTechnicalSupport.ViewModel
                 SFDCClient sfdc = new SFDCClient();
                 // Blocking network call. A stop that arrives during this call is only checked
                 // after it returns.
-                ErrorInfo errInfo = sfdc.GetCaseExt(incomingChannel, this._mainWindow.ServiceInfo.GetOptionUrl(0), out output);
+                ErrorInfo errInfo = sfdc.GetCaseExt(incomingChannel, this._mainWindow.ServiceInfo == null ? "" : this._mainWindow.ServiceInfo.GetOptionUrl(0), out output);
                 DebugLog.LogDebugMessage("[TransferVM] [TransferThreadProc] ErrorCode of SFCD Proxy calling: " + errInfo.ErrorCode);
 
                 // The zero-timeout WaitOne just polls the event. When a stop was requested, no
