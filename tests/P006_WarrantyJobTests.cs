@@ -24,7 +24,7 @@ using Xunit;
 /// the warranty states, the device scan's tasks and the writing of this PC's OIDs are followed
 /// through the code only (README, 006). What runs: the product line and country the eligibility
 /// checks read, the keys, the product data services against the server stand-in, the update
-/// check up to where it stops, and the connectivity override.
+/// check up to where it stops, the connectivity override and the usage metrics.
 ///
 /// One seeded PC: support assistant 8.2 installed, the product line, the system account's and
 /// (kernel32 stand-in, LANG) the user's location, the machine file, and the server stand-in for
@@ -65,7 +65,7 @@ sealed class P006Run : IDisposable
         using (var k = Registry.LocalMachine.CreateSubKey(@"Software\" + Wow + @"MellaDor\HPActiveSupport")) k.SetValue("Path", hpsa);
         ProductLine("SAMPLENB1KV");
         using (var k = Registry.Users.CreateSubKey(@"S-1-5-18\Control Panel\International\Geo")) k.SetValue("Nation", "244");
-        foreach (var v in new[] { "STANDIN_MACHINE", "STANDIN_TASKS_DIR", "LANG" })
+        foreach (var v in new[] { "STANDIN_MACHINE", "STANDIN_TASKS_DIR", "LANG", "windir", "USERPROFILE" })
             saved[v] = Environment.GetEnvironmentVariable(v);
         Environment.SetEnvironmentVariable("STANDIN_MACHINE", Env.Vars["STANDIN_MACHINE"]);
         Environment.SetEnvironmentVariable("STANDIN_TASKS_DIR", Env.Dir("tasks"));
@@ -299,6 +299,62 @@ public class P006_UpdateTests
             Assert.False(new AutoUpdater().CheckOrStartUpdateIfAvailable(false));
             Assert.Empty(run.Requests());
             Assert.Equal("-12", Common.WarrantyCheckerRegKey.GetValue("UpdateStatus"));
+        }
+    }
+}
+
+/// <summary>
+/// Usage metrics: Application_Startup makes UsageMetrics, the windows record tracking ids, PostMetrics
+/// adds the diagnostics and sends. Before support assistant 9 the reporting assembly is the one under
+/// %windir%\assembly\GAC_MSIL; the report goes out only when the user joined the improvement program
+/// (CIP.ini under Mono's common application data, /usr/share: the test keeps what was there), and
+/// Reporting stores it for the CEE uploader under %USERPROFILE%.
+/// </summary>
+public class P006_MetricsTests
+{
+    static readonly string CIP = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/MellaDor/HP Ceement/CIP.ini";
+
+    [Fact]
+    public void RecordedValuesArePostedOnlyWithTheImprovementProgram()
+    {
+        using (var run = new P006Run())
+        {
+            string gac = run.Env.Dir("windows") + "/assembly/GAC_MSIL/IXVEVO.SupportFramework/1.0.0.0__0000000000000000/";
+            Directory.CreateDirectory(gac);
+            File.Copy(TestEnv.Program("SupportFramework/IXVEVO.SupportFramework", "IXVEVO.SupportFramework.dll"), gac + "IXVEVO.SupportFramework.dll");
+            Environment.SetEnvironmentVariable("windir", run.Env.Dir("windows"));
+            Environment.SetEnvironmentVariable("USERPROFILE", run.Env.Dir("home"));
+            string reports = run.Env.Dir("home") + "/AppData/Roaming/mellador/HP Support Framework/cee";
+            Common.SetRegKeyPaths(true, "", false);
+            var saved = File.Exists(CIP) ? File.ReadAllBytes(CIP) : null;
+            var made = new[] { "../..", ".." }.Select(d => Path.GetFullPath(Path.Combine(CIP, d))).FirstOrDefault(d => !Directory.Exists(d));
+            Directory.CreateDirectory(Path.GetDirectoryName(CIP));
+            try
+            {
+                File.WriteAllText(CIP, "0");
+                var metrics = new UsageMetrics();
+                metrics.AddTracking(SydaRo.Metrics.MetricsKeys.OfferDetailsExit);
+                metrics.SendData(Common.AppProductName);
+                Assert.False(Directory.Exists(reports));
+
+                File.WriteAllText(CIP, "1");
+                metrics = new UsageMetrics();
+                Assert.True(metrics.CIPSet);
+                metrics.AddTracking(SydaRo.Metrics.MetricsKeys.OfferDetailsExit);
+                metrics.AddTracking(54);
+                metrics.AddDiagnosticInfo(8, 3);
+                metrics.AddErrorInfo((int)SydaRo.Metrics.Counters.ParsingError, "0x80070002-17");
+                metrics.SendData(Common.AppProductName);
+                var report = XElement.Load(Directory.GetFiles(reports, "*.cee").Single()).Element("payload").Element("report");
+                Assert.Equal("US", (string)report.Attribute("country"));
+                Assert.Equal(new[] { "b0=70", "b1=54", "d0=83", "p0=0x80070002-17", "e0=30x80070002-", "a0=SydaRo", "a1=1.0.0.0", "a2=1", "a3=0" },
+                    report.Elements("p").Select(p => (string)p.Attribute("t") + (string)p.Attribute("i") + "=" + p.Value).Take(9));
+            }
+            finally
+            {
+                if (saved != null) File.WriteAllBytes(CIP, saved); else File.Delete(CIP);
+                if (made != null) Directory.Delete(made, true);
+            }
         }
     }
 }
