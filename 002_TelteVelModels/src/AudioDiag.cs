@@ -12,16 +12,10 @@ namespace TelteVel.Models
         public static readonly string EasyFixResultFile = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
             + "\\MellaDor\\HP Support Framework\\Logs\\Application\\TelteVel\\ResultReport.xml";
 
-        /// <summary>Null until the user asked for the driver repair.</summary>
-        public bool? DriverRepairSucceeded { get; private set; }
-
-        public EasyFixResultReport EasyFixReport { get; private set; }
-
         public bool RepairDriver()
         {
-            DriverRepairSucceeded = new AudioDeviceDriver().UpdateDriver();
-            CommonUtils.AudioDeviceDriverInstalled = DriverRepairSucceeded.Value;
-            return DriverRepairSucceeded.Value;
+            CommonUtils.AudioDeviceDriverInstalled = new AudioDeviceDriver().UpdateDriver();
+            return CommonUtils.AudioDeviceDriverInstalled;
         }
 
         /// <summary>
@@ -30,12 +24,12 @@ namespace TelteVel.Models
         /// </summary>
         public EasyFixResultReport ReadEasyFixReport()
         {
-            EasyFixReport = new EasyFixResultReport(EasyFixResultFile);
-            EasyFixReport.FixLowLevelVolumeResult();
-            EasyFixReport.FixApplicationMuteVolumeResult();
-            EasyFixReport.FixAudioServiceResult();
-            EasyFixReport.FixDisabledResult();
-            return EasyFixReport;
+            var report = new EasyFixResultReport(EasyFixResultFile);
+            report.FixLowLevelVolumeResult();
+            report.FixApplicationMuteVolumeResult();
+            report.FixAudioServiceResult();
+            report.FixDisabledResult();
+            return report;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using IXVEVO.SupportFramework.Common;
 using AppProperties = IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.Common.Utilities;
 using IXVEVO.SupportFramework.ServiceManager.Interfaces;

@@ -7,7 +7,6 @@ using System.Management;
 
 using HelpPane;
 using AldeRo.Properties;
-using IXVEVO.SupportFramework.Common;
 
 namespace AldeRo
 {
