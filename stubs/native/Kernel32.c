@@ -1,7 +1,7 @@
 /*
  * Stand-in for kernel32.dll's user location calls (GetUserGeoID, GetGeoInfo) that 006 asks for
  * the user's country. The location is the country of LANG (e.g. en_US.UTF-8: language "en",
- * country "US"); the geo id is the country's two letters as a number (0 when LANG has none).
+ * country "US"); the geo id is the country's two letters as a number (GEOID_NOT_AVAILABLE when LANG has none).
  * GetGeoInfo answers GEO_RFC1766 ("en-US") and GEO_ISO2 ("US").
  */
 #include <stdlib.h>

@@ -5,7 +5,6 @@
   carepacks.example    /CarepacksEOL/CrestInfo.svc/GetCrestFamilyInfo[Ex]?ProductNumber=<pn>  (POST, JSON)
                        /CarepacksEOL/CrestInfo.svc/GetCarePackInfoListForProduct?ProductNumber=..&cc=..  (POST, JSON list)
   productid.example    /ediags/solutions/ProductIdentification/Post  (POST, JSON {"Client":..,"pk":[{"SerialNumber","ProductNumber",..}]})
-  the update server    /HPApps/<path>  files of the data file's <update dir="...">
 A CONNECT (https through the proxy) is logged and refused: a stand-in has no certificate the
 programs would trust.
 
@@ -18,12 +17,11 @@ entitlement program stand-in, stubs/HPWSD, through STANDIN_WARRANTY_DATA):
              familyCode="5" [live="yyyy-mm-dd"] [obsolete="..."] [eos="..."] [baseWarranty="1"] [serial="..."] />
     <carepack product="1A2B3CD" [country="US"] link="https://..." [coverageYears="2"] [discountText="..."]
               [discountExpiry="yyyy-mm-dd"] [enabled="true"] [throttle="0"] [postponeTill="yyyy-mm-dd"] />
-    <update dir="folder, relative to the data file" />
   </warranty>
 A product number the data file doesn't hold: Broker count="0", Crest Status "NotFound", no care
 pack (empty list), product identification answers nothing (404).
 """
-import calendar, datetime, json, os, struct, sys, zlib
+import calendar, datetime, json, struct, sys, zlib
 import xml.etree.ElementTree as ET
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs
@@ -144,13 +142,6 @@ class Handler(BaseHTTPRequestHandler):
                 "SupportNameOid": int(p.get("supportOid", "0")), "SerialNumber": pk.get("SerialNumber", ""),
                 "SmImgUri": "http://hub.example/apps/Nav?h_product=%s&h_pagetype=smallimage" % oid,
                 "LgImgUri": "http://hub.example/apps/Nav?h_product=%s&h_pagetype=largeimage" % oid}]))
-        if path.startswith("/HPApps/"):
-            u = data().find("update")
-            if u is not None:
-                f = os.path.join(os.path.dirname(os.path.abspath(DATA)), u.get("dir", ""), os.path.basename(path))
-                if os.path.isfile(f):
-                    with open(f, "rb") as fh:
-                        return self.answer(200, fh.read(), "application/octet-stream")
         self.answer(404, "", "text/plain")
 
     def log_message(self, *args):

@@ -8,7 +8,7 @@ namespace SydaRo.Utils
 {
     /// <summary>
     /// Watches a registry key (with RegNotifyChangeKeyValue) on a background thread and raises
-    /// RegChanged each time a value under it changes, until Stop.
+    /// RegChanged each time a value under it changes, as long as the program runs.
     /// </summary>
     public class RegistryMonitor
     {
@@ -28,8 +28,6 @@ namespace SydaRo.Utils
 
         readonly IntPtr hive;
         readonly string subKey;
-        readonly ManualResetEvent stopEvent = new ManualResetEvent(false);
-        Thread thread;
 
         public event EventHandler RegChanged;
 
@@ -41,19 +39,7 @@ namespace SydaRo.Utils
 
         public void Start()
         {
-            if (thread != null)
-            {
-                return;
-            }
-            stopEvent.Reset();
-            thread = new Thread(Monitor) { IsBackground = true, Name = "RegistryMonitor" };
-            thread.Start();
-        }
-
-        public void Stop()
-        {
-            stopEvent.Set();
-            thread = null;
+            new Thread(Monitor) { IsBackground = true, Name = "RegistryMonitor" }.Start();
         }
 
         void Monitor()
@@ -67,14 +53,10 @@ namespace SydaRo.Utils
                 }
                 using (AutoResetEvent changed = new AutoResetEvent(false))
                 {
-                    WaitHandle[] handles = { changed, stopEvent };
-                    while (!stopEvent.WaitOne(0))
+                    while (RegNotifyChangeKeyValue(key, true, REG_NOTIFY_CHANGE_NAME | REG_NOTIFY_CHANGE_LAST_SET, changed.SafeWaitHandle.DangerousGetHandle(), true) == 0)
                     {
-                        if (RegNotifyChangeKeyValue(key, true, REG_NOTIFY_CHANGE_NAME | REG_NOTIFY_CHANGE_LAST_SET, changed.SafeWaitHandle.DangerousGetHandle(), true) != 0)
-                        {
-                            return;
-                        }
-                        if (WaitHandle.WaitAny(handles) == 0 && RegChanged != null)
+                        changed.WaitOne();
+                        if (RegChanged != null)
                         {
                             RegChanged(this, EventArgs.Empty);
                         }
