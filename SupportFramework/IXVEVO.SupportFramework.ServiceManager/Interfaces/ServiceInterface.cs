@@ -22,7 +22,7 @@ namespace IXVEVO.SupportFramework.ServiceManager.Interfaces
 
         static string LocalDevicesKey
         {
-            get { return @"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\Devices"; }
+            get { return HPActiveSupportKey + @"\Devices"; }
         }
 
         public PCInfo GetCurrentPCInfoFromRegistry()

@@ -6,9 +6,9 @@ using System.Security.Cryptography.X509Certificates;
 namespace IXVEVO.SupportFramework.ServiceManager.Utilities
 {
     /// <summary>
-    /// For its lifetime, the server certificates of the request (of every request when none is
-    /// given) are validated by the framework's rule: only a certificate without policy errors is
-    /// accepted. Disposing restores the validation that was in place.
+    /// For its lifetime, the server certificates of the given request are validated by the
+    /// framework's rule: only a certificate without policy errors is accepted. Disposing restores
+    /// the request's validation that was in place. Without a request it only offers the rule.
     /// </summary>
     public sealed class ServerCertificateValidationScope : IDisposable
     {
@@ -23,11 +23,6 @@ namespace IXVEVO.SupportFramework.ServiceManager.Utilities
                 previous = request.ServerCertificateValidationCallback;
                 request.ServerCertificateValidationCallback = ValidateSSLCertificate;
             }
-            else
-            {
-                previous = ServicePointManager.ServerCertificateValidationCallback;
-                ServicePointManager.ServerCertificateValidationCallback = ValidateSSLCertificate;
-            }
         }
 
         public bool ValidateSSLCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
@@ -39,8 +34,6 @@ namespace IXVEVO.SupportFramework.ServiceManager.Utilities
         {
             if (request != null)
                 request.ServerCertificateValidationCallback = previous;
-            else
-                ServicePointManager.ServerCertificateValidationCallback = previous;
         }
     }
 }
