@@ -8,17 +8,19 @@ namespace TelteVel.Views.Controls
     public partial class TestRunning : UserControl
     {
         const int TestSoundFrames = 1; // frames of Resources\Images\TestSound.gif
+        private readonly string testSoundGif;
 
         public TestRunning()
         {
             InitializeComponent();
+            testSoundGif = CommonUtils.GetResourceFilename(TestSoundPanel);
             CommonUtils.AudioCheckObj = new AudioDiag();
         }
 
         private void PlayButton_Click(object sender, RoutedEventArgs e)
         {
             PlayButton.IsEnabled = false;
-            CommonUtils.AnimateTestSound(TestSoundPanel, CommonUtils.GetResourceFilename(TestSoundPanel), TestSoundFrames,
+            CommonUtils.AnimateTestSound(TestSoundPanel, testSoundGif, TestSoundFrames,
                 (s, args) => PlayButton.IsEnabled = true);
         }
 
