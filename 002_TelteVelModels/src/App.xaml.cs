@@ -1,5 +1,4 @@
 using System.Windows;
-using IXVEVO.SupportFramework.Common.Utilities;
 using TelteVel.Models;
 using TelteVel.ViewModels;
 using TelteVel.Views;
@@ -31,11 +30,6 @@ namespace TelteVel
             CommonUtils.MainVMInstance = new MainWindowVM();
             CommonUtils.ReportingAgent = new DataReporting();
             new MainWindow().Show();
-        }
-
-        private void Application_Exit(object sender, ExitEventArgs e)
-        {
-            DebugLog.Flush(true);
         }
     }
 }
