@@ -27,6 +27,9 @@ namespace ProductConfig
         // 006's warrantyInfo.IsCommercialPC list
         static List<string> CommercialPCPLs = new List<string> { "AN", "7F", "6U", "5U", "TA", "8J" };
 
+        // 006's ProductLines.IsCommercialPrinter list
+        static List<string> CommercialPrinterPLs = new List<string> { "30", "4L", "1D", "8A", "MA", "AK", "PQ" };
+
         public static string Set64BitPath()
         {
             return SharedCommon.Set64BitPath();
@@ -109,7 +112,7 @@ namespace ProductConfig
         /// <summary>"comm" for commercial printers (type "1") and PCs of the commercial product lines, else "cons".</summary>
         public static string GetProductAudience(string productLineCode, string productType)
         {
-            return (productType == "1" ? SydaRo.ProductLines.IsCommercialPrinter(productLineCode) : CommercialPCPLs.Contains(productLineCode)) ? "comm" : "cons";
+            return (productType == "1" ? CommercialPrinterPLs.Contains(productLineCode) : CommercialPCPLs.Contains(productLineCode)) ? "comm" : "cons";
         }
 
         /// <summary>How the devices were scanned ("M" for manual), HPSF key value "ScanType".</summary>
