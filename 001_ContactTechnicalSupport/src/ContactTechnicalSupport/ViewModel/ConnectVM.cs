@@ -40,7 +40,7 @@ namespace ContactTechnicalSupport.ViewModel
 
         public string PhoneNumber
         {
-            get { return _mainWindow.ServiceInfo == null ? "" : _mainWindow.ServiceInfo.GetPhoneNumber(0); }
+            get { return _mainWindow.ServiceInfo == null ? RegistrationInfo.Instance.OptionSelect.Phones : _mainWindow.ServiceInfo.GetPhoneNumber(0); }
         }
 
         public string Fee
