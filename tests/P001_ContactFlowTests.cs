@@ -181,8 +181,9 @@ public class P001_ContactFlowTests : IDisposable
         Assert.False(RescueClientMgr.LaunchRescueClient("C42", "Q7", new CareforceCase { Id = "5000000001", CaseNumber = Serial + "-1" }));
 
         File.Copy(standIn, app + "Resources/Contact/CallingCard.exe");
+        File.WriteAllText(app + "Resources/Contact/callingcard.ini", "; the client's settings\r\n type=4\r\n");
         Assert.True(RescueClientMgr.LaunchRescueClient("C42", "Q7", new CareforceCase { Id = "5000000001", CaseNumber = Serial + "-1" }));
-        Assert.Equal("1", IISReport.ChatStatus);
+        Assert.Equal(new[] { "1", "0", "4" }, new[] { IISReport.ChatStatus, IISReport.CFStatus, IISReport.CFPerf });
 
         string[] lines = WaitForFile(log, text => text.Contains("post-session")).Split('\n');
         Assert.Equal("args: -customconfig " + RescueClientMgr.SessionFileFullName + " -hidefooter -skip_update -grantpermissions -accept_eula -exit_on_session_end -exit_on_error -storecustomconfig -hidemenu",

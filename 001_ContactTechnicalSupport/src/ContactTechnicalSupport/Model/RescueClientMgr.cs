@@ -64,6 +64,12 @@ namespace ContactTechnicalSupport.Model
                 RescueLaunchedByCTS = p.Start();
                 RescueStartTime = DateTime.Now;
 
+                // The calling card's type= in callingcard.ini beside the client, and its status (0 Normal)
+                string callingCardIni = SupportAssistantCommon.MainAppPath + @"Resources\Contact\callingcard.ini";
+                if (File.Exists(callingCardIni))
+                    IISReport.CFPerf = File.ReadAllLines(callingCardIni).Select(line => line.Trim()).Where(line => line.StartsWith("type=")).Select(line => line.Substring(5)).FirstOrDefault();
+                IISReport.CFStatus = RescueLaunchedByCTS ? "0" : "";
+
                 if (!RescueLaunchedByCTS)
                     DeleteRescueSessionFile();
                 // ChatStatus is 1 when the client started and 0 otherwise; value 2 is never set
