@@ -5,10 +5,13 @@
 // beside it), holds the "session" open for STANDIN_SESSION_SECONDS (default 5), and at its end
 // runs the session file's post-session command: "<CallBackApp>" <CallBackArg> "<session>,<reason>"
 // (the session number is this process's id, reason 0 a normal end, 1 a session without company
-// id or channel), as the contact program expects for /PostSession.
+// id or channel), as the contact program expects for /PostSession. Under Mono a process is named
+// after its /proc/<pid>/exe, the runtime; so it first starts itself again in a copy of the runtime
+// named CallingCard beside it, the name the contact program looks for, and waits for that run.
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 
@@ -16,6 +19,16 @@ static class CallingCard
 {
     static int Main(string[] args)
     {
+        string self = Process.GetCurrentProcess().MainModule.FileName;
+        if (Path.GetFileNameWithoutExtension(self) != "CallingCard")
+        {
+            string runtime = Path.Combine(Path.GetDirectoryName(typeof(CallingCard).Assembly.Location.Replace('\\', '/')), "CallingCard");
+            if (!File.Exists(runtime))
+                File.Copy(self, runtime);
+            Process named = Process.Start(new ProcessStartInfo(runtime, string.Join(" ", new[] { typeof(CallingCard).Assembly.Location }.Concat(args).Select(a => "\"" + a + "\""))) { UseShellExecute = false });
+            named.WaitForExit();
+            return named.ExitCode;
+        }
         string log = Environment.GetEnvironmentVariable("STANDIN_CALLINGCARD_LOG");
         if (string.IsNullOrEmpty(log))
             log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CallingCard.log");
