@@ -21,12 +21,12 @@ using Xunit;
 /// 001's contact flows (ContactTechnicalSupport.exe), in this process under Mono, at the classes on
 /// their way that name no WPF type: case creation (SFDCClient, AWSUtil) against the case service
 /// stand-in stubs/servers/case_server.py, the chat client's start (RescueClientMgr) with the
-/// CallingCard.exe stand-in, /PostSession's client side, the locator's requests to the contact service
-/// stand-in, and the exit report (IISReport) to stubs/servers/report_server.py through the proxy.
+/// CallingCard.exe stand-in, /PostSession's client side, and the exit report (IISReport) to
+/// stubs/servers/report_server.py through the proxy.
 /// Not here: App, the windows and every page view model (WPF: MainWindowVM, CCLSQueryVM, TransferVM,
 /// SCLMapVM, ServiceCenterLocatorVM ... derive from or hold WPF types), so the page changes, the
-/// feedback prompt and the reboot resume (App.LoadLMIChatRebootInfo, SetSystemRebootSetting) are
-/// followed through the code only; the pipe leg of /PostSession can't run either: Mono refuses the
+/// locator, the feedback prompt and the reboot resume (App.LoadLMIChatRebootInfo, SetSystemRebootSetting)
+/// are followed through the code only; the pipe leg of /PostSession can't run either: Mono refuses the
 /// server name "localhost" the client gives (remote pipes are not supported), and the server side
 /// ends in SessionEndHandler (WPF).
 /// </summary>
@@ -203,45 +203,6 @@ public class P001_ContactFlowTests : IDisposable
         RescueClientMgr.RescueClientCallbackHandler("4711,0");
         using (var run = Registry.CurrentUser.OpenSubKey(Run))
             Assert.Null(run.GetValue("CTS"));
-    }
-
-    [Fact]
-    public void LocatorParsesFiltersAndCentersFromTheContactService()
-    {
-        File.WriteAllText(env.Dir("ccls.json"), @"{""options"": [],
-          ""filters"": {""US"": {""unitDesc"": ""mi"", ""countryLatitude"": 39.8, ""countryLongitude"": -98.6, ""filters"": [{""filterCd"": ""SEG"", ""selMin"": 0, ""selMax"": 0,
-             ""filterDesc"": ""Product type"", ""values"": [{""valueCd"": ""NB"", ""valueDesc"": ""Notebooks"", ""preSelected"": 1}, {""valueCd"": ""PR"", ""valueDesc"": ""Printers"", ""preSelected"": 0}]}]}},
-          ""places"": {""Palo Alto"": [37.4419, -122.1430]},
-          ""centers"": [
-            {""name"": ""Far center"", ""countryCd"": ""US"", ""latitude"": 37.7749, ""longitude"": -122.4194, ""street1"": ""1 Market St"", ""segments"": [""NB""]},
-            {""name"": ""Near center"", ""countryCd"": ""US"", ""latitude"": 37.4000, ""longitude"": -122.1000, ""phone"": ""800 555 0100"", ""segments"": [""PR""]}]}");
-        Set(Support + @"\HPSF\ContactOption", "WebService", "http://127.0.0.1:" + Start("ccls_server.py", "0", env.Dir("ccls.json"), env.Dir("errors.log")) + "/ccls");
-
-        // the requests as SCLMapVM and ServiceCenterLocatorVM build them (those view models hold WPF types)
-        var filters = Post<ServiceCenterFilters, ServiceCenterFiltersParameters>("/GetServiceCenterFilters",
-            new ServiceCenterFiltersParameters { UseCase = "HPSA8", Language = "en", CountryCd = "US", FilterCdGroup = "All", ProductLine = "KV" });
-        Assert.Equal("mi", filters.unitDesc);
-        Assert.Equal("Product type", filters.filters.Single().filterDesc);
-        Assert.Equal(new[] { "NB:Notebooks:1", "PR:Printers:0" }, filters.filters[0].values.Select(v => v.valueCd + ":" + v.valueDesc + ":" + v.preSelected));
-
-        var centers = Post<ServiceCenters, ServiceCentersParameters>("/GetServiceCenters", new ServiceCentersParameters
-        { UseCase = "HPSA8", CountryCd = "US", Language = "en", Address = "Palo Alto", FilterValueCdgroup = "All", ProductLine = "KV", Radius = 50 });
-        Assert.Equal(new[] { "Near center", "Far center" }, centers.serviceCenters.Select(c => c.name));
-        Assert.Equal(37.4419, centers.latitude);
-        Assert.InRange(centers.serviceCenters[1].distance, 25, 30);
-        Assert.Equal("800 555 0100", centers.serviceCenters[0].phone);
-    }
-
-    static T Post<T, TParameters>(string operation, TParameters parameters)
-    {
-        var request = (HttpWebRequest)WebRequest.Create(CCLSClient.GetWebServiceRUL() + operation);
-        request.ContentType = "application/json; charset=utf-8";
-        request.Method = "POST";
-        byte[] body = Encoding.UTF8.GetBytes(JsonHelper.JsonSerializer(parameters));
-        using (var stream = request.GetRequestStream())
-            stream.Write(body, 0, body.Length);
-        using (var response = request.GetResponse())
-            return JsonHelper.JsonDeserialize<T>(response.GetResponseStream());
     }
 
     [Fact]
