@@ -175,7 +175,6 @@ namespace SydaRo.Utils
         public static bool ShowWarrantyOffers
         {
             get { return GetFlag(WarrantyCheckerRegKey, "ShowWarrantyOffers", true); }
-            set { SetFlag(WarrantyCheckerRegKey, "ShowWarrantyOffers", value); }
         }
 
         /// <summary>The support assistant's "notify me of service offers" setting (HPSF key).</summary>

@@ -75,7 +75,7 @@ namespace SydaRo.Utils
             {
                 if (key != IntPtr.Zero)
                 {
-                    try { RegCloseKey(key); } catch { }
+                    RegCloseKey(key);
                 }
             }
         }
