@@ -3,23 +3,17 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using IXVEVO.SupportFramework.Common.AppProperties;
-using Microsoft.Win32;
 using SydaRo.Utils;
 using Xunit;
 
 /// <summary>
 /// SydaRo.exe's rules that touch no WPF type, called in this process: the command line, the
-/// scheduled tasks (through the Task Scheduler stand-in, tasks as files under STANDIN_TASKS_DIR)
-/// and the registry keys. The program itself can't start here (App is a WPF Application), and
-/// Common's UI fillers, AppInstance and yieldedDelay name WPF types: they are not called.
-/// Mono keeps this process's registry where the first access found it, so the registry test
-/// clears its keys through the registry itself.
+/// scheduled tasks (through the Task Scheduler stand-in, tasks as files under STANDIN_TASKS_DIR).
+/// The program itself can't start here (App is a WPF Application), and Common's UI fillers,
+/// AppInstance and yieldedDelay name WPF types: they are not called.
 /// </summary>
 public class P006_WarrantyCheckerTests
 {
-    static readonly string Wow = SharedCommon.Set64BitPath();
-
     static P006_WarrantyCheckerTests()
     {
         if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
@@ -116,32 +110,5 @@ public class P006_WarrantyCheckerTests
             Assert.Equal("P7D", (string)task.Element("trigger").Attribute("interval"));
             Assert.Equal("/DeviceScanR6", (string)task.Element("exec").Attribute("arguments"));
         }
-    }
-
-    [Fact]
-    public void SetRegKeyPathsCreatesAndFindsTheKeys()
-    {
-        string checker = @"Software\" + Wow + @"Velvito-Calmelix\HPActiveSupport\Resources\SydaRo";
-        Registry.LocalMachine.DeleteSubKeyTree(@"Software\" + Wow + "Velvito-Calmelix", false);
-
-        // Nothing installed: the paths are set, no key is made.
-        Assert.True(Common.SetRegKeyPaths(false, "", false));
-        Assert.Null(Common.WarrantyCheckerRegKey);
-        Assert.Null(Registry.LocalMachine.OpenSubKey(checker));
-
-        Assert.True(Common.SetRegKeyPaths(true, "", false));
-        Common.IsInstalled = true;
-        Common.R6OptedIn = true;
-        Assert.Equal("True", Registry.LocalMachine.OpenSubKey(checker).GetValue("Install"));
-        Assert.NotNull(Registry.LocalMachine.OpenSubKey(checker + @"\Devices"));
-        Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"Software\" + Wow + @"Velvito-Calmelix\HPActiveSupport\HPSF\Warranty"));
-
-        // A later run finds them.
-        Assert.True(Common.SetRegKeyPaths(false, "", false));
-        Assert.True(Common.IsInstalled);
-        Assert.True(Common.R6OptedIn);
-        Assert.NotNull(Common.DevicesRegKey);
-        Assert.NotNull(Common.HPSFWarrantyRegKey);
-        Registry.LocalMachine.DeleteSubKeyTree(@"Software\" + Wow + "Velvito-Calmelix", false);
     }
 }

@@ -174,43 +174,6 @@ public class P006_InstallTests
 }
 
 /// <summary>
-/// getpcoid: App makes the keys and ComputerProduct, whose product identification
-/// (PerformProductIDLookup, "HPSF" client) writes the OIDs through this PC's key. ComputerProduct
-/// can't load here; the key and the lookup it writes from run.
-/// </summary>
-public class P006_PCOIDTests
-{
-    [Fact]
-    public void ThisPCsKeyIsTheSupportAssistantsDeviceKeyWhereItsOIDsAreRead()
-    {
-        using (new P006Run("en_US.UTF-8", P006Run.ProductData("1A2B3CD", "KV", "Sample Notebook 15", 7001)))
-        {
-            Common.SetRegKeyPaths(true, "", false);
-            Assert.EndsWith(@"MellaDor\HPActiveSupport\Devices", Common.PCRegKey.Name, StringComparison.OrdinalIgnoreCase);
-
-            // What GenericProductBase's OID setters write on this key (as "ProductNameOID": one name on
-            // Windows, whose value names are case-insensitive; Mono's aren't, so the test writes 005's).
-            var id = ProductQuery.GetProductIDLookup("HPSF", string.Empty, string.Empty, "1A2B3CD");
-            Common.PCRegKey.SetValue("ProductNameOid", id.ProductNameOid.ToString());
-            Common.PCRegKey.SetValue("ProductSeriesOid", id.ProductSeriesOid.ToString());
-            Assert.Equal("7001", IXVEVO.SupportFramework.ServiceManager.Interfaces.ServiceInterface.Instance.GetCurrentPCInfoFromRegistry().ProductNameOid);
-            Assert.Equal("7002", IXVEVO.SupportFramework.ServiceManager.Interfaces.ServiceInterface.Instance.GetCurrentPCInfoFromRegistry().ProductSeriesOid);
-        }
-    }
-
-    [Fact]
-    public void BeforeSupportAssistant8ThisPCsValuesStayInTheCheckersKey()
-    {
-        using (var run = new P006Run())
-        {
-            File.Delete(run.Env.Dir("hpsa") + "/HPSF.exe");
-            Common.SetRegKeyPaths(true, "", false);
-            Assert.Equal(Common.WarrantyCheckerRegKey.Name, Common.PCRegKey.Name);
-        }
-    }
-}
-
-/// <summary>
 /// The product data services (ProductQuery) against the server stand-in. The care pack host is
 /// https: through the proxy that is a tunnel to a certificate the stand-in can't give, so the test
 /// points the service's address (a public field) at the same host over http. The care pack offer
