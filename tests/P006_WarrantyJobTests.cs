@@ -23,14 +23,15 @@ using Xunit;
 /// with a TypeLoadException. The product, the entitlement query (RunESQuery, the HPWSD stand-in),
 /// the warranty states, the device scan's tasks and the writing of this PC's OIDs are followed
 /// through the code only (README, 006). What runs: the product line and country the eligibility
-/// checks read, the keys, the product data services against the server stand-in, the update
+/// checks read, the product data services against the server stand-in, the update
 /// check up to where it stops, the connectivity override and the usage metrics.
 ///
 /// One seeded PC: support assistant 8.2 installed, the product line, the system account's and
 /// (kernel32 stand-in, LANG) the user's location, the machine file, and the server stand-in for
 /// 006's fixed hosts (stubs/servers/warranty_server.py) reached through the proxy, answering from
-/// the run's data file. Mono keeps this process's registry where the first access found it, so
-/// each run clears the keys it seeds through the registry itself.
+/// the run's data file (https with its own CA, which the run puts in Mono's trust folder). Mono
+/// keeps this process's registry where the first access found it, so each run clears the keys it
+/// seeds through the registry itself.
 /// </summary>
 sealed class P006Run : IDisposable
 {
@@ -42,6 +43,7 @@ sealed class P006Run : IDisposable
     public readonly string Log;
     readonly Process server;
     readonly IWebProxy proxy;
+    readonly string trusted;
     readonly System.Collections.Generic.Dictionary<string, string> saved = new System.Collections.Generic.Dictionary<string, string>();
 
     static P006Run()
@@ -81,11 +83,16 @@ sealed class P006Run : IDisposable
         l.Start();
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
-        server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(TestEnv.RepoRoot, "stubs", "servers", "warranty_server.py") + "\" " + port + " \"" + file + "\" \"" + Log + "\"") { UseShellExecute = false });
+        server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(TestEnv.RepoRoot, "stubs", "servers", "warranty_server.py") + "\" " + port + " \"" + file + "\" \"" + Log + "\" \"" + Env.Dir("certs") + "\"") { UseShellExecute = false });
         for (int i = 0; i < 100; i++)
         {
             try { using (new TcpClient("127.0.0.1", port)) break; } catch (SocketException) { System.Threading.Thread.Sleep(100); }
         }
+        // The stand-in's CA in Mono's trust folder of this user, as for 001's case service.
+        string ca = Directory.GetFiles(Env.Dir("certs"), "*.0").Single();
+        trusted = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust", Path.GetFileName(ca));
+        Directory.CreateDirectory(Path.GetDirectoryName(trusted));
+        File.Copy(ca, trusted, true);
         // What http_proxy does for a program started here.
         proxy = WebRequest.DefaultWebProxy;
         WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
@@ -122,6 +129,7 @@ sealed class P006Run : IDisposable
     {
         try { server.Kill(); } catch (InvalidOperationException) { }
         WebRequest.DefaultWebProxy = proxy;
+        File.Delete(trusted);
         foreach (var v in saved)
             Environment.SetEnvironmentVariable(v.Key, v.Value);
         Common.SetRegKeyPaths(false, "", false);
@@ -174,10 +182,9 @@ public class P006_InstallTests
 }
 
 /// <summary>
-/// The product data services (ProductQuery) against the server stand-in. The care pack host is
-/// https: through the proxy that is a tunnel to a certificate the stand-in can't give, so the test
-/// points the service's address (a public field) at the same host over http. The care pack offer
-/// (GetCarePackInfoListForProduct) can't be asked here: the method reads ComputerProduct.IsHPMachine.
+/// The product data services (ProductQuery) against the server stand-in; the care pack host is
+/// https, a tunnel through the proxy. The care pack offer (GetCarePackInfoListForProduct) can't be
+/// asked here: the method reads ComputerProduct.IsHPMachine.
 /// </summary>
 public class P006_ProductQueryTests
 {
@@ -203,28 +210,17 @@ public class P006_ProductQueryTests
     [Fact]
     public void CrestGivesTheFamilyAndTheProductDates()
     {
-        string saved = ProductQuery.HSCServerURL;
         using (var run = new P006Run("en_US.UTF-8", Products))
         {
-            Assert.Null(ProductQuery.GetCrestProductLookupForProduct("K7G93A"));
-            Assert.StartsWith("CONNECT carepacks.example:443", run.Requests()[0]);
-            try
-            {
-                ProductQuery.HSCServerURL = "http://carepacks.example/CarepacksEOL/";
-                var family = ProductQuery.GetCrestProductLookupForProduct("K7G93A");
-                Assert.Equal(new object[] { "OK", "T4", 5 }, new object[] { family.Status, family.ProductLineCode, family.HwFamilyCode });
-                Assert.Equal("NotFound", ProductQuery.GetCrestProductLookupForProduct("NOSUCH1").Status);
+            var family = ProductQuery.GetCrestProductLookupForProduct("K7G93A");
+            Assert.Equal(new object[] { "OK", "T4", 5 }, new object[] { family.Status, family.ProductLineCode, family.HwFamilyCode });
+            Assert.Equal(new[] { "CONNECT carepacks.example:443", "POST /CarepacksEOL/CrestInfo.svc/GetCrestFamilyInfo?ProductNumber=K7G93A" }, run.Requests().Take(2));
+            Assert.Equal("NotFound", ProductQuery.GetCrestProductLookupForProduct("NOSUCH1").Status);
 
-                var ex = ProductQuery.GetCrestProductLookupExForProduct("1A2B3CD");
-                Assert.Equal(new DateTime(2031, 6, 30), ex.EOSDate.ToUniversalTime().Date);
-                Assert.Equal(new DateTime(2024, 2, 1), ex.LiveDate.ToUniversalTime().Date);
-                Assert.Equal(2, ex.BaseWarrantyPeriod);
-                Assert.StartsWith("POST http://carepacks.example/CarepacksEOL/CrestInfo.svc/GetCrestFamilyInfoEx?ProductNumber=1A2B3CD", run.Requests().Last());
-            }
-            finally
-            {
-                ProductQuery.HSCServerURL = saved;
-            }
+            var ex = ProductQuery.GetCrestProductLookupExForProduct("1A2B3CD");
+            Assert.Equal(new DateTime(2031, 6, 30), ex.EOSDate.ToUniversalTime().Date);
+            Assert.Equal(new DateTime(2024, 2, 1), ex.LiveDate.ToUniversalTime().Date);
+            Assert.Equal(2, ex.BaseWarrantyPeriod);
         }
     }
 

@@ -5,26 +5,31 @@
   carepacks.example    /CarepacksEOL/CrestInfo.svc/GetCrestFamilyInfo[Ex]?ProductNumber=<pn>  (POST, JSON)
                        /CarepacksEOL/CrestInfo.svc/GetCarePackInfoListForProduct?ProductNumber=..&cc=..  (POST, JSON list)
   productid.example    /ediags/solutions/ProductIdentification/Post  (POST, JSON {"Client":..,"pk":[{"SerialNumber","ProductNumber",..}]})
-A CONNECT (https through the proxy) is logged and refused: a stand-in has no certificate the
-programs would trust.
+A CONNECT (https through the proxy) is logged and answered with TLS, a certificate for the requested
+host signed by the stand-in's own CA (case_server.py's): copy CERTDIR/<hash>.0 into
+~/.config/.mono/new-certs/Trust/ so that Mono trusts it.
 
-Usage: warranty_server.py PORT DATAFILE LOGFILE
+Usage: warranty_server.py PORT DATAFILE LOGFILE CERTDIR
 Appends one line per request, "METHOD url [body]", to LOGFILE. The data file (also read by the
 entitlement program stand-in, stubs/HPWSD, through STANDIN_WARRANTY_DATA):
   <warranty>
-    <entitlement serial="5CD0000000" start="2025-01-31" end="2027-01-31" [contractEnd="..."] [error="n"] [country="US"] />
+    <entitlement serial="5CD0000000" start="2025-01-31" end="2027-01-31" [contractEnd="..." [svcType="HS"]] [error="n"] [country="US"] />
     <product number="1A2B3CD" name="..." nameOid="101" seriesOid="102" supportOid="103" productLine="KV"
              familyCode="5" [live="yyyy-mm-dd"] [obsolete="..."] [eos="..."] [baseWarranty="1"] [serial="..."] />
     <carepack product="1A2B3CD" [country="US"] link="https://..." [coverageYears="2"] [discountText="..."]
-              [discountExpiry="yyyy-mm-dd"] [enabled="true"] [throttle="0"] [postponeTill="yyyy-mm-dd"] />
+              [discountExpiry="yyyy-mm-dd"] [enabled="true"] [throttle="0"] [postponeTill="yyyy-mm-dd"]
+              [title=".."] [offerTitle=".."] [eolPromo=".."] [ctaText=".."] [video="false"] [offerRank="0"]
+              [categoryIndex="0"] [throttlePeriod="0"] />
   </warranty>
 A product number the data file doesn't hold: Broker count="0", Crest Status "NotFound", no care
 pack (empty list), product identification answers nothing (404).
 """
-import calendar, datetime, json, struct, sys, zlib
+import calendar, datetime, json, os, ssl, struct, subprocess, sys, zlib
 import xml.etree.ElementTree as ET
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs
+sys.dont_write_bytecode = True
+from case_server import make_certificates
 
 DATA = sys.argv[2] if len(sys.argv) > 2 else ""
 
@@ -51,6 +56,21 @@ def json_date(text):
 def dumps(value):
     """JSON with dates escaped as DataContractJsonSerializer writes and requires them: "\\/Date(ms)\\/"."""
     return json.dumps(value).replace('"/Date(', '"\\/Date(').replace(')/"', ')\\/"')
+
+
+def tls(host):
+    """A server context with a certificate for host from the CA that make_certificates left in CERTDIR."""
+    folder = sys.argv[4]
+    cert, ext = os.path.join(folder, host + ".pem"), os.path.join(folder, host + ".ext")
+    if not os.path.exists(cert):
+        with open(ext, "w") as f:
+            f.write("subjectAltName=DNS:%s\nextendedKeyUsage=serverAuth\n" % host)
+        subprocess.run(["openssl", "x509", "-req", "-in", os.path.join(folder, "server.csr"), "-CA", os.path.join(folder, "ca.pem"),
+                        "-CAkey", os.path.join(folder, "ca.key"), "-CAcreateserial", "-days", "2", "-out", cert, "-extfile", ext],
+                       check=True, capture_output=True)
+    context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    context.load_cert_chain(cert, os.path.join(folder, "server.key"))
+    return context
 
 
 def png(text):
@@ -80,8 +100,13 @@ class Handler(BaseHTTPRequestHandler):
             log.write(self.command + " " + self.path + (" " + body if body else "") + "\n")
 
     def do_CONNECT(self):
+        """The tunnel: TLS on this connection, then its requests are served as the others."""
         self.log_request_line()
-        self.answer(502, "no tunnel", "text/plain")
+        self.send_response(200)
+        self.end_headers()
+        self.connection = tls(self.path.split(":")[0]).wrap_socket(self.connection, server_side=True)
+        self.rfile, self.wfile = self.connection.makefile("rb"), self.connection.makefile("wb")
+        self.close_connection = False
 
     def do_GET(self):
         self.handle_any("")
@@ -127,7 +152,11 @@ class Handler(BaseHTTPRequestHandler):
                 "CarepackLink": c.get("link", ""), "CoverageYears": int(c.get("coverageYears", "0")),
                 "DiscountText": c.get("discountText", ""), "DiscountExpiry": json_date(c.get("discountExpiry")),
                 "Enabled": c.get("enabled", "true") == "true", "Throttle": int(c.get("throttle", "0")),
-                "PostponeTill": json_date(c.get("postponeTill"))} for c in offers]))
+                "PostponeTill": json_date(c.get("postponeTill")), "CarepackTitle": c.get("title", ""),
+                "OfferTitle": c.get("offerTitle", ""), "EOLPromo": c.get("eolPromo", ""), "CTAText": c.get("ctaText", ""),
+                "Video": c.get("video") == "true", "OfferRank": int(c.get("offerRank", "0")),
+                "CategoryIndex": int(c.get("categoryIndex", "0")), "ThrottlePeriod": int(c.get("throttlePeriod", "0"))}
+                for c in offers]))
         if host == "productid.example" and path.endswith("/ProductIdentification/Post"):
             pk = (json.loads(body or "{}").get("pk") or [{}])[0]
             p = find("product", number=pk.get("ProductNumber", "")) if pk.get("ProductNumber") else None
@@ -149,4 +178,5 @@ class Handler(BaseHTTPRequestHandler):
 
 
 if __name__ == "__main__":
+    make_certificates(sys.argv[4])
     ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()
