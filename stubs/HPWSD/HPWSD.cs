@@ -59,7 +59,7 @@ static class HPWSD
                 new XElement("OverallWarrantyEndDate", (string)e.Attribute("end")));
             if ((string)e.Attribute("contractEnd") != null)
                 unit.Add(new XElement("OverallContractEndDate", (string)e.Attribute("contractEnd")),
-                    new XElement("Contract", new XElement("SvcProductType", "HS"), new XElement("HPCarePackSerialNumber", serial)));
+                    new XElement("Contract", new XElement("SvcProductType", (string)e.Attribute("svcType")), new XElement("HPCarePackSerialNumber", serial)));
             if ((string)e.Attribute("country") != null)
                 unit.Add(new XElement("OOS", new XElement("ShipToCountry", (string)e.Attribute("country"))));
             doc = new XElement("EntitlementResponse", new XElement("EsHeader"), unit);
