@@ -22,7 +22,7 @@ static class CallingCard
         string self = Process.GetCurrentProcess().MainModule.FileName;
         if (Path.GetFileNameWithoutExtension(self) != "CallingCard")
         {
-            string runtime = Path.Combine(Path.GetDirectoryName(typeof(CallingCard).Assembly.Location.Replace('\\', '/')), "CallingCard");
+            string runtime = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CallingCard");
             if (!File.Exists(runtime))
                 File.Copy(self, runtime);
             Process named = Process.Start(new ProcessStartInfo(runtime, string.Join(" ", new[] { typeof(CallingCard).Assembly.Location }.Concat(args).Select(a => "\"" + a + "\""))) { UseShellExecute = false });
