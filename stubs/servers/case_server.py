@@ -57,7 +57,7 @@ def hmac256(key, text):
 def signature(text, host, uri, date, api_key):
     """AWSUtil.Sign: the canonical request of its five headers, keyed from "AWS4" and an empty secret."""
     payload = hashlib.sha256(text.encode("utf-8")).hexdigest()
-    length = len(text.encode("utf-16-le")) // 2
+    length = len(text.encode("utf-8"))
     headers = "content-length:%d\ncontent-type:application/json\nhost:%s\nx-amz-date:%s\nx-api-key:%s\n" % (length, host, date, api_key)
     canonical = "POST\n%s\n\n%s\ncontent-type;host;x-amz-date;x-api-key\n%s" % (uri, headers, payload)
     scope = "%s/us-west-2/apigateway/aws4_request" % date[:8]

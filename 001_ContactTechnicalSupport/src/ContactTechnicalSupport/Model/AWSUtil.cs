@@ -128,9 +128,9 @@ namespace ContactTechnicalSupport.Model
             try
             {
                 string hashedRequestPayload = CreateRequestPayload(requestData);
-                // Counts UTF-16 characters, not bytes, so for non-ASCII payloads the signed
-                // content-length differs from the length actually sent below.
-                ContentLength = requestData.Length.ToString();
+                // Counts UTF-8 bytes, so the signed content-length matches the length actually
+                // sent below.
+                ContentLength = Encoding.UTF8.GetByteCount(requestData).ToString();
 
                 string date = DateTime.UtcNow.ToString(@"yyyyMMddTHHmmss") + @"Z";
                 string url = @"https://" + webHost + @"/" + apiName;
