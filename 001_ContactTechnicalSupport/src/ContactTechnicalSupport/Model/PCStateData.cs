@@ -186,7 +186,7 @@ namespace ContactTechnicalSupport.Model
                         DebugLog.LogDebugMessage("In PCStateData, The Major version of HPSA is " + major.ToString() + ", The Minor version of HPSA is " + minor.ToString(), DebugLog.IndentType.IndentOne);
                     }
                 }
-                if (major>= 8 && minor >= 5)
+                if (major > 8 || (major == 8 && minor >= 5))
                     isHPSAHasNick = true;
             }
             catch { }
@@ -375,7 +375,7 @@ namespace ContactTechnicalSupport.Model
                 // From version 8.4 on, LoadDiagnosticTools takes (serial, productType, isRemote).
                 // Older engines take only a local-PC flag and read the serial from
                 // CurrentDeviceSN.
-                if (major >= 8 && minor >= 4)
+                if (major > 8 || (major == 8 && minor >= 4))
                 {
                     string productType = GetProductType(SerialNumber);
                     bool isRemote = IsDeviceRemote(SerialNumber);
@@ -1142,7 +1142,7 @@ namespace ContactTechnicalSupport.Model
                             {
                                 strSN = (string)registryKey.GetValue("UseFullSerial", "");
                             }
-                            if (strSN.ToLowerInvariant() == "True".ToLowerInvariant())
+                            if (registryKey != null && strSN.ToLowerInvariant() == "True".ToLowerInvariant())
                             {
                                 strUFS = (string)registryKey.GetValue("FullSerialNumber", "");
                             }
