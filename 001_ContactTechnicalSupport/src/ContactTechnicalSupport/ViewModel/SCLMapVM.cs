@@ -189,7 +189,11 @@ namespace ContactTechnicalSupport.ViewModel
                 // stream above has already been written by this point.
                 using (new IXVEVO.SupportFramework.ServiceManager.Utilities.ServerCertificateValidationScope(request))
                 {
-                    ServiceCenterFilters filters = JsonHelper.JsonDeserialize<ServiceCenterFilters>(((HttpWebResponse)request.GetResponse()).GetResponseStream());
+                    ServiceCenterFilters filters;
+                    using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                    {
+                        filters = JsonHelper.JsonDeserialize<ServiceCenterFilters>(response.GetResponseStream());
+                    }
 
                     if (filters != null && !string.IsNullOrEmpty(filters.unitDesc))
                     {
@@ -354,7 +358,11 @@ namespace ContactTechnicalSupport.ViewModel
                 reqStream.Write(bParm, 0, bParm.Length);
                 reqStream.Close();
 
-                ServiceCenters serviceCenters = JsonHelper.JsonDeserialize<ServiceCenters>(((HttpWebResponse)request.GetResponse()).GetResponseStream());
+                ServiceCenters serviceCenters;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    serviceCenters = JsonHelper.JsonDeserialize<ServiceCenters>(response.GetResponseStream());
+                }
                 if (serviceCenters != null && serviceCenters.serviceCenters != null && serviceCenters.serviceCenters.Count > 0)
                 {
                     List<ServiceCenterItemVM> serviceCenterInfos = new List<ServiceCenterItemVM>();
@@ -407,11 +415,11 @@ namespace ContactTechnicalSupport.ViewModel
                     ServiceCenterCount = serviceCenters.serviceCenters.Count.ToString();
                 }
                 // This also runs after a successful fill. A non-empty errorDesc in the same reply
-                // overrides the list that was just shown. An empty but non-null center list falls
-                // through both branches and leaves the previous state on screen.
-                if (serviceCenters == null || (serviceCenters != null && (serviceCenters.serviceCenters == null || (serviceCenters != null && !string.IsNullOrEmpty(serviceCenters.errorDesc)))))
+                // overrides the list that was just shown. An empty center list also shows the
+                // error panel instead of the previous results.
+                if (serviceCenters == null || (serviceCenters != null && (serviceCenters.serviceCenters == null || serviceCenters.serviceCenters.Count == 0 || (serviceCenters != null && !string.IsNullOrEmpty(serviceCenters.errorDesc)))))
                 {
-                    Nodata = serviceCenters == null ? localize.getResourceTranslation("CON_Exception_title") : serviceCenters.errorDesc;
+                    Nodata = (serviceCenters == null || string.IsNullOrEmpty(serviceCenters.errorDesc)) ? localize.getResourceTranslation("CON_Exception_title") : serviceCenters.errorDesc;
                     IsServiceCenterListShow = false;
                     IsErrorShow = true;
                     IsServiceCenterCountShow = false;
