@@ -177,7 +177,11 @@ namespace ContactTechnicalSupport.ViewModel
                 // applies to this request.
                 using (new ServerCertificateValidationScope(webRequest))
                 {
-                    ServiceCenterFilters result = JsonHelper.JsonDeserialize<ServiceCenterFilters>(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream());
+                    ServiceCenterFilters result;
+                    using (HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse())
+                    {
+                        result = JsonHelper.JsonDeserialize<ServiceCenterFilters>(response.GetResponseStream());
+                    }
                     if (result != null && !string.IsNullOrEmpty(result.unitDesc))
                     {
                         UnitDesc = result.unitDesc;
@@ -346,7 +350,11 @@ namespace ContactTechnicalSupport.ViewModel
 
                 using (new ServerCertificateValidationScope(webRequest))
                 {
-                    ServiceCenters result = JsonHelper.JsonDeserialize<ServiceCenters>(((HttpWebResponse)webRequest.GetResponse()).GetResponseStream());
+                    ServiceCenters result;
+                    using (HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse())
+                    {
+                        result = JsonHelper.JsonDeserialize<ServiceCenters>(response.GetResponseStream());
+                    }
                     if (result != null && result.serviceCenters != null && result.serviceCenters.Count > 0)
                     {
                         for (int i = 0; i < result.serviceCenters.Count; i++)
@@ -361,8 +369,6 @@ namespace ContactTechnicalSupport.ViewModel
                             }
                         }
 
-                        // When the service returns zero centres, the previous list, count and
-                        // visibility stay exactly as they were.
                         ServiceCenters = result.serviceCenters;
 
                         IsServiceCenterListShow = true;
@@ -370,9 +376,10 @@ namespace ContactTechnicalSupport.ViewModel
                         IsServiceCenterCountShow = true;
                         ServiceCenterCount = result.serviceCenters.Count.ToString() + " Site(s)";
                     }
-                    if (result == null || (result != null && !string.IsNullOrEmpty(result.errorDesc)))
+                    // An empty center list also shows the error panel instead of the previous results.
+                    if (result == null || (result != null && (result.serviceCenters == null || result.serviceCenters.Count == 0 || !string.IsNullOrEmpty(result.errorDesc))))
                     {
-                        Nodata = result == null ? localize.getResourceTranslation("CON_Exception_title") : result.errorDesc;
+                        Nodata = (result == null || string.IsNullOrEmpty(result.errorDesc)) ? localize.getResourceTranslation("CON_Exception_title") : result.errorDesc;
                         IsServiceCenterListShow = false;
                         IsErrorShow = true;
                     }
