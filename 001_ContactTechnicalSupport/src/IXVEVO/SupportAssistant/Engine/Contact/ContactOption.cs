@@ -708,7 +708,8 @@ namespace IXVEVO.SupportAssistant.Engine.Contact
         }
 
         /// <summary>
-        /// Reads the last four characters of Zone as hhmm and a leading '-' as west of UTC. "-0530"
+        /// Reads the first word of Zone, after any "GMT" prefix, with its last four characters as
+        /// hhmm and a leading '-' as west of UTC. "-0530"
         /// gives UTC minus 5h30m. Any parse failure falls back to machine local time.
         /// </summary>
         private DateTime GetSupportCenterTime()
@@ -720,9 +721,14 @@ namespace IXVEVO.SupportAssistant.Engine.Contact
                 DateTime localUtcDateTime = Convert.ToDateTime(System.DateTime.UtcNow, new CultureInfo("en-US"));
                 if (!string.IsNullOrEmpty(_zone))
                 {
-                    int hour = Convert.ToInt32(_zone.Substring(_zone.Length - 4, 2));
-                    int minute = Convert.ToInt32(_zone.Substring(_zone.Length - 2, 2));
-                    if (_zone.Substring(0, 1) == "-")
+                    string offset = _zone.Trim().Split(new char[] { ' ' })[0];
+                    if (offset.StartsWith("GMT", StringComparison.OrdinalIgnoreCase))
+                    {
+                        offset = offset.Substring(3);
+                    }
+                    int hour = Convert.ToInt32(offset.Substring(offset.Length - 4, 2));
+                    int minute = Convert.ToInt32(offset.Substring(offset.Length - 2, 2));
+                    if (offset.Substring(0, 1) == "-")
                     {
                         hour = 0 - hour;
                         // The sign is applied to both parts, so "-0530" subtracts 5h30m rather
