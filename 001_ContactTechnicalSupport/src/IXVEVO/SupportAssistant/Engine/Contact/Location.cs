@@ -188,7 +188,8 @@ namespace IXVEVO.SupportAssistant.Engine.Contact
             }
             string result = null;
             var hpSupportedCountriesHelper = new HPSupportedCountries();
-            XmlNodeList hpsfCountryItemNodes = hpSupportedCountriesHelper.CountrySection.ChildNodes;
+            XmlNode hpsfCountrySection = hpSupportedCountriesHelper.CountrySection;
+            XmlNodeList hpsfCountryItemNodes = hpsfCountrySection == null ? null : hpsfCountrySection.ChildNodes;
             if (hpsfCountryItemNodes == null)
             {
                 return null;
