@@ -276,9 +276,9 @@ namespace TelteVel.Models
             }
             try
             {
-                // Uses the WOW6432Node path regardless of bitness, unlike the other registry reads
+                // Uses the WOW6432Node path only on 64-bit Windows, like the other registry reads
                 // here.
-                ProcessStartInfo hpsfLaunchInfo = new ProcessStartInfo((string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\MellaDor\HPActiveSupport", "HPTCA", ""), "/L GetAssist /p 68");
+                ProcessStartInfo hpsfLaunchInfo = new ProcessStartInfo((string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\" + WOW6432Node + "MellaDor\\HPActiveSupport", "HPTCA", ""), "/L GetAssist /p 68");
                 // Check if HPSF is running. If it is, switch to its window so that
                 // HPSF pops in front.
                 Process hpsfProcess = GetProcess("HPSF");
