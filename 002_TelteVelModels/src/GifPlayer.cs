@@ -21,6 +21,8 @@ namespace TelteVel.Models
         private System.Windows.Controls.Image _imageControl;    // image control the animated gif is shown in.
         private MediaElement _audioControl;  // the audio that is played along side the source.
         private bool _wasReset;         // set by ResetAnimation so FrameUpdatedCallback shows the first frame once more.
+        private RoutedEventHandler _mediaEndedHandler;    // end handler added by the last Play.
+        private EventHandler<ExceptionRoutedEventArgs> _mediaFailedHandler;    // failure handler added by the last Play.
 
         [DllImport ("gdi32.dll")]
         public static extern bool DeleteObject (IntPtr hObject);
@@ -211,18 +213,26 @@ namespace TelteVel.Models
 
         private void PlayAudio (EventHandler afterPlayerCallback) {
             try {
-                // Handlers are added on every Play and never removed. After several plays, one end
-                // event runs the callback once per earlier Play.
-                _audioControl.MediaEnded += (obj, args) => onMediaEnded (afterPlayerCallback);
+                // Handlers from an earlier Play are removed before new ones are added, so one end
+                // event runs the callback once.
+                if (_mediaEndedHandler != null) {
+                    _audioControl.MediaEnded -= _mediaEndedHandler;
+                }
+                if (_mediaFailedHandler != null) {
+                    _audioControl.MediaFailed -= _mediaFailedHandler;
+                }
+                _mediaEndedHandler = (obj, args) => onMediaEnded (afterPlayerCallback);
+                _audioControl.MediaEnded += _mediaEndedHandler;
 
                 // A failed clip is treated like an ended one, so the animation stops and the
                 // follow-up action still runs.
-                _audioControl.MediaFailed += (obj, e) => {
+                _mediaFailedHandler = (obj, e) => {
                     onMediaEnded (afterPlayerCallback);
                     if (DebugLog.IsDebug) {
                         DebugLog.LogDebugMessage ("Exception when playing media file => " + e.ErrorException.Message);
                     }
                 };
+                _audioControl.MediaFailed += _mediaFailedHandler;
 
                 _audioControl.Play ();
             }
