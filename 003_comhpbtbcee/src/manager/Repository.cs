@@ -29,7 +29,7 @@ namespace com.hp.btb.cee.manager
 		{
 			try
 			{
-				mMaxSize = maxSizeKB * 1024;
+				mMaxSize = (long)maxSizeKB * 1024;
 				mPath = Environment.ExpandEnvironmentVariables(path);
 				mDi = new DirectoryInfo(mPath);
 				mFReader = fReader;
