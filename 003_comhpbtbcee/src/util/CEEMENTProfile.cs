@@ -74,9 +74,9 @@ namespace com.hp.btb.cee.util
 
         public string getUserCountryCode()
         {
-                StringBuilder sbUserCountryCode = new StringBuilder(COUNTRY_CODE_LENGTH);
+                StringBuilder sbUserCountryCode = new StringBuilder(COUNTRY_CODE_LENGTH + 1);
                 // The string "0" stands for failure in this method and the two below.
-                if (getUserCountryCode(sbUserCountryCode, sbUserCountryCode.MaxCapacity))
+                if (getUserCountryCode(sbUserCountryCode, sbUserCountryCode.Capacity))
                  {
                     return sbUserCountryCode.ToString();
                  }
@@ -86,8 +86,8 @@ namespace com.hp.btb.cee.util
 
         public string getUserLangCountryCode()
         {
-            StringBuilder sbUserLangCountryCode = new StringBuilder(LANGCOUNTRY_CODE_LENGTH);
-            if (getUserLangCountryCode(sbUserLangCountryCode, sbUserLangCountryCode.MaxCapacity))
+            StringBuilder sbUserLangCountryCode = new StringBuilder(LANGCOUNTRY_CODE_LENGTH + 1);
+            if (getUserLangCountryCode(sbUserLangCountryCode, sbUserLangCountryCode.Capacity))
             {
                 return sbUserLangCountryCode.ToString();
             }
