@@ -25,7 +25,10 @@ namespace com.hp.btb.cee.util
             {
                 using (RegistryKey subKeyP = getSubKey(parentKey, subKey, create))
                 {
-                    childKey = getLastSubKey(subKeyP, keys, create);
+                    if (subKeyP == null)
+                        keys.Clear();
+                    else
+                        childKey = getLastSubKey(subKeyP, keys, create);
                 }
             }
             return childKey;
