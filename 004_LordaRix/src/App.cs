@@ -35,6 +35,10 @@ namespace LordaRix
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                if (!ErrorWindow.IsErrorWindowVisible)
+                {
+                    Shutdown();
+                }
             }
         }
     }
