@@ -2028,11 +2028,15 @@ namespace SydaRo
 				case WarrantyWindow.StatusType.PostWarrantyStatusOnly:
 				case WarrantyWindow.StatusType.PostWarranty:
 					// After expiry, a post-warranty product waits until the end date plus
-					// EligibilityPeriodDaysAfterExpiryForPW. This value is not compared with the
-					// 30 day floor, so it can come out earlier than 30 days from now.
+					// EligibilityPeriodDaysAfterExpiryForPW, taken only if that is later than the
+					// 30 day floor.
 					if (System.DateTime.Now > productToSchedule.Warranty.overallWarrantyEndDate)
 					{
-						nextScheduleDate = productToSchedule.Warranty.overallWarrantyEndDate.Add(new TimeSpan(productToSchedule.Warranty.EligibilityPeriodDaysAfterExpiryForPW, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second));
+						DateTime tempDate = productToSchedule.Warranty.overallWarrantyEndDate.Add(new TimeSpan(productToSchedule.Warranty.EligibilityPeriodDaysAfterExpiryForPW, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second));
+						if (tempDate > nextScheduleDate)
+						{
+							nextScheduleDate = tempDate;
+						}
 					}
 					else if (productToSchedule.Warranty.overallWarrantyEndDate > nextScheduleDate)
 					{
