@@ -160,7 +160,7 @@ namespace SydaRo.Models
                         byte[] resBytes;
                         // get the resource bytes
                         reader.GetResourceData(resName, out resType, out resBytes);
-                        return new MemoryStream(resBytes);
+                        return new MemoryStream(resBytes, 4, BitConverter.ToInt32(resBytes, 0));
                     }
                 }
             }
