@@ -970,6 +970,8 @@ namespace SydaRo.Models
                                 UpdateStatus = AutoUpdater.UpdateStatusType.ExtractFailed;
                                 if (DebugLog.IsDebug)
                                     DebugLog.LogDebugMessage("FinalizeUpdate: Extract returned false", DebugLog.IndentType.None);
+                                unzipStatus = false;
+                                break;
                             }
                         }
                     }
@@ -1009,7 +1011,8 @@ namespace SydaRo.Models
                     // and an empty one stays empty.
                     if (ErrorText != string.Empty)
                         ErrorText = "no cab file present to update";
-                    UpdateStatus = AutoUpdater.UpdateStatusType.UpdateTimedout;
+                    if (m_UpdateStatus != AutoUpdater.UpdateStatusType.ExtractFailed)
+                        UpdateStatus = AutoUpdater.UpdateStatusType.UpdateTimedout;
                 }
             }
             catch (Exception e)
@@ -1041,8 +1044,8 @@ namespace SydaRo.Models
             }
 
             /// <summary>
-            /// The path memory is freed only when this object is finalized, so it has to stay alive
-            /// while WinVerifyTrust runs.
+            /// The path memory is freed when this object is finalized, unless WinTrustData has taken
+            /// it over.
             /// </summary>
             ~WinTrustFileInfo()
             {
@@ -1052,7 +1055,7 @@ namespace SydaRo.Models
 
         /// <summary>
         /// Accepts a file only if its embedded Authenticode signature verifies and the signer's
-        /// subject contains one of the accepted vendor names (compared case-insensitively).
+        /// common name contains one of the accepted vendor names (compared case-insensitively).
         /// </summary>
         public static bool VerifyHPSignature(string fileName)
         {
@@ -1063,7 +1066,7 @@ namespace SydaRo.Models
                     // CreateFromSignedFile throws a CryptographicException for an unsigned file;
                     // the catch below turns that into false.
                     X509Certificate certificateFromFile = X509Certificate.CreateFromSignedFile(fileName);
-                    string subjectInfo = certificateFromFile.Subject;
+                    string subjectInfo = new X509Certificate2(certificateFromFile).GetNameInfo(X509NameType.SimpleName, false) ?? string.Empty;
                     if (subjectInfo.ToLowerInvariant().Contains("velvito-calmelix") || subjectInfo.ToLowerInvariant().Contains("velvito calmelix") || subjectInfo.ToLowerInvariant().Contains("hp inc"))
                         return true;
                     else
@@ -1100,12 +1103,14 @@ namespace SydaRo.Models
                 WinTrustFileInfo winTrustFileInfo = new WinTrustFileInfo(_fileName);
 
                 FileInfoPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(WinTrustFileInfo)));
-                // Copies the path pointer into unmanaged memory. The managed wrapper that owns
-                // that string can then be finalized on its own schedule.
+                // Copies the path pointer into unmanaged memory. The path string is then owned
+                // by this object and freed in its finalizer.
                 Marshal.StructureToPtr(winTrustFileInfo, FileInfoPtr, false);
+                GC.SuppressFinalize(winTrustFileInfo);
             }
             ~WinTrustData()
             {
+                Marshal.FreeCoTaskMem(Marshal.ReadIntPtr(FileInfoPtr, Marshal.OffsetOf(typeof(WinTrustFileInfo), "pszFilePath").ToInt32()));
                 Marshal.FreeCoTaskMem(FileInfoPtr);
             }
         }
@@ -1182,6 +1187,7 @@ namespace SydaRo.Models
                 // INVALID_HANDLE_VALUE as the window handle means no UI. Only an exact Success
                 // result counts as trusted.
                 WinVerifyTrustResult result = WinVerifyTrust(INVALID_HANDLE_VALUE, wvtPolicyGuid, wtd);
+                GC.KeepAlive(wtd);
 
                 return (result == WinVerifyTrustResult.Success);
             }
@@ -1209,9 +1215,8 @@ namespace SydaRo.Models
                 psi.Arguments = "-qq \"" + cabPath + "\" -d \"" + destination + "\"";
 
                 Process p = Process.Start(psi);
-                // Returns true when unzip exits within 5 minutes, whatever its exit code, so a
-                // failed extraction can still count as success.
-                return p.WaitForExit(5 * 60 * 1000);
+                // Returns true only when unzip exits within 5 minutes with exit code 0.
+                return p.WaitForExit(5 * 60 * 1000) && p.ExitCode == 0;
             }
             catch (Exception e)
             {
