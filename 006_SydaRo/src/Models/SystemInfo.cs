@@ -137,9 +137,9 @@ namespace SydaRo.Models
             {
                 try
                 {
-                    // A missing registry key throws here and is caught, leaving productLine at the
-                    // "6J" default.
-                    productLine = (string)Registry.LocalMachine.OpenSubKey(RegPaths.Local_HPActiveSupport).GetValue("ProductLine", "");
+                    // A missing registry key leaves productLine empty, so the WMI fallback below
+                    // is used.
+                    productLine = (string)Registry.LocalMachine.OpenSubKey(RegPaths.Local_HPActiveSupport)?.GetValue("ProductLine", "");
                     // A value is accepted only when its first eleven characters are letters,
                     // digits or underscores.
                     Regex productLineRegex = new Regex(@"^[a-zA-Z0-9_]{11}");
