@@ -734,6 +734,10 @@ namespace SydaRo.Models
             ESRunning = true;
             if (DebugLog.IsDebug) DebugLog.LogDebugMessage("About to run HPWSD", DebugLog.IndentType.None);
 
+            string simTimeStr = string.Empty;
+            DateTime currentTime = DateTime.Now;
+            Stopwatch timer = new Stopwatch();
+            bool isOptedIn = Common.OptedIn;
             try
             {
                 ProcessStartInfo psi = new ProcessStartInfo(Common.HPWSDPath);
@@ -780,9 +784,8 @@ namespace SydaRo.Models
                 else //HPWSD 5+ has a requirement for OS Cert 
                     psi.Arguments += " /u HPWC";
 
-                string simTimeStr = Common.SavedTimeForSimulation;
-                DateTime currentTime = DateTime.Now;
-                Stopwatch timer = new Stopwatch();
+                simTimeStr = Common.SavedTimeForSimulation;
+                currentTime = DateTime.Now;
                 // Simulated time is set before the run. The elapsed stopwatch time is added back
                 // afterwards so the clock moves forward from the real start time.
                 if (simTimeStr != string.Empty)
@@ -796,7 +799,7 @@ namespace SydaRo.Models
 
                 // HPWSD is run as opted in; the user's original setting is put back when the
                 // process exits.
-                bool isOptedIn = Common.OptedIn;
+                isOptedIn = Common.OptedIn;
                 if (!isOptedIn)
                 {
                     if (DebugLog.IsDebug) DebugLog.LogDebugMessage("temporarily setting Optin before running HPWSD", DebugLog.IndentType.None);
@@ -831,6 +834,14 @@ namespace SydaRo.Models
             catch (Exception e)
             {
                 if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Error running HPWSD: " + e.Message, DebugLog.IndentType.None);
+                if (!isOptedIn)
+                    Common.OptedIn = isOptedIn;
+                if (timer.IsRunning)
+                {
+                    SetDateTime.UpdateSystemTime(currentTime + timer.Elapsed);
+                    SetDateTime.UpdateSystemTime(currentTime + timer.Elapsed);
+                    Common.TimeLockForHPWSD = false;
+                }
                 ESRunning = false;
                 return false;
             }
@@ -1073,11 +1084,10 @@ namespace SydaRo.Models
                 // The start date is set first because its setter resets the default EOS date.
                 // Without a care pack, SetBaseWarranty infers the base years from the end date.
                 WarrantyStartDate = warrantyStartDateFromXml;
+                WarrantyEndDate = warrantyEndDateFromXml;
 
                 if (!carePackFound)
                     SetBaseWarranty(warrantyStartDateFromXml);
-
-                WarrantyEndDate = warrantyEndDateFromXml;
 
                 overallWarrantyEndDate = WarrantyEndDate;
                 ContractEndDate = contractEndDateFromXml;
@@ -1232,7 +1242,7 @@ namespace SydaRo.Models
         /// <summary>
         /// Base years from the span between start and end: over 913 days gives 3, over 548 days
         /// gives 2, anything else 1. For example 730 days gives 2. WarrantyEndDate is read here
-        /// before it is set from the new entitlement.
+        /// after it is set from the new entitlement.
         /// </summary>
         private void SetBaseWarranty(DateTime warrantyStartDateFromXml)
         {
