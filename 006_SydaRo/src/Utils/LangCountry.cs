@@ -75,9 +75,10 @@ namespace SydaRo.Utils
             if (countryCode == string.Empty)
             {
                 // This assumes a tag like "en-us", where the country starts at index 3. A result
-                // shorter than 3 characters throws ArgumentOutOfRangeException. Tags with a longer
+                // too short to hold a country falls back to "WW". Tags with a longer
                 // language part give the wrong substring.
-                countryCode = GetLangCountryCode().Substring(3).ToUpper();
+                string langCountryCode = GetLangCountryCode();
+                countryCode = langCountryCode.Length > 3 ? langCountryCode.Substring(3).ToUpper() : string.Empty;
             }
             string countryRegion = null;
 
