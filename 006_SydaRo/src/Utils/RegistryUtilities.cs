@@ -62,7 +62,7 @@ namespace SydaRo.Utils
             {
                 // Each value is written with its original kind so its type is kept; the unnamed
                 // default value is included when set.
-                object objValue = sourceKey.GetValue(valueName);
+                object objValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 RegistryValueKind valKind = sourceKey.GetValueKind(valueName);
                 destinationKey.SetValue(valueName, objValue, valKind);
             }
