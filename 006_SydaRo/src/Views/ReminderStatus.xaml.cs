@@ -204,10 +204,10 @@ namespace SydaRo.Views
             // Anchors the window to the bottom right of the screen it is on. WorkingArea is in
             // device pixels and M11 scales it to WPF units; for example at 150% scaling M11 is
             // about 0.667, so a 1920 wide area gives 1280 before the window width is subtracted.
-            this.Left = s.Bounds.X + (s.WorkingArea.Width * source.CompositionTarget.TransformFromDevice.M11) - this.ActualWidth;
+            this.Left = ((s.Bounds.X + s.WorkingArea.Width) * source.CompositionTarget.TransformFromDevice.M11) - this.ActualWidth;
             // The horizontal factor M11 is also used for height, which assumes equal X and Y
             // scaling; the 6 unit offset moves the window slightly down.
-            this.Top = s.Bounds.Y + (s.WorkingArea.Height * source.CompositionTarget.TransformFromDevice.M11) - this.ActualHeight + 6;
+            this.Top = ((s.Bounds.Y + s.WorkingArea.Height) * source.CompositionTarget.TransformFromDevice.M11) - this.ActualHeight + 6;
         }
 
         // ---------------------------------------------------------------------------
