@@ -156,6 +156,10 @@ public class P001_ContactFlowTests : IDisposable
         var stored = (byte[])Registry.LocalMachine.OpenSubKey(Support + @"\Protected").GetValue("ApiKey");
         Assert.DoesNotContain("YOUR_API_KEY", Encoding.UTF8.GetString(stored));
 
+        // a description beyond ASCII: the signed length is its length in bytes
+        RegistrationInfo.Instance.ProblemDescription = "Kein Ton nach dem Update für die Lautsprecher";
+        Assert.Equal(ErrorCode.SUCCEED, new SFDCClient().GetCaseExt("Chat", "cases/create", out created).ErrorCode);
+
         // the service's faults: no case
         RegistrationInfo.Instance.ProblemDescription = "";
         ErrorInfo refused = new SFDCClient().GetCaseExt("Chat", "cases/create", out created);
