@@ -102,6 +102,11 @@ public class P003_UploadTests
 
             Assert.Equal(valid.Skip(2).OrderBy(f => f), Directory.GetFiles(repo).OrderBy(f => f));
             Assert.Empty(Directory.GetFiles(env.Dir("jobs")));
+
+            // a 4 GB cap (in KB) keeps every valid file
+            P003.Settings(env, repo, new[] { "advisor=on" }, "CeeState=off", "MaxRepoSize=4194304", "MaxFileSize=2");
+            Assert.Equal(0, P003.Run(env, "advisor"));
+            Assert.Equal(valid.Skip(2).OrderBy(f => f), Directory.GetFiles(repo).OrderBy(f => f));
         }
     }
 
