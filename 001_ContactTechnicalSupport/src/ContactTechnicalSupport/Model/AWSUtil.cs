@@ -264,7 +264,6 @@ namespace ContactTechnicalSupport.Model
                     ,{@"content-type", ContentType}
                     ,{@"host", Host}
                     ,{@"x-amz-date", requestDateTime}
-                    //session1-wave3
                     ,{ @"x-api-key", ApiKeyStr }
                 };
 

@@ -119,7 +119,6 @@ namespace ContactTechnicalSupport.ViewModel
             {
                 DebugLog.LogDebugMessage(@"[ContactWindowBaseVM] [OnCloseCommand]");
             }
-            //session1-wave3 change
             //feedback dialog can show in Contact.exe on in stack
             (App.Current as App).AppToExit = true;
             //-----------------------
@@ -140,7 +139,6 @@ namespace ContactTechnicalSupport.ViewModel
                     // takes the immediate-exit path above.
                     _feedbackOverlayIsShown = true;
 
-                    //session1-wave3 change
                     Application.Current.MainWindow.Show();
 
                     // OK runs feedback and then exits; Cancel exits directly. The window exits
