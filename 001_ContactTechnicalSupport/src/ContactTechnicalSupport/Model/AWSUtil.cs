@@ -120,7 +120,7 @@ namespace ContactTechnicalSupport.Model
         }        
         #endregion
 
-        #region Mothods
+        #region Methods
         public static string WebPost(string requestData, string apiName)
         {
             HttpWebResponse response = null;

@@ -107,7 +107,7 @@ namespace ContactTechnicalSupport.ViewModel
 
         #endregion
 
-        #region protected methords
+        #region protected methods
 
         /// <summary>
         /// Set AppToExit before anything else so that, whichever path follows, the app is already

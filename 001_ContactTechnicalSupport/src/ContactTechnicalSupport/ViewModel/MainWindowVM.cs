@@ -31,7 +31,7 @@ namespace ContactTechnicalSupport.ViewModel
         private ServiceCenterLocatorVM _ServiceCenterLocator = null;
         #endregion
 
-        #region Contructors
+        #region Constructors
         public MainWindowVM()
         {
             bool hasExisting = false;
