@@ -301,8 +301,8 @@ namespace ContactTechnicalSupport.Model
         {
             // The derivation order date, then region, then service, then "aws4_request" is fixed
             // by the scheme, and each step keys the next one.
-            byte[] kDec = HmacSha256(dateStamp, ToBytes(@"AWS4" + key));
-            byte[] kReg = HmacSha256(regionName, kDec);
+            byte[] kDate = HmacSha256(dateStamp, ToBytes(@"AWS4" + key));
+            byte[] kReg = HmacSha256(regionName, kDate);
             byte[] kSrv = HmacSha256(serviceName, kReg);
             byte[] kSig = HmacSha256(@"aws4_request", kSrv);
             return kSig;

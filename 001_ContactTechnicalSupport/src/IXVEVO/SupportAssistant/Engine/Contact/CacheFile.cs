@@ -660,7 +660,7 @@ namespace IXVEVO.SupportAssistant.Engine.Contact
         /// </summary>
         private string GetCacheFileName()
         {
-            string county = "";
+            string countryCode = "";
 
             // Returns null when the key is absent, and then no country is added.
             RegistryKey machineKey = Registry.LocalMachine.OpenSubKey("Software\\" + SharedCommon.Set64BitPath() + "MellaDor\\HPActiveSupport\\HPSF");
@@ -669,11 +669,11 @@ namespace IXVEVO.SupportAssistant.Engine.Contact
                 string country = (string)machineKey.GetValue("Country", "");
                 if (!string.IsNullOrEmpty(country) && country.Length == 2 && Regex.IsMatch(country, "^[A-Za-z]+$"))
                 {
-                    county = country;
+                    countryCode = country;
                 }
             }
 
-            string fileName = string.Format("CO_{0}_{1}.dat", SupportAssistantCommon.UILanguage, county);
+            string fileName = string.Format("CO_{0}_{1}.dat", SupportAssistantCommon.UILanguage, countryCode);
 
             return fileName;
         }

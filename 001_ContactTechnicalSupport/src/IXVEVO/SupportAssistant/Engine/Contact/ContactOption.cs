@@ -613,13 +613,13 @@ namespace IXVEVO.SupportAssistant.Engine.Contact
                     // and the catch below reports open.
                     string[] workingRange = str.Trim().Split(new char[] { ',' });
                     string rangeOfMonth = workingRange[0];
-                    string rangeOfYdayDayOfWeek = workingRange[1];
+                    string rangeOfDayOfWeek = workingRange[1];
                     string workingHoursOfDay = workingRange[2];
 
                     // current time is in month range
                     bool isInMonth = IsInRange(rangeOfMonth, datetime.Month);
                     // current time is in day of week range
-                    bool isInDayOfWeek = IsInRange(rangeOfYdayDayOfWeek, CurrentDayOfWeekMap(datetime.DayOfWeek));
+                    bool isInDayOfWeek = IsInRange(rangeOfDayOfWeek, CurrentDayOfWeekMap(datetime.DayOfWeek));
                     // current time is in time span range
                     bool isInTimeSpan = CheckDatetime(workingHoursOfDay, datetime);
 
