@@ -1466,7 +1466,7 @@ namespace ContactTechnicalSupport.Model
                     int nOSver = 99;
                     int nOScsd = 99;
                     int nOSedition = 99;
-                    int nOSArcitecture = 99;
+                    int nOSArchitecture = 99;
                     int major = Environment.OSVersion.Version.Major;
                     int minor = Environment.OSVersion.Version.Minor;
                     // The WMI Version string takes precedence. Environment.OSVersion is kept only
@@ -1507,15 +1507,15 @@ namespace ContactTechnicalSupport.Model
                     // "32" is tested first, so a value containing both numbers counts as 32-bit.
                     if (architecture.Contains("32"))
                     {
-                        nOSArcitecture = 32;
+                        nOSArchitecture = 32;
                     }
                     else if (architecture.Contains("64"))
                     {
-                        nOSArcitecture = 64;
+                        nOSArchitecture = 64;
                     }
                     else
                     {
-                        nOSArcitecture = 99;
+                        nOSArchitecture = 99;
                     }
                     try
                     {
@@ -1533,7 +1533,7 @@ namespace ContactTechnicalSupport.Model
                     {
                         nOSedition = 99;
                     }
-                    result = nOSver + "." + nOSedition + "." + nOSArcitecture + ".";
+                    result = nOSver + "." + nOSedition + "." + nOSArchitecture + ".";
                     // For code 5 the last part is the ReleaseId from the registry, with "0" when
                     // it is missing, instead of the service pack number.
                     if (nOSver.ToString().Trim() == "5")
@@ -1711,13 +1711,13 @@ namespace ContactTechnicalSupport.Model
                     // Integer percent of free space across all ready fixed drives, for example 125
                     // free out of 500 gives 25. With no such drives the percent is 0. Output looks
                     // like "477GB-25".
-                    long leftPercentagte = totalsize!=0?totalavailablefreespace * 100 / totalsize:0;
+                    long leftPercentage = totalsize!=0?totalavailablefreespace * 100 / totalsize:0;
                     string[] sizeSuffixes = { "B", "KB", "MB", "GB", "TB" };
                     double result = totalsize;
                     int j = 0;
                     for (; j < sizeSuffixes.Length && totalsize >= 1024; j++, totalsize /= 1024)
                         result = (double)totalsize / 1024;
-                    return string.Format("{0:0}{1}-{2:0}", result, sizeSuffixes[j], leftPercentagte);
+                    return string.Format("{0:0}{1}-{2:0}", result, sizeSuffixes[j], leftPercentage);
                 }
                 catch (Exception)
                 {
