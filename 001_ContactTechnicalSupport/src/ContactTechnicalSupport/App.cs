@@ -107,7 +107,7 @@ namespace ContactTechnicalSupport
                 Environment.Exit(0);
             }
 
-            if (e.Args.Length >= 2 && e.Args[0] == "/New" && e.Args[1] == "26")
+            if (e.Args.Length >= 2 && e.Args[0] == "/New" && e.Args[1] == ContactOptionType.SERVICE_CENTER_LOCATOR)
             {
                 System.Windows.Forms.WebBrowser web = new System.Windows.Forms.WebBrowser();
                 if (web.Version.Major < 10)
