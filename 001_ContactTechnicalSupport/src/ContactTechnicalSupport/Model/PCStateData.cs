@@ -228,13 +228,13 @@ namespace ContactTechnicalSupport.Model
             // a NickName value. Each device's tool list is prefixed with ',' so the final split
             // can merge all lists.
             string keyName = @"Software\Velvito-Calmelix\HPSF\Devices\";
-            RegistryKey localMachine2 = null;
+            RegistryKey devicesKey = null;
             try
             {
-                localMachine2 = Registry.CurrentUser.OpenSubKey(keyName);
-                if (localMachine2 != null)
+                devicesKey = Registry.CurrentUser.OpenSubKey(keyName);
+                if (devicesKey != null)
                 {
-                    string[] subKeyNames2 = localMachine2.GetSubKeyNames();
+                    string[] subKeyNames2 = devicesKey.GetSubKeyNames();
                     if (subKeyNames2 != null && subKeyNames2.Length != 0)
                     {
                         for (int j = 0; j < subKeyNames2.Length; j++)
@@ -259,10 +259,10 @@ namespace ContactTechnicalSupport.Model
                 // Machine-wide devices use the same NickName or NickProfile gate as the local
                 // machine above.
                 keyName = @"Software\" + Set64BitPath() + "Velvito-Calmelix\\HPActiveSupport\\Devices";
-                localMachine2 = Registry.LocalMachine.OpenSubKey(keyName);
-                if (localMachine2 != null)
+                devicesKey = Registry.LocalMachine.OpenSubKey(keyName);
+                if (devicesKey != null)
                 {
-                    string[] subKeyNames2 = localMachine2.GetSubKeyNames();
+                    string[] subKeyNames2 = devicesKey.GetSubKeyNames();
                     if (subKeyNames2 != null && subKeyNames2.Length != 0)
                     {
                         for (int j = 0; j < subKeyNames2.Length; j++)
@@ -312,10 +312,10 @@ namespace ContactTechnicalSupport.Model
             }
             finally
             {
-                // Only the last key assigned to localMachine2 is closed here.
-                if (localMachine2 != null)
+                // Only the last key assigned to devicesKey is closed here.
+                if (devicesKey != null)
                 {
-                    localMachine2.Close();
+                    devicesKey.Close();
                 }
             }
             if (string.IsNullOrEmpty(sb.ToString()))
