@@ -197,8 +197,8 @@ namespace AldeRo
         {
             // Matches digits only, but also matches the empty string, which is why callers test
             // IsNullOrEmpty first.
-            Regex objNotNumericPattern = new Regex("^[0-9]*$");
-            return objNotNumericPattern.IsMatch(strToCheck);
+            Regex numericPattern = new Regex("^[0-9]*$");
+            return numericPattern.IsMatch(strToCheck);
         }
 
         private static string GetPCProductInfo()
