@@ -67,14 +67,14 @@ namespace TelteVel.Models{
             StringBuilder deviceDescriptionBuilder = new StringBuilder("");
 
             uint regType = 0;
-            int testSucceeded = 0;
+            int requiredSize = 0;
             // By passing an empty property buffer in the first call, you will
             // get the size of the buffer required in propertyBufferSize.
             bool testRetValue = SetupDiGetDeviceRegistryProperty(audioDeviceHandler, ref deviceInfo,
                                                                  AudioDeviceDriver.DeviceDescription, out regType,
                                                                  deviceDescriptionBuilder,
                                                                  deviceDescriptionBuilder.Capacity,
-                                                                 out testSucceeded);
+                                                                 out requiredSize);
 
             // The first call uses the builder's default capacity. Only the insufficient-buffer
             // error triggers a resize. Any other failure falls through to the fallback
@@ -83,11 +83,11 @@ namespace TelteVel.Models{
                 // If the StringBuilder is not big enough to hold the string,
                 // resize it using the size returned by the last call and
                 // and call the function again.
-                deviceDescriptionBuilder.Capacity = testSucceeded;
+                deviceDescriptionBuilder.Capacity = requiredSize;
                 testRetValue = SetupDiGetDeviceRegistryProperty(audioDeviceHandler, ref deviceInfo,
                                                                 AudioDeviceDriver.DeviceDescription, out regType,
                                                                 deviceDescriptionBuilder,
-                                                                deviceDescriptionBuilder.Capacity, out testSucceeded);
+                                                                deviceDescriptionBuilder.Capacity, out requiredSize);
             }
 
             // The description is used only for logging, so a failed lookup yields a placeholder
