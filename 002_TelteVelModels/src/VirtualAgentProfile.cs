@@ -134,14 +134,14 @@ namespace TelteVel.Models
 		{
 			// Returns the empty string when the install path is not registered, which makes the
 			// XDocument.Load in the constructor throw.
-			string localizatonFile = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\" + CommonUtils.WOW6432Node + "MellaDor\\HPActiveSupport", "Path", "");
-            if (!string.IsNullOrEmpty(localizatonFile))
+			string localizationFile = (string)Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\" + CommonUtils.WOW6432Node + "MellaDor\\HPActiveSupport", "Path", "");
+            if (!string.IsNullOrEmpty(localizationFile))
             {
                 // The registered path must end with a backslash, since the relative part is
                 // appended directly.
-                localizatonFile += @"Resources\Translations\" + UILanguage + @"\localize_" + UILanguage + ".xml";
+                localizationFile += @"Resources\Translations\" + UILanguage + @"\localize_" + UILanguage + ".xml";
             }
-            return localizatonFile;
+            return localizationFile;
         }
     }
 }
