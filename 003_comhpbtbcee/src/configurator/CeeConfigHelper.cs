@@ -108,7 +108,7 @@ namespace com.hp.btb.cee.configurator
 				while (keys.MoveNext()) {
 					clientId = (string)keys.Current;
 					try {
-						clientInfo = new ClientInfo((string)clientId, (Hashtable)clientParams[clientId]);
+						clientInfo = new ClientInfo(clientId, (Hashtable)clientParams[clientId]);
 						clientInfoList.Add(clientInfo);
 										
 					} catch (Exception) {
