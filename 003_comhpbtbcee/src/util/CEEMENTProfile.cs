@@ -58,11 +58,10 @@ namespace com.hp.btb.cee.util
 				// Path.Combine joins the segments with backslashes, giving a registry path under
 				// HKEY_LOCAL_MACHINE.
 				string objKeyName = Path.Combine(SOFTWARE_KEY, HP_KEY, SYSTEM_PROPERTIES_KEY);
-				string objValueName = UUID_KEY_NAME;
 
 				// Returns null when the key or value is missing. A non-string value throws
 				// InvalidCastException, which is rethrown as ProfileException.
-				uuid = (string) Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + objKeyName, objValueName, null);
+				uuid = (string) Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + objKeyName, UUID_KEY_NAME, null);
 			}
 			catch(Exception ex)
 			{
