@@ -52,7 +52,7 @@ namespace com.hp.btb.cee.configurator
       string timeStamp = null;
       string heartBitUrl = null;
       string serviceUrl = null;
-      string value = null;
+      string compress = null;
       
       string ceeState = null;
 
@@ -60,7 +60,7 @@ namespace com.hp.btb.cee.configurator
       heartBitUrl = (string)ceeParams[HEARTBIT_URL_PARAM_NAME];
       serviceUrl = (string)ceeParams[SERVICE_URL_PARAM_NAME];
       timeStamp = (string)ceeParams[CONFIG_TIMESTAMP_PARAM_NAME];      
-      value = (string)ceeParams[COMPRESSION_FLAG_PARAM_NAME];
+      compress = (string)ceeParams[COMPRESSION_FLAG_PARAM_NAME];
       
       scheduleInterval = (string)ceeParams[SCHEDULE_INTERVAL_CONFIG_PARAM_NAME];
       expiryDay = (string)ceeParams[EXPIRY_PERIOD_CONFIG_PARAM_NAME];
@@ -69,7 +69,7 @@ namespace com.hp.btb.cee.configurator
       maxReq = (string)ceeParams[MAX_REQUEST_PARAM_NAME];
       
       if (ceeState == null || scheduleInterval == null || expiryDay == null || maxFileSize == null || maxRepoSize == null ||
-      maxReq == null || timeStamp == null || heartBitUrl == null || serviceUrl == null || value == null)
+      maxReq == null || timeStamp == null || heartBitUrl == null || serviceUrl == null || compress == null)
       {
         throw new InvalidParamsException("Missing required configuration parameter");
       }
@@ -89,7 +89,7 @@ namespace com.hp.btb.cee.configurator
 					conf.ExpiryDay = Convert.ToInt32(expiryDay);
 					conf.MaxReqNum = Convert.ToInt32(maxReq);
 					conf.ScheduleInterval = Convert.ToInt32(scheduleInterval);
-					conf.Compress = Convert.ToInt32(value);
+					conf.Compress = Convert.ToInt32(compress);
 
           // The timestamp is parsed with a fixed en-US culture, so "06/09/2006" always means June
           // 9 whatever the machine locale.

@@ -48,13 +48,13 @@ namespace com.hp.btb.cee.configurator
 			string maxFileSize=null;
 			string maxRepoSize=null;
 			string maxReq = null;
-			string value = null;
+			string compress = null;
 			
 			mCeeState = (string)ceeParams[STATE_CONFIG_PARAM_NAME];
 			mTimeStamp = (string)ceeParams[CONFIG_TIMESTAMP_PARAM_NAME];
       mCeeHeartBitUrl = (string)ceeParams[HEARTBIT_URL_PARAM_NAME];
       mCeeServiceUrl = (string)ceeParams[SERVICE_URL_PARAM_NAME];			
-			value = (string)ceeParams[COMPRESSION_FLAG_PARAM_NAME];
+			compress = (string)ceeParams[COMPRESSION_FLAG_PARAM_NAME];
 			
 			scheduleInterval= (string)ceeParams[SCHEDULE_INTERVAL_CONFIG_PARAM_NAME];
 			expiryDay = (string)ceeParams[EXPIRY_PERIOD_CONFIG_PARAM_NAME];
@@ -65,7 +65,7 @@ namespace com.hp.btb.cee.configurator
 			// Every global key is required, so the check is made before any conversion. Otherwise
 			// Convert.ToInt32 would turn a missing value into 0.
 			if (mCeeState == null || scheduleInterval == null || expiryDay == null || maxFileSize == null || maxRepoSize == null ||
-      maxReq == null || this.mTimeStamp == null || this.mCeeHeartBitUrl == null || this.mCeeServiceUrl == null || value == null) {
+      maxReq == null || this.mTimeStamp == null || this.mCeeHeartBitUrl == null || this.mCeeServiceUrl == null || compress == null) {
 				throw new InvalidParamsException("Missing required configuration parameter");
 			}
 
@@ -78,7 +78,7 @@ namespace com.hp.btb.cee.configurator
 				mExpiryDay = Convert.ToInt32(expiryDay);
 				mMaxReqNum = Convert.ToInt32(maxReq);
 				mScheduleInterval = Convert.ToInt32(scheduleInterval);
-				mCompress = Convert.ToInt32(value);
+				mCompress = Convert.ToInt32(compress);
 
 			} catch (Exception e) {
 				LoggingUtil.writeLineError ("Invalid configuration parameter(s): "+e.Message);
