@@ -29,15 +29,15 @@ namespace com.hp.btb.cee
                 
                 foreach (DirectoryInfo ceement_info_folder in ceement_info_folders)
                 {
-                    DirectoryInfo[] ceement_info_folders1 = ceement_info_folder.GetDirectories();
-                    if (ceement_info_folders1 == null || ceement_info_folders1.Length == 0)
+                    DirectoryInfo[] sub_folders = ceement_info_folder.GetDirectories();
+                    if (sub_folders == null || sub_folders.Length == 0)
                     {
                         continue;
                     }
 
-                    foreach (DirectoryInfo ceement_info_folder1 in ceement_info_folders1)
+                    foreach (DirectoryInfo sub_folder in sub_folders)
                     {
-                        string config_path = Path.Combine(ceement_info_folder1.FullName, "user.config");
+                        string config_path = Path.Combine(sub_folder.FullName, "user.config");
                         if (File.Exists(config_path))
                         {
                             File.Delete(config_path);
