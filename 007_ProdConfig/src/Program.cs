@@ -39,7 +39,7 @@ static class Program
 
         if (DebugLog.IsDebug)
         {
-            DebugLog.LogDebugMessage("============Begin " + Application.ProductName + " v" + Application.ProductVersion.ToString() + "============", DebugLog.IndentType.None);
+            DebugLog.LogDebugMessage("============Begin " + Application.ProductName + " v" + Application.ProductVersion + "============", DebugLog.IndentType.None);
         }
 
         // The task is registered before any other work, so it exists even if a later step fails.
@@ -2185,7 +2185,7 @@ static class Program
 
                     if(DebugLog.IsDebug)
                     {
-                        DebugLog.LogDebugMessage("masl flag for printer " + device.SerialNumber + "(" + device.Location + "): " + masl.ToString(),DebugLog.IndentType.None); 
+                        DebugLog.LogDebugMessage("masl flag for printer " + device.SerialNumber + "(" + device.Location + "): " + masl,DebugLog.IndentType.None); 
                     }
                 }
             }
@@ -3072,7 +3072,7 @@ static class Program
                     if (item.Key.Substring(0,6) != "NoData")
                     {
                         regkey.SetValue("Bc" + i, item.Value.Capacity);
-                        regkey.SetValue("Bc" + i + "Date", DateTime.Now.ToString("yyyyMMdd", new CultureInfo("en-US")).ToString());
+                        regkey.SetValue("Bc" + i + "Date", DateTime.Now.ToString("yyyyMMdd", new CultureInfo("en-US")));
                         regkey.SetValue("Battery" + i + "Sn", item.Value.SerialNumber);
                     }
                     // The counter also advances for skipped entries, so the slot number follows
