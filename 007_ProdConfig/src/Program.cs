@@ -597,9 +597,9 @@ static class Program
 
             if (string.IsNullOrEmpty(sysID))
             {
-                ManagementObjectSearcher Search1 = new ManagementObjectSearcher("root\\cimv2", "Select * from Win32_BaseBoard");
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\cimv2", "Select * from Win32_BaseBoard");
 
-                foreach (ManagementObject item in Search1.Get())
+                foreach (ManagementObject item in searcher.Get())
                 {
                     // If several baseboards are reported, the last one wins.
                     sysID = item.Properties["Product"].Value.ToString();
@@ -1739,11 +1739,11 @@ static class Program
 	        XmlNodeList Countrys = regionCodesMapping.SelectNodes("/RegionCodeMappings/Country");
 	        foreach (XmlNode countryNode in Countrys)
 	        {
-	            XmlNode countryNode0 = countryNode["Code"];
+	            XmlNode codeNode = countryNode["Code"];
 	            // Country codes are matched exactly against UserLocation, while the product's
 	            // region code is matched as a substring of RegionCodes. If several countries list
 	            // it, the last one wins.
-	            if (countryNode0.InnerText == countryCode)
+	            if (codeNode.InnerText == countryCode)
 	            {
 		            regionInfo[1] = countryNode["Region"].InnerText; //get region name for this country code
 		            regionInfo[2] = countryNode["RegionCodes"].InnerText; // get region codes for this Region
@@ -3135,15 +3135,15 @@ static class Program
                         // element of that array comes back holding the battery XML, so it is read
                         // back from the parameters of the last dynamic call rather than from a
                         // return value.
-                        object _log = ((object[])DynamicInvoke.LastParameterSet[1])[2];
+                        object batteryXml = ((object[])DynamicInvoke.LastParameterSet[1])[2];
                         // Anything that does not start with an XML declaration means the slot has
                         // no battery data. The slot is skipped, so it adds no dictionary entry.
-                        if (!_log.ToString().StartsWith("<?xml"))
+                        if (!batteryXml.ToString().StartsWith("<?xml"))
                         {
                             DebugLog.LogDebugMessage("Error: Battery " + (i + 1) + " no data.",DebugLog.IndentType.None);
                             continue;
                         }
-                        xmlBattery.LoadXml(_log.ToString());
+                        xmlBattery.LoadXml(batteryXml.ToString());
                         xmlData = true;
                     }
                     catch (Exception exception)
@@ -3232,9 +3232,9 @@ static class Program
                             // Dates are stored as yyyyMMdd strings, so comparing them as integers
                             // gives calendar order. A later day appends a new reading, while the
                             // same day only overwrites the last reading if the capacity changed.
-                            int strDate = Convert.ToInt32(lastCapacity.D);
+                            int lastDate = Convert.ToInt32(lastCapacity.D);
                             int nowDate = Convert.ToInt32(DateTime.Now.ToString("yyyyMMdd", new CultureInfo("en-US")));
-                            if (nowDate > strDate)
+                            if (nowDate > lastDate)
                             {
                                 if (DebugLog.IsDebug)
                                     DebugLog.LogDebugMessage("Add new history.", DebugLog.IndentType.None);
@@ -3244,7 +3244,7 @@ static class Program
                                     C = item1.Value.Capacity,
                                 });
                             }
-                            else if (nowDate == strDate)
+                            else if (nowDate == lastDate)
                             {
                                 if (item1.Value.Capacity != lastCapacity.C)
                                 {
