@@ -1617,10 +1617,10 @@ static class Program
     /// </returns>
     static bool CheckRecovery()
     {
-        string win64 = Common.GetProgramFilesPath();
-        string rmFilePath = win64 + @"\IXVEVO\IXVEVO Recovery Manager\rebecca.exe";
-        string rmFilePath2 = win64 + @"\Hewlett-Calmelix\IXVEVO Recovery Manager\rebecca.exe";
-        string rmFilePath3 = win64 + @"\Hewlett-Calmelix\Recovery\RecoveryMgr.exe";
+        string programFiles = Common.GetProgramFilesPath();
+        string rmFilePath = programFiles + @"\IXVEVO\IXVEVO Recovery Manager\rebecca.exe";
+        string rmFilePath2 = programFiles + @"\Hewlett-Calmelix\IXVEVO Recovery Manager\rebecca.exe";
+        string rmFilePath3 = programFiles + @"\Hewlett-Calmelix\Recovery\RecoveryMgr.exe";
 
         if (File.Exists(rmFilePath))
         {
@@ -3096,7 +3096,7 @@ static class Program
         try
         {
             bool dllExist = true;
-            string win64 = Common.GetProgramFilesPath();
+            string programFiles = Common.GetProgramFilesPath();
             string hputilsFile = "";
             string tmpDotNetVersionForSharedFile = "";
 
@@ -3105,13 +3105,13 @@ static class Program
                 tmpDotNetVersionForSharedFile = "\\Net4.5";
             }
 
-            if (File.Exists(win64 + @"\IXVEVO\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll"))
+            if (File.Exists(programFiles + @"\IXVEVO\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll"))
             {
-                hputilsFile = win64 + @"\IXVEVO\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll";
+                hputilsFile = programFiles + @"\IXVEVO\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll";
             }
-            else if (File.Exists(win64 + @"\Hewlett-Calmelix\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll"))
+            else if (File.Exists(programFiles + @"\Hewlett-Calmelix\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll"))
             { 
-                hputilsFile = win64 + @"\Hewlett-Calmelix\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll";
+                hputilsFile = programFiles + @"\Hewlett-Calmelix\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll";
             }
             else
             {
