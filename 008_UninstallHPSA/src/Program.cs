@@ -181,7 +181,6 @@ namespace UninstallHPSA
 
                         if (File.Exists(UninstallSettings.getHCAppPath() + "tools\\UninstallHPSA.exe"))
                         {
-                            var attributes = File.Exists(uninstallTempDir + "\\UninstallHPSA.exe");
                             File.SetAttributes(UninstallSettings.getHCAppPath() + "tools\\UninstallHPSA.exe", FileAttributes.Normal);
                             strbInstall.AppendLine("xcopy \"" + UninstallSettings.getHCAppPath() + "tools\\UninstallHPSA.exe\" \"" + uninstallTempDir + "\\\" /r /y /s /q > nul");
                             LogMessage("The UninstallHPSA.exe exists in " + UninstallSettings.getHCAppPath() + "tools\\");
