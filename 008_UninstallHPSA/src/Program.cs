@@ -1205,12 +1205,12 @@ namespace UninstallHPSA
                 string productNumber = string.Empty;
                 // This throws when the language string is shorter than two characters. The outer
                 // catch then skips the survey page entirely.
-                string langainesecode = language.Substring(0, 2);
+                string languageCode = language.Substring(0, 2);
                 string uuid = string.Empty;
 
                 string ssf = string.Empty;
 
-                string aslVersion = UninstallTasks.GetOSVersionToReport();
+                string osVersion = UninstallTasks.GetOSVersionToReport();
 
                 string productLine = string.Empty;
 
@@ -1321,21 +1321,21 @@ namespace UninstallHPSA
                     LogMessage("exception when trying to check if the current PC is HP machine: " + ex.Message);
                 }
 
-                if (!string.IsNullOrEmpty(langainesecode))
+                if (!string.IsNullOrEmpty(languageCode))
                 {
-                    if (langainesecode.ToLowerInvariant() == "zh")
+                    if (languageCode.ToLowerInvariant() == "zh")
                     {
                         // Chinese is mapped to script subtags: zh-cn becomes zh-hans, zh-tw and
                         // zh-hk become zh-hant. Any other zh variant keeps "zh".
                         switch (language.ToLowerInvariant())
                         {
                             case "zh-cn":
-                                langainesecode = "zh-hans";
+                                languageCode = "zh-hans";
                                 break;
 
                             case "zh-tw":
                             case "zh-hk":
-                                langainesecode = "zh-hant";
+                                languageCode = "zh-hant";
                                 break;
                         }
                     }
@@ -1346,8 +1346,8 @@ namespace UninstallHPSA
                 // from the registry, WMI and the OS.
                 string url = string.Format(
                     "https://{0}/CustomerFeedback/{1}/UninstallSurvey.html?source=HPSAUninstall&pn={2}&cc={3}&lc={4}&uuid={5}&ssf={6}&hpsa={7}&os={8}&pl={9}",
-                    serverAddress, language, HttpUtility.UrlEncode(productNumber), countryCode, langainesecode, uuid, ssf,
-                    hpsaVersion, aslVersion, productLine);
+                    serverAddress, language, HttpUtility.UrlEncode(productNumber), countryCode, languageCode, uuid, ssf,
+                    hpsaVersion, osVersion, productLine);
                 LogMessage($"OpenSurveyPage: url: {url}");
 
                 // Process.Start with a URL opens the default browser through the shell.
