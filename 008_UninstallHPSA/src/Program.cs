@@ -2042,14 +2042,14 @@ namespace UninstallHPSA
                     }
                 }
 
-                string strDll =
+                string healthCheckXmlFile =
                     Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\Temp\\HealthCheckAC.xml";
-                if (File.Exists(strDll))
+                if (File.Exists(healthCheckXmlFile))
                 {
                     LogMessage("the HealthCheckAC.xml file exists in system temp folder, removing it");
-                    UninstallTasks.AddFileSecurity(strDll);
-                    File.SetAttributes(strDll, FileAttributes.Normal);
-                    File.Delete(strDll);
+                    UninstallTasks.AddFileSecurity(healthCheckXmlFile);
+                    File.SetAttributes(healthCheckXmlFile, FileAttributes.Normal);
+                    File.Delete(healthCheckXmlFile);
                 }
             }
             catch (Exception ex)
