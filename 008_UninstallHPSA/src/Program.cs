@@ -2271,7 +2271,7 @@ namespace UninstallHPSA
                             }
                         }
 
-                        bool toStopTask = true;
+                        bool toDeleteTask = true;
                         // Every other task is stopped before the keep/skip decisions below. So a
                         // task that is kept, such as the report task or a WarrantyChecker task
                         // during upgrade, still ends up stopped.
@@ -2281,7 +2281,7 @@ namespace UninstallHPSA
                             if (t.Name.StartsWith("WarrantyChecker"))
                             {
                                 LogMessage($"skipping removal of task {t.Name} for upgrade");
-                                toStopTask = false;
+                                toDeleteTask = false;
                                 continue;
                             }
                         }
@@ -2289,7 +2289,7 @@ namespace UninstallHPSA
                         if (t.Name == "HP Support Solutions Framework Report")
                         {
                             LogMessage($"skipping removal of task {t.Name}");
-                            toStopTask = false;
+                            toDeleteTask = false;
                             continue;
                         }
 
@@ -2298,12 +2298,12 @@ namespace UninstallHPSA
                             openOptin = true;
                             // The opt-in task is deleted only on a real uninstall. openOptin stays
                             // true either way and feeds OptinTaskCompleted below.
-                            toStopTask = !isUpgrade;
+                            toDeleteTask = !isUpgrade;
                         }
 
                         try
                         {
-                            if (toStopTask)
+                            if (toDeleteTask)
                             {
                                 LogMessage("removing the task: " + t.Name);
                                 tf.DeleteTask(t.Name, 0);
