@@ -39,7 +39,7 @@ static class Program
 
         if (DebugLog.IsDebug)
         {
-            DebugLog.LogDebugMessage("============Begin " + Application.ProductName + " v" + Application.ProductVersion.ToString() + "============", DebugLog.IndentType.None);
+            DebugLog.LogDebugMessage("============Begin " + Application.ProductName + " v" + Application.ProductVersion + "============", DebugLog.IndentType.None);
         }
 
         // The task is registered before any other work, so it exists even if a later step fails.
@@ -597,9 +597,9 @@ static class Program
 
             if (string.IsNullOrEmpty(sysID))
             {
-                ManagementObjectSearcher Search1 = new ManagementObjectSearcher("root\\cimv2", "Select * from Win32_BaseBoard");
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\cimv2", "Select * from Win32_BaseBoard");
 
-                foreach (ManagementObject item in Search1.Get())
+                foreach (ManagementObject item in searcher.Get())
                 {
                     // If several baseboards are reported, the last one wins.
                     sysID = item.Properties["Product"].Value.ToString();
@@ -1617,10 +1617,10 @@ static class Program
     /// </returns>
     static bool CheckRecovery()
     {
-        string win64 = Common.GetProgramFilesPath();
-        string rmFilePath = win64 + @"\IXVEVO\IXVEVO Recovery Manager\rebecca.exe";
-        string rmFilePath2 = win64 + @"\Hewlett-Calmelix\IXVEVO Recovery Manager\rebecca.exe";
-        string rmFilePath3 = win64 + @"\Hewlett-Calmelix\Recovery\RecoveryMgr.exe";
+        string programFiles = Common.GetProgramFilesPath();
+        string rmFilePath = programFiles + @"\IXVEVO\IXVEVO Recovery Manager\rebecca.exe";
+        string rmFilePath2 = programFiles + @"\Hewlett-Calmelix\IXVEVO Recovery Manager\rebecca.exe";
+        string rmFilePath3 = programFiles + @"\Hewlett-Calmelix\Recovery\RecoveryMgr.exe";
 
         if (File.Exists(rmFilePath))
         {
@@ -1739,11 +1739,11 @@ static class Program
 	        XmlNodeList Countrys = regionCodesMapping.SelectNodes("/RegionCodeMappings/Country");
 	        foreach (XmlNode countryNode in Countrys)
 	        {
-	            XmlNode countryNode0 = countryNode["Code"];
+	            XmlNode codeNode = countryNode["Code"];
 	            // Country codes are matched exactly against UserLocation, while the product's
 	            // region code is matched as a substring of RegionCodes. If several countries list
 	            // it, the last one wins.
-	            if (countryNode0.InnerText == countryCode)
+	            if (codeNode.InnerText == countryCode)
 	            {
 		            regionInfo[1] = countryNode["Region"].InnerText; //get region name for this country code
 		            regionInfo[2] = countryNode["RegionCodes"].InnerText; // get region codes for this Region
@@ -2185,7 +2185,7 @@ static class Program
 
                     if(DebugLog.IsDebug)
                     {
-                        DebugLog.LogDebugMessage("masl flag for printer " + device.SerialNumber + "(" + device.Location + "): " + masl.ToString(),DebugLog.IndentType.None); 
+                        DebugLog.LogDebugMessage("masl flag for printer " + device.SerialNumber + "(" + device.Location + "): " + masl,DebugLog.IndentType.None); 
                     }
                 }
             }
@@ -3072,7 +3072,7 @@ static class Program
                     if (item.Key.Substring(0,6) != "NoData")
                     {
                         regkey.SetValue("Bc" + i, item.Value.Capacity);
-                        regkey.SetValue("Bc" + i + "Date", DateTime.Now.ToString("yyyyMMdd", new CultureInfo("en-US")).ToString());
+                        regkey.SetValue("Bc" + i + "Date", DateTime.Now.ToString("yyyyMMdd", new CultureInfo("en-US")));
                         regkey.SetValue("Battery" + i + "Sn", item.Value.SerialNumber);
                     }
                     // The counter also advances for skipped entries, so the slot number follows
@@ -3096,7 +3096,7 @@ static class Program
         try
         {
             bool dllExist = true;
-            string win64 = Common.GetProgramFilesPath();
+            string programFiles = Common.GetProgramFilesPath();
             string hputilsFile = "";
             string tmpDotNetVersionForSharedFile = "";
 
@@ -3105,13 +3105,13 @@ static class Program
                 tmpDotNetVersionForSharedFile = "\\Net4.5";
             }
 
-            if (File.Exists(win64 + @"\IXVEVO\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll"))
+            if (File.Exists(programFiles + @"\IXVEVO\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll"))
             {
-                hputilsFile = win64 + @"\IXVEVO\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll";
+                hputilsFile = programFiles + @"\IXVEVO\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll";
             }
-            else if (File.Exists(win64 + @"\Hewlett-Calmelix\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll"))
+            else if (File.Exists(programFiles + @"\Hewlett-Calmelix\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll"))
             { 
-                hputilsFile = win64 + @"\Hewlett-Calmelix\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll";
+                hputilsFile = programFiles + @"\Hewlett-Calmelix\Shared" + tmpDotNetVersionForSharedFile + @"\Interop.hputilsLib.dll";
             }
             else
             {
@@ -3135,15 +3135,15 @@ static class Program
                         // element of that array comes back holding the battery XML, so it is read
                         // back from the parameters of the last dynamic call rather than from a
                         // return value.
-                        object _log = ((object[])DynamicInvoke.LastParameterSet[1])[2];
+                        object batteryXml = ((object[])DynamicInvoke.LastParameterSet[1])[2];
                         // Anything that does not start with an XML declaration means the slot has
                         // no battery data. The slot is skipped, so it adds no dictionary entry.
-                        if (!_log.ToString().StartsWith("<?xml"))
+                        if (!batteryXml.ToString().StartsWith("<?xml"))
                         {
                             DebugLog.LogDebugMessage("Error: Battery " + (i + 1) + " no data.",DebugLog.IndentType.None);
                             continue;
                         }
-                        xmlBattery.LoadXml(_log.ToString());
+                        xmlBattery.LoadXml(batteryXml.ToString());
                         xmlData = true;
                     }
                     catch (Exception exception)
@@ -3232,9 +3232,9 @@ static class Program
                             // Dates are stored as yyyyMMdd strings, so comparing them as integers
                             // gives calendar order. A later day appends a new reading, while the
                             // same day only overwrites the last reading if the capacity changed.
-                            int strDate = Convert.ToInt32(lastCapacity.D);
+                            int lastDate = Convert.ToInt32(lastCapacity.D);
                             int nowDate = Convert.ToInt32(DateTime.Now.ToString("yyyyMMdd", new CultureInfo("en-US")));
-                            if (nowDate > strDate)
+                            if (nowDate > lastDate)
                             {
                                 if (DebugLog.IsDebug)
                                     DebugLog.LogDebugMessage("Add new history.", DebugLog.IndentType.None);
@@ -3244,7 +3244,7 @@ static class Program
                                     C = item1.Value.Capacity,
                                 });
                             }
-                            else if (nowDate == strDate)
+                            else if (nowDate == lastDate)
                             {
                                 if (item1.Value.Capacity != lastCapacity.C)
                                 {

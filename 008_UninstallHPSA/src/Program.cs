@@ -181,7 +181,6 @@ namespace UninstallHPSA
 
                         if (File.Exists(UninstallSettings.getHCAppPath() + "tools\\UninstallHPSA.exe"))
                         {
-                            var attributes = File.Exists(uninstallTempDir + "\\UninstallHPSA.exe");
                             File.SetAttributes(UninstallSettings.getHCAppPath() + "tools\\UninstallHPSA.exe", FileAttributes.Normal);
                             strbInstall.AppendLine("xcopy \"" + UninstallSettings.getHCAppPath() + "tools\\UninstallHPSA.exe\" \"" + uninstallTempDir + "\\\" /r /y /s /q > nul");
                             LogMessage("The UninstallHPSA.exe exists in " + UninstallSettings.getHCAppPath() + "tools\\");
@@ -1206,12 +1205,12 @@ namespace UninstallHPSA
                 string productNumber = string.Empty;
                 // This throws when the language string is shorter than two characters. The outer
                 // catch then skips the survey page entirely.
-                string langainesecode = language.Substring(0, 2);
+                string languageCode = language.Substring(0, 2);
                 string uuid = string.Empty;
 
                 string ssf = string.Empty;
 
-                string aslVersion = UninstallTasks.GetOSVersionToReport();
+                string osVersion = UninstallTasks.GetOSVersionToReport();
 
                 string productLine = string.Empty;
 
@@ -1322,21 +1321,21 @@ namespace UninstallHPSA
                     LogMessage("exception when trying to check if the current PC is HP machine: " + ex.Message);
                 }
 
-                if (!string.IsNullOrEmpty(langainesecode))
+                if (!string.IsNullOrEmpty(languageCode))
                 {
-                    if (langainesecode.ToLowerInvariant() == "zh")
+                    if (languageCode.ToLowerInvariant() == "zh")
                     {
                         // Chinese is mapped to script subtags: zh-cn becomes zh-hans, zh-tw and
                         // zh-hk become zh-hant. Any other zh variant keeps "zh".
                         switch (language.ToLowerInvariant())
                         {
                             case "zh-cn":
-                                langainesecode = "zh-hans";
+                                languageCode = "zh-hans";
                                 break;
 
                             case "zh-tw":
                             case "zh-hk":
-                                langainesecode = "zh-hant";
+                                languageCode = "zh-hant";
                                 break;
                         }
                     }
@@ -1347,8 +1346,8 @@ namespace UninstallHPSA
                 // from the registry, WMI and the OS.
                 string url = string.Format(
                     "https://{0}/CustomerFeedback/{1}/UninstallSurvey.html?source=HPSAUninstall&pn={2}&cc={3}&lc={4}&uuid={5}&ssf={6}&hpsa={7}&os={8}&pl={9}",
-                    serverAddress, language, HttpUtility.UrlEncode(productNumber), countryCode, langainesecode, uuid, ssf,
-                    hpsaVersion, aslVersion, productLine);
+                    serverAddress, language, HttpUtility.UrlEncode(productNumber), countryCode, languageCode, uuid, ssf,
+                    hpsaVersion, osVersion, productLine);
                 LogMessage($"OpenSurveyPage: url: {url}");
 
                 // Process.Start with a URL opens the default browser through the shell.
@@ -2043,14 +2042,14 @@ namespace UninstallHPSA
                     }
                 }
 
-                string strDll =
+                string healthCheckXmlFile =
                     Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\Temp\\HealthCheckAC.xml";
-                if (File.Exists(strDll))
+                if (File.Exists(healthCheckXmlFile))
                 {
                     LogMessage("the HealthCheckAC.xml file exists in system temp folder, removing it");
-                    UninstallTasks.AddFileSecurity(strDll);
-                    File.SetAttributes(strDll, FileAttributes.Normal);
-                    File.Delete(strDll);
+                    UninstallTasks.AddFileSecurity(healthCheckXmlFile);
+                    File.SetAttributes(healthCheckXmlFile, FileAttributes.Normal);
+                    File.Delete(healthCheckXmlFile);
                 }
             }
             catch (Exception ex)
@@ -2272,7 +2271,7 @@ namespace UninstallHPSA
                             }
                         }
 
-                        bool toStopTask = true;
+                        bool toDeleteTask = true;
                         // Every other task is stopped before the keep/skip decisions below. So a
                         // task that is kept, such as the report task or a WarrantyChecker task
                         // during upgrade, still ends up stopped.
@@ -2282,7 +2281,7 @@ namespace UninstallHPSA
                             if (t.Name.StartsWith("WarrantyChecker"))
                             {
                                 LogMessage($"skipping removal of task {t.Name} for upgrade");
-                                toStopTask = false;
+                                toDeleteTask = false;
                                 continue;
                             }
                         }
@@ -2290,7 +2289,7 @@ namespace UninstallHPSA
                         if (t.Name == "HP Support Solutions Framework Report")
                         {
                             LogMessage($"skipping removal of task {t.Name}");
-                            toStopTask = false;
+                            toDeleteTask = false;
                             continue;
                         }
 
@@ -2299,12 +2298,12 @@ namespace UninstallHPSA
                             openOptin = true;
                             // The opt-in task is deleted only on a real uninstall. openOptin stays
                             // true either way and feeds OptinTaskCompleted below.
-                            toStopTask = !isUpgrade;
+                            toDeleteTask = !isUpgrade;
                         }
 
                         try
                         {
-                            if (toStopTask)
+                            if (toDeleteTask)
                             {
                                 LogMessage("removing the task: " + t.Name);
                                 tf.DeleteTask(t.Name, 0);
