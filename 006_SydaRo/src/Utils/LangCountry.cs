@@ -508,7 +508,7 @@ namespace SydaRo.Utils
 
             // The switch compares the decimal text of the geo ID. Several IDs, such as 10028789
             // and 161832256, are larger than the other numbers but are matched the same way.
-            switch (RegCountryCode.ToString())
+            switch (RegCountryCode)
             {
                 case "3":
                     return "AF";
