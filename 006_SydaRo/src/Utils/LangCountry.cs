@@ -19,9 +19,9 @@ namespace SydaRo.Utils
         private const Int32 GEO_NATION = 1;
         private const Int32 GEO_LATITUDE = 2;
         /// <summary>
-        /// GEO_Int32ITUDE is unused here.
+        /// GEO_LONGITUDE is unused here.
         /// </summary>
-        private const Int32 GEO_Int32ITUDE = 3;
+        private const Int32 GEO_LONGITUDE = 3;
         private const Int32 GEO_ISO2 = 4;
         private const Int32 GEO_ISO3 = 5;
         private const Int32 GEO_RFC1766 = 6;
