@@ -47,7 +47,7 @@ namespace SydaRo
 				Common.SetRegKeyPaths(false, "", false);
 				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + Common.AppProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + Common.AppProductName + " v" + System.Windows.Forms.Application.ProductVersion + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 				this.ComputerProductInst = simulatedPC;
 				this.CurrentProduct = simulatedProduct;
@@ -89,7 +89,7 @@ namespace SydaRo
 			{
 				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + System.Windows.Forms.Application.ProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + System.Windows.Forms.Application.ProductName + " v" + System.Windows.Forms.Application.ProductVersion + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(Environment.CommandLine, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
@@ -171,12 +171,12 @@ namespace SydaRo
 							if (!SydaRo.Models.ComputerProduct.IsHPMachine)
 							{
 								Common.IsInstalled = true;
-								Common.Version = System.Windows.Forms.Application.ProductVersion.ToString();
+								Common.Version = System.Windows.Forms.Application.ProductVersion;
 							}
 							else if (SydaRo.Utils.TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": Initial task", string.Empty, new TimeSpan(0, 30, 0), DateTime.MinValue, false, false))
 							{
 								Common.IsInstalled = true;
-								Common.Version = System.Windows.Forms.Application.ProductVersion.ToString();
+								Common.Version = System.Windows.Forms.Application.ProductVersion;
 
 								this.CurrentProduct.Initialize();
 
