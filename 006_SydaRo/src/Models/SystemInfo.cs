@@ -63,7 +63,7 @@ namespace SydaRo.Models
             string previousCountryCode = (m_CountryCode == null ? String.Empty : m_CountryCode);
             string previousLanguageCode = (m_LanguageCode == null ? String.Empty : m_LanguageCode);
 
-            string countryLangDetailce = LangCountry.GetLangCountryCode();
+            string langCountryCode = LangCountry.GetLangCountryCode();
             string simulatedCountryLang = String.Empty;
             // In sample UI mode a stored locale replaces the detected one entirely; otherwise a
             // stored language overrides only the language part.
@@ -74,7 +74,7 @@ namespace SydaRo.Models
                     simulatedCountryLang = (string)Common.WarrantyCheckerRegKey.GetValue("SimulatedLocale", String.Empty);
                     if (simulatedCountryLang != String.Empty)
                     {
-                        countryLangDetailce = simulatedCountryLang;
+                        langCountryCode = simulatedCountryLang;
                         simulatedCountryLang = String.Empty;
                     }
                 }
@@ -89,7 +89,7 @@ namespace SydaRo.Models
             // divide simLang into 2, 3 chars
             if (simulatedCountryLang == String.Empty)
             {
-                m_LanguageCode = countryLangDetailce.Substring(0, 2);
+                m_LanguageCode = langCountryCode.Substring(0, 2);
             }
             else
             {
@@ -97,7 +97,7 @@ namespace SydaRo.Models
                 m_LanguageCode = simulatedCountryLang;
             }
 
-            m_CountryCode = countryLangDetailce.Substring(3).ToUpper();
+            m_CountryCode = langCountryCode.Substring(3).ToUpper();
 
             Region = LangCountry.GetRegion(m_CountryCode);
 
