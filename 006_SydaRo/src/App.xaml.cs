@@ -910,13 +910,13 @@ namespace SydaRo
 
 						foreach (SydaRo.Models.AttachedDevice device in legitimateProductsForOffer)
 						{
-							DateTime ntdt1 = this.GetNextLegitimateDateTimeForProduct(device);
+							DateTime nextTaskDate = this.GetNextLegitimateDateTimeForProduct(device);
 							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Next legitimate task date : " + ntdt1, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Next legitimate task date : " + nextTaskDate, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
 
-							if (TaskCreator.RegisterTask(Common.WarrantyTaskName(device), Common.AppProductName + ": Initial task", Common.WarrantyTaskSwitch(device), new TimeSpan(0), ntdt1, false, false))
+							if (TaskCreator.RegisterTask(Common.WarrantyTaskName(device), Common.AppProductName + ": Initial task", Common.WarrantyTaskSwitch(device), new TimeSpan(0), nextTaskDate, false, false))
 							{
 								device.Initialize();
 							}
