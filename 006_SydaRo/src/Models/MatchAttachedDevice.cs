@@ -20,11 +20,11 @@ namespace SydaRo.Models
         /// <summary>
         /// Builds a rule with one serial number and exactly one parent SKU entry.
         /// </summary>
-        public MatchAttachedDevice(string s1, string s2)
+        public MatchAttachedDevice(string serialNumber, string parentSKU)
         {
-            SerialNumberToMatch = s1;
+            SerialNumberToMatch = serialNumber;
             ListOfParentSKUsToMatch = new List<MatchParentSKU>();
-            ListOfParentSKUsToMatch.Add(new MatchParentSKU(s2));
+            ListOfParentSKUsToMatch.Add(new MatchParentSKU(parentSKU));
         }
 
         [XmlElement("SerialNumberToMatch")]

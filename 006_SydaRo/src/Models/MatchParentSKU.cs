@@ -22,9 +22,9 @@ namespace SydaRo.Models
 
         }
 
-        public MatchParentSKU(string s1)
+        public MatchParentSKU(string parentSKU)
         {
-            ParentSKUToMatch = s1;
+            ParentSKUToMatch = parentSKU;
         }
     }
 }
