@@ -74,10 +74,10 @@ namespace SydaRo.Models
                 if (SessionReporting != null && ApplicationDataObj != null)
                 {
                     isMetricsAvailable = true;
-                    Type reportingTypeInstancce = SessionReporting.GetType();
+                    Type reportingTypeInstance = SessionReporting.GetType();
                     if (reportingType.GetMethod("sendReportForCountry") != null)
                         CountryBasedReportingAvailable = true;
-                    MethodInfo getCIP = reportingTypeInstancce.GetMethod("getCIP");
+                    MethodInfo getCIP = reportingTypeInstance.GetMethod("getCIP");
                     if (getCIP == null)
                     {
                         if (DebugLog.IsDebug)
