@@ -47,7 +47,7 @@ namespace SydaRo
 				Common.SetRegKeyPaths(false, "", false);
 				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + Common.AppProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + Common.AppProductName + " v" + System.Windows.Forms.Application.ProductVersion + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 				this.ComputerProductInst = simulatedPC;
 				this.CurrentProduct = simulatedProduct;
@@ -89,7 +89,7 @@ namespace SydaRo
 			{
 				if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 				{
-					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + System.Windows.Forms.Application.ProductName + " v" + System.Windows.Forms.Application.ProductVersion.ToString() + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("============Begin " + System.Windows.Forms.Application.ProductName + " v" + System.Windows.Forms.Application.ProductVersion + "============", IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 					IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage(Environment.CommandLine, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 				}
 
@@ -171,12 +171,12 @@ namespace SydaRo
 							if (!SydaRo.Models.ComputerProduct.IsHPMachine)
 							{
 								Common.IsInstalled = true;
-								Common.Version = System.Windows.Forms.Application.ProductVersion.ToString();
+								Common.Version = System.Windows.Forms.Application.ProductVersion;
 							}
 							else if (SydaRo.Utils.TaskCreator.RegisterTask(Common.WarrantyTaskName(this.CurrentProduct), Common.AppProductName + ": Initial task", string.Empty, new TimeSpan(0, 30, 0), DateTime.MinValue, false, false))
 							{
 								Common.IsInstalled = true;
-								Common.Version = System.Windows.Forms.Application.ProductVersion.ToString();
+								Common.Version = System.Windows.Forms.Application.ProductVersion;
 
 								this.CurrentProduct.Initialize();
 
@@ -910,13 +910,13 @@ namespace SydaRo
 
 						foreach (SydaRo.Models.AttachedDevice device in legitimateProductsForOffer)
 						{
-							DateTime ntdt1 = this.GetNextLegitimateDateTimeForProduct(device);
+							DateTime nextTaskDate = this.GetNextLegitimateDateTimeForProduct(device);
 							if (IXVEVO.SupportFramework.Common.Utilities.DebugLog.IsDebug)
 							{
-								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Next legitimate task date : " + ntdt1, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
+								IXVEVO.SupportFramework.Common.Utilities.DebugLog.LogDebugMessage("Next legitimate task date : " + nextTaskDate, IXVEVO.SupportFramework.Common.Utilities.DebugLog.IndentType.None);
 							}
 
-							if (TaskCreator.RegisterTask(Common.WarrantyTaskName(device), Common.AppProductName + ": Initial task", Common.WarrantyTaskSwitch(device), new TimeSpan(0), ntdt1, false, false))
+							if (TaskCreator.RegisterTask(Common.WarrantyTaskName(device), Common.AppProductName + ": Initial task", Common.WarrantyTaskSwitch(device), new TimeSpan(0), nextTaskDate, false, false))
 							{
 								device.Initialize();
 							}
