@@ -2224,7 +2224,7 @@ namespace UninstallHPSA
                         {
                             try
                             {
-                                // bug#515 fails to remove created or older hpMSGSVC folder created by HPUCore
+                                // fails to remove created or older hpMSGSVC folder created by HPUCore
                                 ITaskDefinition oODef = t.Definition;
                                 // Actions[1] is the first action, because Task Scheduler action
                                 // collections are 1-based. The task is rewritten only when that
