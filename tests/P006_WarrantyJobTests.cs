@@ -166,6 +166,8 @@ public class P006_InstallTests
             Assert.Equal("en", SystemInfo.LanguageCode);
             Assert.Equal("EMEA", SystemInfo.Region);
             Assert.Equal("US", SystemInfo.OOBECountryCode);
+            Assert.Equal(",ABA,ABL,ABC", LangCountry.GetProductRegionCodesForCountry("US").ProductRegionCodes);
+            Assert.Equal("EMEA", LangCountry.GetProductRegionCodesForCountry(SystemInfo.CountryCode).CountryRegion);
         }
     }
 

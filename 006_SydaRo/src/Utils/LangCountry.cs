@@ -130,15 +130,18 @@ namespace SydaRo.Utils
             return countryRegion;
         }
         private static RegionInfo RegionInfoObj;
+        private static string RegionInfoCountry;
         /// <summary>
-        /// The result is built only on the first call and then cached. Later calls return that
-        /// cached object no matter which country they pass. If loading fails, a partial or empty
-        /// object may be kept, or null if the failure happened before it was created.
+        /// The result is built on the first call for a country and then cached until a call passes
+        /// another country. If loading fails, a partial or empty object may be kept, or null if the
+        /// failure happened before it was created.
         /// </summary>
         public static RegionInfo GetProductRegionCodesForCountry(string country)
         {
-            if (RegionInfoObj == null)
+            if (RegionInfoObj == null || RegionInfoCountry != country)
             {
+                RegionInfoObj = null;
+                RegionInfoCountry = country;
                 try
                 {
                     XmlDocument regionCodeMappingXmlDoc = new XmlDocument();
