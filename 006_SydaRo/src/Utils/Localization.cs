@@ -95,14 +95,15 @@ namespace SydaRo.Utils
             //Get the node for the current language
             LangNode = LocalizationXmlDoc.DocumentElement.SelectSingleNode(LangCountryForTranslationXml);
 
-            LocXMLDataProvider.XPath = "HPWarrantyCheck_Trans/" + LangCountryForTranslationXml;
             if (LangNode == null)
             {
                 // An unknown locale falls back to en-US, and the shared code is overwritten too so
-                // GetLocalizedEntry reads the same node. False only if en-US is missing as well.
+                // GetLocalizedEntry and the provider's XPath read the same node. False only if en-US
+                // is missing as well.
                 LangCountryForTranslationXml = "en-US";
                 LangNode = LocalizationXmlDoc.DocumentElement.SelectSingleNode(LangCountryForTranslationXml);
             }
+            LocXMLDataProvider.XPath = "HPWarrantyCheck_Trans/" + LangCountryForTranslationXml;
             return LangNode != null;
         }
 
