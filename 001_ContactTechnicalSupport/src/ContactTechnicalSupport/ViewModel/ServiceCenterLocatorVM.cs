@@ -376,11 +376,12 @@ namespace ContactTechnicalSupport.ViewModel
                         IsServiceCenterCountShow = true;
                         ServiceCenterCount = result.serviceCenters.Count.ToString() + " Site(s)";
                     }
-                    // An empty center list also shows the error panel instead of the previous results.
+                    // An empty center list also shows the error panel instead of the previous results and count.
                     if (result == null || (result != null && (result.serviceCenters == null || result.serviceCenters.Count == 0 || !string.IsNullOrEmpty(result.errorDesc))))
                     {
                         Nodata = (result == null || string.IsNullOrEmpty(result.errorDesc)) ? localize.getResourceTranslation("CON_Exception_title") : result.errorDesc;
                         IsServiceCenterListShow = false;
+                        IsServiceCenterCountShow = false;
                         IsErrorShow = true;
                     }
                 }
