@@ -53,6 +53,8 @@ sealed class P006Run : IDisposable
         // Mono looks for kernel32.dll's functions in the process itself (__Internal, /etc/mono/config):
         // the stand-in joins the process's global symbols, as LD_PRELOAD does for a program.
         Assert.NotEqual(IntPtr.Zero, dlopen(TestEnv.Program("006_SydaRo", "libKernel32.so"), 0x102));
+        // The ole32.dll stand-in keeps Mono alive when the code makes a COM class (mscorlib finds it by its soname).
+        Assert.NotEqual(IntPtr.Zero, dlopen(TestEnv.Program("006_SydaRo", "libole32.so"), 0x102));
     }
 
     [System.Runtime.InteropServices.DllImport("libdl.so.2")]
